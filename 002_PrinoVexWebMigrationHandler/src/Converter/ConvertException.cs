@@ -1,0 +1,18 @@
+using PrinoVex.Web.Common;
+using System;
+
+
+
+#pragma warning disable CS1591 // Missing XML comment for publicly visible type or member
+
+namespace PrinoVex.Web.MigrationHandler.Converter
+{
+	/// <summary>
+	/// Carries the Error with its ErrorCode for a failed conversion.
+	/// </summary>
+	public class ConvertException : Exception
+	{
+		public readonly Error Error;
+	}
+}
+#pragma warning restore CS1591 // Missing XML comment for publicly visible type or member

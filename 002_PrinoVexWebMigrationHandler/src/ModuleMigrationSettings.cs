@@ -1,0 +1,104 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System;
+using System.Runtime.CompilerServices;
+
+namespace PrinoVex.Web.MigrationHandler
+{
+   /// <summary>
+   /// Each category gets its own options instance, so changing one never affects another.
+   /// </summary>
+   public class ModuleMigrationSettings
+    {
+        /// <summary>
+        /// JsonProperty lets Json.NET fill these private setters; without it deserialized values
+        /// would be dropped and the initializers kept.
+        /// </summary>
+        [JsonProperty]
+        public int ConcurrentUsers { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1;
+		
+        [JsonProperty]
+        public int UserListPageSize { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 100;
+        /// <summary>
+        /// Defaults to 100, the same as the page size; both are plain counts with no bounds check
+        /// here.
+        /// </summary>
+        [JsonProperty]
+        public int UpdatedJobAfter { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 100;
+        /// <summary>
+        /// Default order when the JSON omits this key. A JSON array replaces the whole list, so
+        /// each category to run must be listed.
+        /// </summary>
+        [JsonProperty]
+
+        public string[] CategoryOrder { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new string[] { "Email", "Document", "Contact", "Calendar" };
+        [JsonProperty]
+        public ModuleMigrationOptions Email { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new ModuleMigrationOptions();
+
+        [JsonProperty]
+        public ModuleMigrationOptions Document { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new ModuleMigrationOptions();
+
+        [JsonProperty]
+        public ModuleMigrationOptions Contact { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new ModuleMigrationOptions();
+
+        [JsonProperty]
+        public ModuleMigrationOptions Calendar { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new ModuleMigrationOptions();
+    }
+    /// <summary>
+    /// Every field has a default, so an empty JSON object gives a usable set of options.
+    /// </summary>
+    public class ModuleMigrationOptions
+    {
+
+        [JsonProperty]
+        public bool IsApplicable { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = true;
+
+        /// <summary>
+        /// Without a value in the JSON this is the enum's zero member.
+        /// </summary>
+        [JsonProperty]
+        public JobSplitType SplitType { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+        [JsonProperty]
+        public int ConcurrentJobs { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1;
+
+        /// <summary>
+        /// Counted in days, default 30; zero or a negative count would give no usable date range.
+        /// </summary>
+        [JsonProperty]
+        public int SplitByDays { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 30;
+
+        [JsonProperty]
+        public int ListPageSize { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 100;
+
+        /// <summary>
+        /// Used only when the JSON leaves it out; a DateTime given without an offset is read as
+        /// local or unspecified kind.
+        /// </summary>
+        [JsonProperty]
+        public DateTime MinSupportedStartDate { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new DateTime(1990, 1, 1);
+
+        [JsonProperty]
+        public bool CreateRootFolder { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = false;
+
+        [JsonProperty]
+        public bool RequiredUniqueName { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = false;
+
+        /// <summary>
+        /// 10 MiB: 1024 * 1024 * 10 = 10,485,760 bytes. Fits in int with room to spare, but a value
+        /// beyond about 2 GiB would overflow.
+        /// </summary>
+        [JsonProperty]
+        public int ChunkSize { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = (1024 * 1024) * 10;
+        [JsonProperty]
+        public bool MigratePermissions { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = true;
+
+        [JsonProperty]
+        public int MaxPathLength { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1000;
+        [JsonProperty]
+        public int MaxFileNameLength { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1000;
+        [JsonProperty]
+        public int MaxFolderNameLength { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1000;
+    }
+
+}
