@@ -22,6 +22,7 @@ namespace PrinoVex.Web.MigrationHandler
 		ProfileJob_Started = 10,
 		ProfileJob_Completed = 11,
 		User_ActivationFailed = 12,
+		UserJob_CompletedWithError = 13,
 	}
 
 	/// <summary>

@@ -614,7 +614,7 @@ namespace PrinoVex.Web.MigrationHandler
             }
         }
 
-        public void UpdateCategoryItemState(ItemContext ItemContextObj, bool IsReadError, Error Error)
+        public void UpdateCategoryItemState(ItemContext ItemContextObj, bool IsReadError, Error Error = null)
         {
             ItemContextObj.ProcessedItemRecord.IsReadError = IsReadError;
             ItemContextObj.ProcessedItemRecord.Error = Error;

@@ -13,6 +13,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 	public class ConvertException : Exception
 	{
 		public readonly Error Error;
+
+		public ConvertException(string Message, Error Error) : base(Message, Error?.ErrorException)
+		{
+			this.Error = Error;
+		}
 	}
 }
 #pragma warning restore CS1591 // Missing XML comment for publicly visible type or member
