@@ -1243,6 +1243,56 @@ namespace PrinoVex.Web.MigrationHandler
         #region Folder Process
 
         /// <summary>
+        /// Migrates the category's folders from the source's folder list to the destination's
+        /// folder writer, then the well-known folders that this pairing's converter looks up.
+        /// </summary>
+        /// <param name="Context"></param>
+        /// <returns>The first error, null on success</returns>
+        protected override Error ProcessCategoryFolders(CategoryJobExecutionContext Context)
+        {
+            string UserEmailID = Context.Source.UserEmailID;
+            Error ErrorObj = null;
+            switch (Context.CategoryJob.CategoryType)
+            {
+                case CategoryType.Email:
+                    ErrorObj = ProcessCategoryFolders(Context, Context.Source.ReadEmailFolders, Context.Destination.WriteEmailFolder, null);
+                    if (ErrorObj == null && ProviderItemConveter is MicrosoftToGoogle)
+                    {
+                        ErrorObj = ProcessCategoryFolders(Context, Context.Source.ReadEmailFolders, Context.Destination.WriteEmailFolder, new List<FolderItem>
+                        {
+                            WellKnownFolder.GetWellKnownFolder(UserEmailID, CategoryType.Mail, WellKnownFolderSupported.ArchiveEmail).Folder,
+                            WellKnownFolder.GetWellKnownFolder(UserEmailID, CategoryType.Mail, WellKnownFolderSupported.LowPriorityEmail).Folder
+                        });
+                    }
+                    if (ErrorObj == null && (ProviderItemConveter is MicrosoftToGoogle || ProviderItemConveter is GoogleToMicrosoft))
+                    {
+                        ErrorObj = ProcessCategoryFolders(Context, Context.Source.ReadEmailFolders, Context.Destination.WriteDocumentFolder, new List<FolderItem>
+                        {
+                            WellKnownFolder.GetWellKnownFolder(UserEmailID, CategoryType.Document, WellKnownFolderSupported.EmailFolder).Folder
+                        });
+                    }
+                    break;
+                case CategoryType.Document:
+                    ErrorObj = ProcessCategoryFolders(Context, Context.Source.ReadDocumentFolders, Context.Destination.WriteDocumentFolder, null);
+                    break;
+                case CategoryType.Contact:
+                    ErrorObj = ProcessCategoryFolders(Context, Context.Source.ReadContactFolders, Context.Destination.WriteContactFolder, null);
+                    break;
+                case CategoryType.Calendar:
+                    ErrorObj = ProcessCategoryFolders(Context, Context.Source.ReadCalendarFolders, Context.Destination.WriteCalendarFolder, null);
+                    if (ErrorObj == null && (ProviderItemConveter is MicrosoftToGoogle || ProviderItemConveter is GoogleToGoogle))
+                    {
+                        ErrorObj = ProcessCategoryFolders(Context, Context.Source.ReadCalendarFolders, Context.Destination.WriteDocumentFolder, new List<FolderItem>
+                        {
+                            WellKnownFolder.GetWellKnownFolder(UserEmailID, CategoryType.Document, WellKnownFolderSupported.CalendarFolder).Folder
+                        });
+                    }
+                    break;
+            }
+            return ErrorObj;
+        }
+
+        /// <summary>
         /// To Process folders of desired Category.
         /// Note: if folder id is given it will get the folder and return only them.
         /// </summary>

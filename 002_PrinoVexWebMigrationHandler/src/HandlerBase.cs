@@ -80,6 +80,21 @@ namespace PrinoVex.Web.MigrationHandler
         this.ProviderItemConveter = (PrinoVex.Web.MigrationHandler.Converter.IProviderItemConveter) new PrinoVex.Web.MigrationHandler.Converter.MicrosoftToFileSystem();
         this.MigrationSettings = Settings.MicrosoftToFileSystem;
       }
+      else if (this.Source is PrinoVex.Web.ProviderFacade.MicrosoftExchangeFacade && this.Destination is PrinoVex.Web.ProviderFacade.MicrosoftFacade)
+      {
+        this.ProviderItemConveter = (PrinoVex.Web.MigrationHandler.Converter.IProviderItemConveter) new PrinoVex.Web.MigrationHandler.Converter.ExchangeToO365();
+        this.MigrationSettings = Settings.ExchageToO365;
+      }
+      else if (this.Source is PrinoVex.Web.ProviderFacade.LotusNotesFacade && this.Destination is PrinoVex.Web.ProviderFacade.MicrosoftFacade)
+      {
+        this.ProviderItemConveter = (PrinoVex.Web.MigrationHandler.Converter.IProviderItemConveter) new PrinoVex.Web.MigrationHandler.Converter.LotusNotesToMicrosoft();
+        this.MigrationSettings = Settings.LotusNotesToMicrosoft;
+      }
+      else if (this.Source is PrinoVex.Web.ProviderFacade.ImapFacade && this.Destination is PrinoVex.Web.ProviderFacade.GoogleFacade)
+      {
+        this.ProviderItemConveter = (PrinoVex.Web.MigrationHandler.Converter.IProviderItemConveter) new PrinoVex.Web.MigrationHandler.Converter.ImapToGoogle();
+        this.MigrationSettings = Settings.ImapToGoogle;
+      }
       else
       {
         // Only a Google source with a file-system destination reaches the assignments below. Any

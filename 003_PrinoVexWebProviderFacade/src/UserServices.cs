@@ -65,6 +65,48 @@ namespace PrinoVex.Web.ProviderFacade
         }
 
         /// <summary>
+        /// Sets the user and the authenticator and hands both to the four providers.
+        /// </summary>
+        public IUserServices Initialize(string UserEmailID, IAuthenticator Authenticator)
+        {
+            this.UserEmailID = UserEmailID;
+            this.Authenticator = Authenticator;
+            this.EmailProviderInstance.Initialize(UserEmailID, Authenticator);
+            this.DocumentProviderInstance.Initialize(UserEmailID, Authenticator);
+            this.CalendarProviderInstance.Initialize(UserEmailID, Authenticator);
+            this.ContactProviderInstance.Initialize(UserEmailID, Authenticator);
+            return this;
+        }
+
+        public EmailItem ReadEmail(ProviderSelect ProviderSelect) => this.EmailProviderInstance.Read(ProviderSelect);
+        public IPageIterator<EmailItem> ReadEmails(ProviderQuery ProviderQuery) => this.EmailProviderInstance.Read(ProviderQuery);
+        public EmailItem Write(EmailItem EmailItem) => this.EmailProviderInstance.Write(EmailItem);
+        public FolderItem ReadEmailFolder(ProviderSelect ProviderSelect) => this.EmailProviderInstance.ReadFolder(ProviderSelect);
+        public IPageIterator<FolderItem> ReadEmailFolders(ProviderQuery ProviderQuery) => this.EmailProviderInstance.ReadFolders(ProviderQuery);
+        public FolderItem WriteEmailFolder(FolderItem FolderItem) => this.EmailProviderInstance.WriteFolder(FolderItem);
+
+        public DocumentItem ReadDocument(ProviderSelect ProviderSelect) => this.DocumentProviderInstance.Read(ProviderSelect);
+        public IPageIterator<DocumentItem> ReadDocuments(ProviderQuery ProviderQuery) => this.DocumentProviderInstance.Read(ProviderQuery);
+        public DocumentItem Write(DocumentItem DocumentItem) => this.DocumentProviderInstance.Write(DocumentItem);
+        public FolderItem ReadDocumentFolder(ProviderSelect ProviderSelect) => this.DocumentProviderInstance.ReadFolder(ProviderSelect);
+        public IPageIterator<FolderItem> ReadDocumentFolders(ProviderQuery ProviderQuery) => this.DocumentProviderInstance.ReadFolders(ProviderQuery);
+        public FolderItem WriteDocumentFolder(FolderItem FolderItem) => this.DocumentProviderInstance.WriteFolder(FolderItem);
+
+        public CalendarItem ReadCalendar(ProviderSelect ProviderSelect) => this.CalendarProviderInstance.Read(ProviderSelect);
+        public IPageIterator<CalendarItem> ReadCalendars(ProviderQuery ProviderQuery) => this.CalendarProviderInstance.Read(ProviderQuery);
+        public CalendarItem Write(CalendarItem CalendarItem) => this.CalendarProviderInstance.Write(CalendarItem);
+        public FolderItem ReadCalendarFolder(ProviderSelect ProviderSelect) => this.CalendarProviderInstance.ReadFolder(ProviderSelect);
+        public IPageIterator<FolderItem> ReadCalendarFolders(ProviderQuery ProviderQuery) => this.CalendarProviderInstance.ReadFolders(ProviderQuery);
+        public FolderItem WriteCalendarFolder(FolderItem FolderItem) => this.CalendarProviderInstance.WriteFolder(FolderItem);
+
+        public ContactItem ReadContact(ProviderSelect ProviderSelect) => this.ContactProviderInstance.Read(ProviderSelect);
+        public IPageIterator<ContactItem> ReadContact(ProviderQuery ProviderQuery) => this.ContactProviderInstance.Read(ProviderQuery);
+        public ContactItem Write(ContactItem ContactItem) => this.ContactProviderInstance.Write(ContactItem);
+        public FolderItem ReadContactFolder(ProviderSelect ProviderSelect) => this.ContactProviderInstance.ReadFolder(ProviderSelect);
+        public IPageIterator<FolderItem> ReadContactFolders(ProviderQuery ProviderQuery) => this.ContactProviderInstance.ReadFolders(ProviderQuery);
+        public FolderItem WriteContactFolder(FolderItem FolderItem) => this.ContactProviderInstance.WriteFolder(FolderItem);
+
+        /// <summary>
         /// Selection arrays start null until a caller assigns them.
         /// </summary>
         public string[] CalendarIdSelectionFields { get; set; }

@@ -67,3 +67,74 @@ namespace PrinoVex.Web.Common
     {
     }
 }
+
+namespace PrinoVex.Web.Common
+{
+    /// <summary>
+    /// Defaults for a provider: a listing gives no items (a category the service does not have),
+    /// and a read or write that no job reaches is not supported.
+    /// </summary>
+    public abstract class ProviderBase<T>
+    {
+        protected string UserEmailID { get; private set; }
+        protected IAuthenticator Authenticator { get; private set; }
+
+        public virtual void Initialize(string UserEmailID, IAuthenticator Authenticator)
+        {
+            this.UserEmailID = UserEmailID;
+            this.Authenticator = Authenticator;
+        }
+
+        public virtual T Read(ProviderSelect ProviderSelect)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public virtual IPageIterator<T> Read(ProviderQuery ProviderQuery)
+        {
+            return Empty<T>();
+        }
+
+        public virtual T Write(T Item)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public virtual FolderItem ReadFolder(ProviderSelect ProviderSelect)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public virtual IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
+        {
+            return Empty<FolderItem>();
+        }
+
+        public virtual FolderItem WriteFolder(FolderItem FolderItem)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public virtual bool ReadChunk(T Item, ref ChunkData ChunkData)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public virtual bool WriteChunk(T Item, ref ChunkData ChunkData)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        /// <summary>
+        /// One empty page.
+        /// </summary>
+        protected static IPageIterator<TItem> Empty<TItem>()
+        {
+            return new PageIterator<TItem>((string PageToken, out string NextPageToken) =>
+            {
+                NextPageToken = null;
+                return new System.Collections.Generic.List<TItem>();
+            });
+        }
+    }
+}

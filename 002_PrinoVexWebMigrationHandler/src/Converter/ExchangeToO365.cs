@@ -111,7 +111,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
             catch (Exception ex)
             {
-                throw new PrinoVex.Web.MigrationHandler.ConvertException("Error convert folder item", new PrinoVex.Web.Common.Error(PrinoVex.Web.Common.ErrorCode.ConvertException, ex));
+                throw new ConvertException("Error convert folder item", new PrinoVex.Web.Common.Error(PrinoVex.Web.Common.ErrorCode.ConvertException, ex));
             }
 
 
@@ -514,7 +514,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
             catch (Exception ex)
             {
-                throw new PrinoVex.Web.MigrationHandler.ConvertException("Error convert contact item", new PrinoVex.Web.Common.Error(PrinoVex.Web.Common.ErrorCode.ConvertException, ex));
+                throw new ConvertException("Error convert contact item", new PrinoVex.Web.Common.Error(PrinoVex.Web.Common.ErrorCode.ConvertException, ex));
             }
             return contactItem;
         }

@@ -15,6 +15,7 @@ using static PrinoVex.Web.Common.EWSHelper;
 
 namespace PrinoVex.Web.MigrationHandler.Converter
 {
+    using Google = global::Google;
     public class GoogleToFileSystem : ProviderToFileSystem
     {
         public enum EmailLabelIDs
@@ -114,7 +115,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             CalendarItem convertedCalendarItem = null;
             try
             {
-                Event googleEvent = (Event)(SourceCalendarItem).Item;
+                Google.Apis.Calendar.v3.Data.Event googleEvent = (Google.Apis.Calendar.v3.Data.Event)(SourceCalendarItem).Item;
                 ICalendar.CalendarEvent calendarEvent = new ICalendar.CalendarEvent();
                 calendarEvent.Summary = googleEvent.Summary;
                 calendarEvent.Location = googleEvent.Location;

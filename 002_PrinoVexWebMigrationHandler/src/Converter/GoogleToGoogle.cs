@@ -8,6 +8,7 @@ using PrinoVex.Web.DataProvider.Model.User;
 
 namespace PrinoVex.Web.MigrationHandler.Converter
 {
+    using Google = global::Google;
     /// <summary>
     /// Converts source items into items for the same service under DestinationEmailID. Every public
     /// Convert wraps any failure in a ConvertException with a type-specific error code.
@@ -109,7 +110,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     // mapped ROOT folder and then to the literal "root" alias, so a Drive folder
                     // always gets exactly one parent.
                     case FolderType.Document:
-                        if (ParentFolder == null) { ParentFolder = GetFolder(WellKnownFolderSupported.ROOT, converterParam); }
+                        if (ParentFolder == null) { ParentFolder = GetFolder(WellKnownFolder.ROOT_FOLDERID, converterParam); }
                         if (ParentFolder == null)
                         {
                             ParentFolder = new Folder() { CategoryType = CategoryType.Document, DestinationID = "root" };
@@ -247,7 +248,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                         string CalendarFolderID = converterParam.CategoryType + "_" + WellKnownFolderSupported.CalendarFolder.ToString();
                         ParentFolder = converterParam.Folders.Where(f => f.SourceID == CalendarFolderID).FirstOrDefault();
                     }
-                    if (ParentFolder == null) { ParentFolder = GetFolder(WellKnownFolderSupported.ROOT, converterParam); }
+                    if (ParentFolder == null) { ParentFolder = GetFolder(WellKnownFolder.ROOT_FOLDERID, converterParam); }
                     if (ParentFolder == null)
                     {
                         ParentFolder = new Folder() { CategoryType = CategoryType.Document, DestinationID = "root" };

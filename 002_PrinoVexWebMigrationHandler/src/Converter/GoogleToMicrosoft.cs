@@ -23,6 +23,7 @@ using Folder = PrinoVex.Web.DataProvider.Model.User.Folder;
 
 namespace PrinoVex.Web.MigrationHandler.Converter
 {
+    using Google = global::Google;
     /// <summary>
     /// Converts Google items (Gmail messages, Drive files and folders, calendar events and calendar
     /// lists, GData contacts and groups) into Graph or EWS objects. The source object is read from
@@ -94,7 +95,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // a bad length throws here, and the catch below turns that into a
                 // ConvertException.
                 byte[] MimeBytes = System.Convert.FromBase64String(GoogleMessage.Raw.Replace('-', '+').Replace('_', '/'));
-                EwsEmailMessage.MimeContent = new MimeContent("unicode", MimeBytes);
+                EwsEmailMessage.MimeContent = new Microsoft.Exchange.WebServices.Data.MimeContent("unicode", MimeBytes);
                 DestinationEmailItem = new EmailItem(converterParam.DestinationEmailID, EwsEmailMessage) { ItemID = SourceEmailItem.ItemID };
                 DestinationEmailItem.SizeEstimate = SourceEmailItem.SizeEstimate;
                 if (GoogleMessage.LabelIds != null)

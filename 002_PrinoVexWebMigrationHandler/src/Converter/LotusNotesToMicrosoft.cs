@@ -388,7 +388,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             // The raw source text is encoded as UTF-8 and becomes the message's MIME content.
             // Subject, body and headers are carried in it.
-            DestinationEmail.MimeContent = new MimeContent()
+            DestinationEmail.MimeContent = new Microsoft.Exchange.WebServices.Data.MimeContent()
             {
                 Content = Encoding.UTF8.GetBytes(EmailItem.Raw)
             };

@@ -30,6 +30,7 @@ using System.Xml;
 
 namespace PrinoVex.Web.MigrationHandler.Converter
 {
+    using Google = global::Google;
     public class MicrosoftToGoogle : BaseConverter
     {
         Dictionary<int, string> CalendarColorMapping;

@@ -1,0 +1,20 @@
+using PrinoVex.Web.Common;
+
+namespace PrinoVex.Web.LotusNotes
+{
+    public class EmailProvider : ProviderBase<EmailItem>, IEmailProvider<EmailItem>
+    {
+    }
+
+    public class DocumentProvider : ProviderBase<DocumentItem>, IDocumentProvider<DocumentItem>
+    {
+    }
+
+    public class CalendarProvider : ProviderBase<CalendarItem>, ICalendarProvider<CalendarItem>
+    {
+    }
+
+    public class ContactProvider : ProviderBase<ContactItem>, IContactProvider<ContactItem>
+    {
+    }
+}
