@@ -267,7 +267,7 @@ namespace PrinoVex.Web.MigrationHandler
                         List<CategoryJob> CategoryJobList = UserMigrationRepo.CategoryJobRepo.Search(CJD => CJD.CategoryType == CategoryType && CJD.Status >= PrinoVex.Web.DataProvider.Model.MigrationStatus.MigrationComplete && CJD.ExcludeFromJob == false && CJD.FolderID == FolderRecord.ID).ToList(); ;
                         if (CategoryJobList != null && CategoryJobList.Count > 0)
                         {
-                            FromDate = CategoryJobList.Max(C => C.ProcessStartedOn);
+                            FromDate = CategoryJobList.Max(C => C.ProcessStartedOn).GetValueOrDefault();
                         }
                     }
                 }
@@ -526,10 +526,10 @@ namespace PrinoVex.Web.MigrationHandler
                 CategorySummary.From = (CJList.Count > 0) ? new DateTime(CJList.Min(C => C.From.Ticks)) : DateTime.MinValue;
                 // The completion and To values take the maximum over all jobs, so a job not yet
                 // done contributes MinValue and does not lower the result.
-                CategorySummary.ProcessCompletedOn = new DateTime(ToRollupCategoryJobTypeList.Max(C => C.ProcessCompletedOn.Ticks));
+                CategorySummary.ProcessCompletedOn = new DateTime(ToRollupCategoryJobTypeList.Max(C => C.ProcessCompletedOn.GetValueOrDefault().Ticks));
                 CategorySummary.ProcessedCount = ToRollupCategoryJobTypeList.Sum(C => C.ProcessedCount);
-                List<CategoryJob> CJStartDateList = ToRollupCategoryJobTypeList.Where(C => C.ProcessStartedOn.Ticks > DateTime.MinValue.Ticks).ToList();
-                CategorySummary.ProcessStartedOn = (CJStartDateList.Count > 0) ? new DateTime(CJStartDateList.Min(C => C.ProcessStartedOn.Ticks)) : DateTime.MinValue;
+                List<CategoryJob> CJStartDateList = ToRollupCategoryJobTypeList.Where(C => C.ProcessStartedOn.GetValueOrDefault().Ticks > DateTime.MinValue.Ticks).ToList();
+                CategorySummary.ProcessStartedOn = (CJStartDateList.Count > 0) ? new DateTime(CJStartDateList.Min(C => C.ProcessStartedOn.GetValueOrDefault().Ticks)) : DateTime.MinValue;
                 CategorySummary.TotalItemsProcessedSize = ToRollupCategoryJobTypeList.Sum(C => C.TotalItemsProcessedSize);
                 CategorySummary.To = new DateTime(ToRollupCategoryJobTypeList.Max(C => C.To.Ticks));
             }
