@@ -78,13 +78,6 @@ namespace PrinoVex.Web.MigrationHandler
                 return ProcessedItem.DestinationName;
             return ProcessedItem.SourceName;
         }
-        /// <summary>
-        /// The folder's destination name, else its source name.
-        /// </summary>
-        public static string GetItemDestinationName(Folder Folder)
-        {
-            return Folder.DestinationName ?? Folder.SourceName;
-        }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Folder GetEmailDestinationParentFolder(string FolderPath, ConverterParam ConverterParam)
         {
