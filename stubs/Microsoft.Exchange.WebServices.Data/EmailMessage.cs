@@ -1,0 +1,315 @@
+// Stand-in for the EWS Managed API's message types (Microsoft.Exchange.WebServices.Data): only the
+// members this project uses. Extended properties set on a message are kept, keyed by property tag.
+using System;
+using System.Collections.Generic;
+
+namespace Microsoft.Exchange.WebServices.Data
+{
+    /// <summary>
+    /// A connection to an Exchange server; here only what an item is created with.
+    /// </summary>
+    public class ExchangeService
+    {
+    }
+
+    /// <summary>
+    /// An email message.
+    /// </summary>
+    public class EmailMessage
+    {
+        /// <summary>
+        /// A new message bound to the given service (which may be null).
+        /// </summary>
+        public EmailMessage(ExchangeService Service)
+        {
+        }
+
+        /// <summary>
+        /// The attachments.
+        /// </summary>
+        public AttachmentCollection Attachments { get; } = new AttachmentCollection();
+
+        /// <summary>
+        /// The body.
+        /// </summary>
+        public MessageBody Body { get; set; }
+
+        /// <summary>
+        /// The categories.
+        /// </summary>
+        public StringList Categories { get; set; } = new StringList();
+
+        /// <summary>
+        /// The conversation the message belongs to.
+        /// </summary>
+        public ConversationId ConversationId { get; set; }
+
+        /// <summary>
+        /// When the message was received.
+        /// </summary>
+        public DateTime DateTimeReceived { get; set; }
+
+        /// <summary>
+        /// When the message was sent.
+        /// </summary>
+        public DateTime DateTimeSent { get; set; }
+
+        /// <summary>
+        /// The extended (MAPI) properties set on the message, by property tag.
+        /// </summary>
+        public Dictionary<int, object> ExtendedProperties { get; } = new Dictionary<int, object>();
+
+        /// <summary>
+        /// The follow-up flag.
+        /// </summary>
+        public Flag Flag { get; set; }
+
+        /// <summary>
+        /// The sender.
+        /// </summary>
+        public EmailAddress From { get; set; }
+
+        /// <summary>
+        /// The importance.
+        /// </summary>
+        public Importance Importance { get; set; } = Importance.Normal;
+
+        /// <summary>
+        /// Whether the message is a draft.
+        /// </summary>
+        public bool IsDraft { get; set; }
+
+        /// <summary>
+        /// Whether the message has been read.
+        /// </summary>
+        public bool IsRead { get; set; }
+
+        /// <summary>
+        /// The whole message as MIME.
+        /// </summary>
+        public MimeContent MimeContent { get; set; }
+
+        /// <summary>
+        /// The size in bytes.
+        /// </summary>
+        public int Size { get; set; }
+
+        /// <summary>
+        /// The subject.
+        /// </summary>
+        public string Subject { get; set; }
+
+        /// <summary>
+        /// Sets an extended property, replacing any value it had.
+        /// </summary>
+        public void SetExtendedProperty(ExtendedPropertyDefinition Definition, object Value)
+        {
+            this.ExtendedProperties[Definition.Tag] = Value;
+        }
+
+        /// <summary>
+        /// Gets an extended property's value, if it is set.
+        /// </summary>
+        public bool TryGetProperty(ExtendedPropertyDefinition Definition, out object Value)
+        {
+            return this.ExtendedProperties.TryGetValue(Definition.Tag, out Value);
+        }
+    }
+
+    /// <summary>
+    /// Names a MAPI property by tag and type.
+    /// </summary>
+    public class ExtendedPropertyDefinition
+    {
+        /// <summary>
+        /// A property with the given tag and type.
+        /// </summary>
+        public ExtendedPropertyDefinition(int Tag, MapiPropertyType MapiType)
+        {
+            this.Tag = Tag;
+            this.MapiType = MapiType;
+        }
+
+        /// <summary>
+        /// The property tag.
+        /// </summary>
+        public int Tag { get; }
+
+        /// <summary>
+        /// The property type.
+        /// </summary>
+        public MapiPropertyType MapiType { get; }
+    }
+
+    /// <summary>
+    /// The type of a MAPI property.
+    /// </summary>
+    public enum MapiPropertyType
+    {
+        /// <summary>A 32-bit integer.</summary>
+        Integer,
+        /// <summary>A string.</summary>
+        String,
+        /// <summary>A date and time.</summary>
+        SystemTime
+    }
+
+    /// <summary>
+    /// A follow-up flag.
+    /// </summary>
+    public class Flag
+    {
+        /// <summary>
+        /// The flag's state.
+        /// </summary>
+        public ItemFlagStatus FlagStatus { get; set; }
+    }
+
+    /// <summary>
+    /// The state of a follow-up flag.
+    /// </summary>
+    public enum ItemFlagStatus
+    {
+        /// <summary>Not flagged.</summary>
+        NotFlagged,
+        /// <summary>Flagged.</summary>
+        Flagged
+    }
+
+    /// <summary>
+    /// The importance of an item.
+    /// </summary>
+    public enum Importance
+    {
+        /// <summary>Low.</summary>
+        Low,
+        /// <summary>Normal.</summary>
+        Normal,
+        /// <summary>High.</summary>
+        High
+    }
+
+    /// <summary>
+    /// An item's content as MIME.
+    /// </summary>
+    public class MimeContent
+    {
+        /// <summary>
+        /// Empty content.
+        /// </summary>
+        public MimeContent()
+        {
+        }
+
+        /// <summary>
+        /// The given bytes in the given character set.
+        /// </summary>
+        public MimeContent(string CharacterSet, byte[] Content)
+        {
+            this.CharacterSet = CharacterSet;
+            this.Content = Content;
+        }
+
+        /// <summary>
+        /// The character set.
+        /// </summary>
+        public string CharacterSet { get; set; }
+
+        /// <summary>
+        /// The MIME bytes.
+        /// </summary>
+        public byte[] Content { get; set; }
+    }
+
+    /// <summary>
+    /// The body of an item: text and its type.
+    /// </summary>
+    public class MessageBody
+    {
+        /// <summary>
+        /// An empty HTML body.
+        /// </summary>
+        public MessageBody()
+        {
+        }
+
+        /// <summary>
+        /// An HTML body with the given text.
+        /// </summary>
+        public MessageBody(string Text)
+        {
+            this.Text = Text;
+        }
+
+        /// <summary>
+        /// HTML or text.
+        /// </summary>
+        public BodyType BodyType { get; set; }
+
+        /// <summary>
+        /// The body's text.
+        /// </summary>
+        public string Text { get; set; }
+
+        /// <summary>
+        /// The body's text.
+        /// </summary>
+        public static implicit operator string(MessageBody Body)
+        {
+            return Body?.Text;
+        }
+
+        /// <summary>
+        /// An HTML body with the given text.
+        /// </summary>
+        public static implicit operator MessageBody(string Text)
+        {
+            return new MessageBody(Text);
+        }
+    }
+
+    /// <summary>
+    /// The type of a body's text.
+    /// </summary>
+    public enum BodyType
+    {
+        /// <summary>HTML.</summary>
+        HTML,
+        /// <summary>Plain text.</summary>
+        Text
+    }
+
+    /// <summary>
+    /// The ID of a conversation.
+    /// </summary>
+    public class ConversationId
+    {
+        /// <summary>
+        /// The ID.
+        /// </summary>
+        public string UniqueId { get; set; }
+    }
+
+    /// <summary>
+    /// A list of strings (categories, children, ...).
+    /// </summary>
+    public class StringList : List<string>
+    {
+    }
+
+    /// <summary>
+    /// An email address with a display name.
+    /// </summary>
+    public class EmailAddress
+    {
+        /// <summary>
+        /// The address.
+        /// </summary>
+        public string Address { get; set; }
+
+        /// <summary>
+        /// The display name.
+        /// </summary>
+        public string Name { get; set; }
+    }
+}
