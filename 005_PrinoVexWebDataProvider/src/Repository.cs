@@ -151,6 +151,8 @@ namespace PrinoVex.Web.DataProvider.Repositories
                 EmptyStringToNull = false,
             };
             Mapper.Entity<Error>().Ignore(E => E.ErrorException);
+            // Dates keep their ticks and kind, so a stored item date equals the provider's.
+            Mapper.RegisterType<DateTime>(D => new BsonValue(D.ToBinary()), B => DateTime.FromBinary(B.AsInt64));
             return Mapper;
         }
 
