@@ -47,6 +47,11 @@ namespace Google.Apis.Calendar.v3.Data
     public class Event
     {
         /// <summary>
+        /// The Drive files attached to the event.
+        /// </summary>
+        public IList<EventAttachment> Attachments { get; set; }
+
+        /// <summary>
         /// The attendees.
         /// </summary>
         public IList<EventAttendee> Attendees { get; set; }
@@ -177,6 +182,32 @@ namespace Google.Apis.Calendar.v3.Data
             /// </summary>
             public bool? UseDefault { get; set; }
         }
+    }
+
+    /// <summary>
+    /// A Drive file attached to an event.
+    /// </summary>
+    public class EventAttachment
+    {
+        /// <summary>
+        /// The Drive file's ID.
+        /// </summary>
+        public string FileId { get; set; }
+
+        /// <summary>
+        /// The link to the file.
+        /// </summary>
+        public string FileUrl { get; set; }
+
+        /// <summary>
+        /// The file's media type.
+        /// </summary>
+        public string MimeType { get; set; }
+
+        /// <summary>
+        /// The file's title.
+        /// </summary>
+        public string Title { get; set; }
     }
 
     /// <summary>

@@ -9,6 +9,11 @@ namespace Google.GData.Client
     public class Entry
     {
         /// <summary>
+        /// The entry's ID.
+        /// </summary>
+        public string Id { get; set; }
+
+        /// <summary>
         /// The entry's title.
         /// </summary>
         public string Title { get; set; }
