@@ -17,6 +17,8 @@ namespace PrinoVex.Web.Tests
         public const string Password = "secret";
         public readonly int Port;
         private readonly string Folder;
+        private readonly string Dovecot = File.Exists("/usr/sbin/dovecot") ? "/usr/sbin/dovecot" : "dovecot";
+        private readonly string ConfigFile;
         private readonly Process Server;
 
         public DovecotServer()
@@ -45,10 +47,10 @@ namespace PrinoVex.Web.Tests
                 .Replace("{LoginUser}", Root ? "dovenull" : User)
                 .Replace("{User}", Root ? "dovecot" : User)
                 .Replace("{Group}", Root ? "dovecot" : GroupName());
-            string ConfigFile = Path.Combine(Folder, "dovecot.conf");
+            ConfigFile = Path.Combine(Folder, "dovecot.conf");
             File.WriteAllText(ConfigFile, Config);
 
-            Server = Process.Start(new ProcessStartInfo(File.Exists("/usr/sbin/dovecot") ? "/usr/sbin/dovecot" : "dovecot", "-F -c " + ConfigFile) { UseShellExecute = false });
+            Server = Process.Start(new ProcessStartInfo(Dovecot, "-F -c " + ConfigFile) { UseShellExecute = false });
             for (int Attempt = 0; ; Attempt++)
             {
                 try
@@ -78,7 +80,8 @@ namespace PrinoVex.Web.Tests
 
         public void Dispose()
         {
-            Server.Kill(true);
+            // A stop lets the server end its own processes.
+            Process.Start(Dovecot, "-c " + ConfigFile + " stop").WaitForExit();
             Server.WaitForExit();
             try
             {
