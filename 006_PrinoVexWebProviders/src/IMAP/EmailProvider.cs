@@ -17,6 +17,11 @@ namespace PrinoVex.Web.IMAP
     /// </summary>
     public class EmailProvider : ProviderBase<EmailItem>, IEmailProvider<EmailItem>
     {
+        /// <summary>
+        /// What a listed item needs of a message.
+        /// </summary>
+        private const MessageSummaryItems Summaries = MessageSummaryItems.UniqueId | MessageSummaryItems.InternalDate | MessageSummaryItems.Size | MessageSummaryItems.Envelope;
+
         private readonly object ClientLock = new object();
         private ImapClient Client;
 
@@ -32,7 +37,7 @@ namespace PrinoVex.Web.IMAP
                 UniqueId Uid = UniqueId.Parse(ProviderSelect.ID.Substring(Separator + 1));
                 IMailFolder Folder = Imap.GetFolder(ProviderSelect.ID.Substring(0, Separator));
                 Folder.Open(FolderAccess.ReadOnly);
-                IMessageSummary Summary = Folder.Fetch(new[] { Uid }, MessageSummaryItems.UniqueId | MessageSummaryItems.InternalDate | MessageSummaryItems.Size | MessageSummaryItems.Envelope).FirstOrDefault();
+                IMessageSummary Summary = Folder.Fetch(new[] { Uid }, Summaries).FirstOrDefault();
                 if (Summary == null)
                 {
                     throw new ProviderException("Message not found: " + ProviderSelect.ID, new Error(ErrorCode.ProviderReadItemFailed));
@@ -101,7 +106,7 @@ namespace PrinoVex.Web.IMAP
                     {
                         return new List<EmailItem>();
                     }
-                    return Folder.Fetch(Page, MessageSummaryItems.UniqueId | MessageSummaryItems.InternalDate | MessageSummaryItems.Size | MessageSummaryItems.Envelope)
+                    return Folder.Fetch(Page, Summaries)
                         .Select(S => ToItem(Folder, S))
                         .Where(I => I.ItemDateTime >= ProviderQuery.From && I.ItemDateTime <= ProviderQuery.To)
                         .ToList();
