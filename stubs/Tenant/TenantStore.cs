@@ -4,6 +4,7 @@
 //   <email>/<collection>/<id>.json           one folder or item: a TenantItem holding the service's
 //                                            own object as JSON
 //   <email>/<collection>/<id>.bin            the content of a document
+//   settings.json                            optional settings of the tenant, e.g. { "MaxMessageSize": 36700160 }
 // A collection is a name the provider chooses, e.g. "Messages" or "Labels".
 using System;
 using System.Collections.Generic;
@@ -165,6 +166,16 @@ namespace Tenant
                     return Stream.Length;
                 }
             }
+        }
+
+        /// <summary>
+        /// A number from the tenant's settings.json ({"Name": value, ...}); Default when unset.
+        /// </summary>
+        public long Setting(string Name, long Default)
+        {
+            string SettingsFile = Path.Combine(Folder, "settings.json");
+            JToken Value = File.Exists(SettingsFile) ? JObject.Parse(File.ReadAllText(SettingsFile))[Name] : null;
+            return Value == null ? Default : (long)Value;
         }
 
         private static TenantItem ReadFile(string FilePath)

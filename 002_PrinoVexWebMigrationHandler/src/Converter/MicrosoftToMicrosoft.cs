@@ -107,7 +107,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // Example: a destination folder path 240 characters long plus "\" plus a
                 // 20-character name gives 261. If MaxPathLength is 256, the item is placed under
                 // the ROOT folder instead.
-                string destPath = HandlerHelper.GetFolderDestinationPath(dest) + "\\" + destinationDocItem.ItemName;
+                string destPath = (dest == null ? null : HandlerHelper.GetFolderDestinationPath(dest)) + "\\" + destinationDocItem.ItemName;
                 int DestinationPathLength = destPath.Length;
                 if (DestinationPathLength > ConverterParam.MigrationSettings.Document.MaxPathLength)
                 {
