@@ -10,6 +10,9 @@ namespace PrinoVex.Web.MicrosoftExchange
     /// </summary>
     public class CalendarProvider : ExchangeProvider<CalendarItem>, ICalendarProvider<CalendarItem>
     {
+        /// <summary>
+        /// Reads the collections named above.
+        /// </summary>
         public CalendarProvider() : base("Appointments", "CalendarFolders", FolderType.Calendar)
         {
         }

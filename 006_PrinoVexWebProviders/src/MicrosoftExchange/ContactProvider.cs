@@ -9,6 +9,9 @@ namespace PrinoVex.Web.MicrosoftExchange
     /// </summary>
     public class ContactProvider : ExchangeProvider<ContactItem>, IContactProvider<ContactItem>
     {
+        /// <summary>
+        /// Reads the collections named above.
+        /// </summary>
         public ContactProvider() : base("Contacts", "ContactFolders", FolderType.Contacts)
         {
         }

@@ -10,6 +10,9 @@ namespace PrinoVex.Web.MicrosoftExchange
     /// </summary>
     public class EmailProvider : ExchangeProvider<EmailItem>, IEmailProvider<EmailItem>
     {
+        /// <summary>
+        /// Reads the collections named above.
+        /// </summary>
         public EmailProvider() : base("Messages", "MailFolders", FolderType.Mail)
         {
         }
