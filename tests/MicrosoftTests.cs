@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
+using Google.Apis.Calendar.v3.Data;
+using Google.Apis.Gmail.v1.Data;
+using Google.GData.Extensions;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
 using PrinoVex.Web.Common;
@@ -12,8 +16,15 @@ using PrinoVex.Web.ProviderFacade;
 using Xunit;
 using Attendee = Microsoft.Graph.Attendee;
 using Contact = Microsoft.Graph.Contact;
+using DriveFile = Google.Apis.Drive.v3.Data.File;
 using Event = Microsoft.Graph.Event;
 using FileAttachment = Microsoft.Graph.FileAttachment;
+using GoogleContact = Google.Contacts.Contact;
+using GoogleEvent = Google.Apis.Calendar.v3.Data.Event;
+using GoogleGroup = Google.Contacts.Group;
+using GroupMembership = Google.GData.Contacts.GroupMembership;
+using Importance = Microsoft.Exchange.WebServices.Data.Importance;
+using Message = Google.Apis.Gmail.v1.Data.Message;
 using MimeContent = Microsoft.Exchange.WebServices.Data.MimeContent;
 using User = PrinoVex.Web.DataProvider.Model.Migration.User;
 
@@ -74,7 +85,7 @@ namespace PrinoVex.Web.Tests
             Assert.Equal(Mails[0].ThreadID, Mails[1].ThreadID);
             FolderItem TargetReports = Assert.Single(All(Target.ReadDocumentFolders(new ProviderQuery())));
             Assert.Equal(("Reports", "ROOT"), (TargetReports.ItemName, TargetReports.ParentItemID));
-            List<DocumentItem> Files = All(Target.ReadDocuments(Everything())).OrderBy(D => D.ItemName).ToList();
+            List<DocumentItem> Files = All(Target.ReadDocuments(Everything())).OrderBy(D => D.ItemName, StringComparer.Ordinal).ToList();
             Assert.Equal(new[] { ("big.bin", "ROOT"), ("figures.txt", TargetReports.ItemID) }, Files.Select(D => (D.ItemName, D.ParentItemID)));
             Assert.Equal(Big, Content(Target, Files[0]));
             Assert.Equal(Small, Content(Target, Files[1]));
@@ -90,6 +101,115 @@ namespace PrinoVex.Web.Tests
             Assert.Equal(Small, Agenda.FileData);
         }
 
+        [Fact]
+        public void StartMigratesGoogleToMicrosoft()
+        {
+            GoogleFacade Source = MigrationSetup.Facade<GoogleFacade>(Setup.Tenant("source", Ann));
+            string DestinationFolder = Setup.Tenant("destination", AnnDestination);
+            System.IO.File.WriteAllText(Path.Combine(DestinationFolder, "settings.json"), "{ \"MaxMessageSize\": 1000 }");
+            MicrosoftFacade Destination = MigrationSetup.Facade<MicrosoftFacade>(DestinationFolder);
+            IUserServices Seed = Source.GetUserService(Ann);
+            Seed.WriteEmailFolder(new FolderItem(Ann, new Label { Name = "Work", Type = "user" }));
+            string Projects = Seed.WriteEmailFolder(new FolderItem(Ann, new Label { Name = "Work/Projects", Type = "user" })).ItemID;
+            WriteGmail(Seed, MimeText("Hello"), 1, "UNREAD", "INBOX");
+            WriteGmail(Seed, MimeText("Re: Hello"), 2, Projects);
+            string Large = MimeText("Large", new string('x', 2000));
+            WriteGmail(Seed, Large, 3, "INBOX");
+            string Docs = Seed.WriteDocumentFolder(new FolderItem(Ann, new DriveFile { Name = "Docs" })).ItemID;
+            byte[] Small = Encoding.UTF8.GetBytes("quarterly figures");
+            WriteFile(Seed, new DriveFile { Name = "figures.txt", Parents = new List<string> { Docs } }, Small);
+            DocumentItem Agenda = WriteFile(Seed, new DriveFile { Name = "agenda.txt" }, Encoding.UTF8.GetBytes("agenda"));
+            string Friends = Seed.WriteContactFolder(new FolderItem(Ann, new GoogleGroup { Title = "Friends" })).ItemID;
+            GoogleContact Bob = new GoogleContact { Name = new Name { GivenName = "Bob", FamilyName = "Lee", FullName = "Bob Lee" } };
+            Bob.GroupMembership.Add(new GroupMembership { HRef = Friends });
+            Seed.Write(new ContactItem(Ann, Bob) { Photobytes = new byte[] { 1, 2, 3 } });
+            GoogleEvent Meeting = new GoogleEvent
+            {
+                Summary = "Meeting",
+                Organizer = new GoogleEvent.OrganizerData { Email = Ann },
+                Start = new EventDateTime { DateTime = new DateTime(2024, 3, 1, 10, 0, 0), TimeZone = "Europe/Berlin" },
+                End = new EventDateTime { DateTime = new DateTime(2024, 3, 1, 11, 0, 0), TimeZone = "Europe/Berlin" }
+            };
+            Seed.Write(new CalendarItem(Ann, Meeting) { ParentItemID = Ann, Attachments = new List<DocumentItem> { Agenda } });
+            User User = Setup.AddUser(Ann, AnnDestination);
+
+            Setup.Start(Setup.Handler(Source, Destination));
+
+            AssertCompleted(User, 7);
+            Assert.StartsWith("OverSizeMessage", Setup.ProcessedItems(User).Single(I => I.SourceName == "Large").Note);
+            IUserServices Target = Destination.GetUserService(AnnDestination);
+            List<FolderItem> MailFolders = All(Target.ReadEmailFolders(new ProviderQuery()));
+            FolderItem Inbox = MailFolders.Single(F => F.ItemName == "Inbox");
+            FolderItem TargetProjects = MailFolders.Single(F => F.ItemName == "Projects");
+            Assert.Equal(MailFolders.Single(F => F.ItemName == "Work").ItemID, TargetProjects.ParentItemID);
+            List<EmailItem> Mails = All(Target.ReadEmails(Everything())).OrderBy(M => M.ItemName).ToList();
+            Assert.Equal(new[] { ("Hello", Inbox.ItemID, false), ("Re: Hello", TargetProjects.ItemID, true) }, Mails.Select(M => (M.ItemName, M.ParentItemID, M.IsRead)));
+            Assert.Equal(MimeText("Hello"), Encoding.UTF8.GetString(((EmailMessage)Mails[0].Item).MimeContent.Content));
+            List<FolderItem> DriveFolders = All(Target.ReadDocumentFolders(new ProviderQuery()));
+            List<DocumentItem> Files = All(Target.ReadDocuments(Everything())).OrderBy(D => D.ItemName, StringComparer.Ordinal).ToList();
+            Assert.Equal(new[] { ("Large.eml", DriveFolders.Single(F => F.ItemName == "EmailFolder").ItemID), ("agenda.txt", "ROOT"), ("figures.txt", DriveFolders.Single(F => F.ItemName == "Docs").ItemID) },
+                Files.Select(D => (D.ItemName, D.ParentItemID)));
+            Assert.Equal(Large, Encoding.UTF8.GetString(Content(Target, Files[0])));
+            Assert.Equal(Small, Content(Target, Files[2]));
+            ContactItem TargetBob = Assert.Single(All(Target.ReadContact(Everything())));
+            Assert.Equal(("Bob", All(Target.ReadContactFolders(new ProviderQuery())).Single(F => F.ItemName == "Friends").ItemID), (((Contact)TargetBob.Item).GivenName, TargetBob.ParentItemID));
+            Assert.Equal(new byte[] { 1, 2, 3 }, TargetBob.Photobytes);
+            CalendarItem Event = Target.ReadCalendar(new ProviderSelect(Assert.Single(All(Target.ReadCalendars(Everything()))).ItemID));
+            Assert.Equal(("Meeting", All(Target.ReadCalendarFolders(new ProviderQuery())).Single(F => F.ItemName == "Calendar").ItemID), (Event.ItemName, Event.ParentItemID));
+            Assert.Equal(("agenda.txt", "agenda"), (Assert.Single(Event.Attachments).ItemName, Encoding.UTF8.GetString(Event.Attachments[0].FileData)));
+        }
+
+        [Fact]
+        public void StartMigratesMicrosoftToGoogle()
+        {
+            MicrosoftFacade Source = MigrationSetup.Facade<MicrosoftFacade>(Setup.Tenant("source", Ann));
+            GoogleFacade Destination = MigrationSetup.Facade<GoogleFacade>(Setup.Tenant("destination", AnnDestination));
+            IUserServices Seed = Source.GetUserService(Ann);
+            FolderItem Inbox = Seed.WriteEmailFolder(new FolderItem(Ann, new MailFolder()) { ItemName = "Inbox", ParentItemID = "ROOT" });
+            FolderItem Archive = Seed.WriteEmailFolder(new FolderItem(Ann, new MailFolder()) { ItemName = "Archive", ParentItemID = "ROOT" });
+            FolderItem Projects = Seed.WriteEmailFolder(new FolderItem(Ann, new MailFolder()) { ItemName = "Projects", ParentItemID = Inbox.ItemID });
+            EmailItem Hello = Mail("Hello", Inbox.ItemID, null, 1);
+            ((EmailMessage)Hello.Item).Importance = Importance.Low;
+            Seed.Write(Hello);
+            Seed.Write(Mail("Filed", Archive.ItemID, null, 2));
+            EmailItem Reply = Mail("Re: Hello", Projects.ItemID, null, 3);
+            ((EmailMessage)Reply.Item).IsRead = false;
+            Seed.Write(Reply);
+            FolderItem Reports = Seed.WriteDocumentFolder(new FolderItem(Ann, new DriveItem()) { ItemName = "Reports", ParentItemID = "ROOT" });
+            byte[] Small = Encoding.UTF8.GetBytes("quarterly figures");
+            WriteFile(Seed, "figures.txt", Reports.ItemID, Small);
+            FolderItem Friends = Seed.WriteContactFolder(new FolderItem(Ann, new ContactFolder()) { ItemName = "Friends", ParentItemID = "ROOT" });
+            Seed.Write(new ContactItem(Ann, new Contact { GivenName = "Bob", Surname = "Lee", DisplayName = "Bob Lee" }) { ParentItemID = Friends.ItemID });
+            FolderItem Calendar = Seed.WriteCalendarFolder(new FolderItem(Ann, new Calendar()) { ItemName = "Calendar", ParentItemID = "ROOT", FolderType = FolderType.SubCalendarFolder });
+            CalendarItem Review = new CalendarItem(Ann, NewEvent("Review")) { ParentItemID = Calendar.ItemID };
+            Review.Attachments.Add(new DocumentItem(null, new FileAttachment { Name = "agenda.txt", ContentType = "text/plain", ContentBytes = Encoding.UTF8.GetBytes("agenda") }));
+            Seed.Write(Review);
+            User User = Setup.AddUser(Ann, AnnDestination);
+
+            Setup.Start(Setup.Handler(Source, Destination));
+
+            AssertCompleted(User, 6);
+            IUserServices Target = Destination.GetUserService(AnnDestination);
+            List<FolderItem> Labels = All(Target.ReadEmailFolders(new ProviderQuery()));
+            string LabelID(string Path) => Labels.Single(L => L.Path == Path).ItemID;
+            List<EmailItem> Mails = All(Target.ReadEmails(Everything()));
+            Assert.Equal(new[] { "Hello", "Filed", "Re: Hello" }, Mails.Select(M => M.ItemName));
+            Assert.Equal(new[] { "INBOX", LabelID("LowPriorityEmail") }, ((Message)Mails[0].Item).LabelIds);
+            Assert.Equal(new[] { "CATEGORY_PERSONAL", LabelID("ArchiveEmail") }, ((Message)Mails[1].Item).LabelIds);
+            Assert.Equal(new[] { LabelID("INBOX/Projects"), "UNREAD" }, ((Message)Mails[2].Item).LabelIds);
+            List<FolderItem> DriveFolders = All(Target.ReadDocumentFolders(new ProviderQuery()));
+            List<DocumentItem> Files = All(Target.ReadDocuments(Everything())).OrderBy(D => D.ItemName, StringComparer.Ordinal).ToList();
+            Assert.Equal(new[] { ("agenda.txt", DriveFolders.Single(F => F.ItemName == "CalendarFolder").ItemID), ("figures.txt", DriveFolders.Single(F => F.ItemName == "Reports").ItemID) },
+                Files.Select(D => (D.ItemName, D.ParentItemID)));
+            Assert.Equal("agenda", Encoding.UTF8.GetString(Content(Target, Files[0])));
+            Assert.Equal(Small, Content(Target, Files[1]));
+            ContactItem Bob = Assert.Single(All(Target.ReadContact(Everything())));
+            Assert.Equal(All(Target.ReadContactFolders(new ProviderQuery())).Single(F => F.ItemName == "Friends").ItemID, Bob.ParentItemID);
+            CalendarItem Event = Assert.Single(All(Target.ReadCalendars(Everything())));
+            Assert.Equal(("Review", AnnDestination), (Event.ItemName, Event.ParentItemID));
+            Assert.Equal(Files[0].ItemID, Assert.Single(Event.Attachments).ItemID);
+        }
+
         private void AssertCompleted(User User, int ItemCount)
         {
             List<ProcessedItem> Items = Setup.ProcessedItems(User);
@@ -99,9 +219,15 @@ namespace PrinoVex.Web.Tests
             Assert.All(Setup.Repository.MasterMigrationRepo.UserJobRepo.GetAll(), J => Assert.Equal(MigrationStatus.Completed, J.OverallStatus));
         }
 
-        private static string MimeText(string Subject)
+        private static string MimeText(string Subject, string Body = "See you.")
         {
-            return "From: ann@source.example\r\nTo: bob@source.example\r\nSubject: " + Subject + "\r\n\r\nSee you.\r\n";
+            return "From: ann@source.example\r\nTo: bob@source.example\r\nSubject: " + Subject + "\r\n\r\n" + Body + "\r\n";
+        }
+
+        private static void WriteGmail(IUserServices Service, string Mime, int Day, params string[] Labels)
+        {
+            Message Message = new Message { Raw = Convert.ToBase64String(Encoding.UTF8.GetBytes(Mime)), LabelIds = Labels.ToList(), InternalDate = new DateTimeOffset(new DateTime(2024, 1, Day, 9, 0, 0, DateTimeKind.Utc)).ToUnixTimeMilliseconds() };
+            Service.Write(new EmailItem(Ann, Message) { ThreadID = "t1" });
         }
 
         private static EmailItem Mail(string Subject, string ParentID, string ThreadID, int Day)
@@ -124,15 +250,27 @@ namespace PrinoVex.Web.Tests
                 End = new DateTimeTimeZone { DateTime = "2024-03-01T11:00:00", TimeZone = "UTC" },
                 OriginalStartTimeZone = "UTC",
                 OriginalEndTimeZone = "UTC",
+                Organizer = new Recipient { EmailAddress = new Microsoft.Graph.EmailAddress { Address = Ann } },
                 Attendees = new List<Attendee> { new Attendee { EmailAddress = new Microsoft.Graph.EmailAddress { Address = "bob@source.example" } } }
             };
         }
 
         private static void WriteFile(IUserServices Service, string Name, string ParentID, byte[] Data)
         {
-            DocumentItem File = Service.Write(new DocumentItem(Ann, new DriveItem { File = new Microsoft.Graph.File { MimeType = "application/octet-stream" } }) { ItemName = Name, ParentItemID = ParentID });
+            WriteFile(Service, new DocumentItem(Ann, new DriveItem { File = new Microsoft.Graph.File { MimeType = "text/plain" } }) { ItemName = Name, ParentItemID = ParentID }, Data);
+        }
+
+        private static DocumentItem WriteFile(IUserServices Service, DriveFile File, byte[] Data)
+        {
+            return WriteFile(Service, new DocumentItem(Ann, File) { MimeType = "text/plain" }, Data);
+        }
+
+        private static DocumentItem WriteFile(IUserServices Service, DocumentItem Document, byte[] Data)
+        {
+            DocumentItem Written = Service.Write(Document);
             ChunkData Chunk = new ChunkData(Data.Length, Data.Length) { FileData = Data, EndOffset = Data.Length - 1, IsEOF = true };
-            Service.WriteDocumentChunk(File, ref Chunk);
+            Service.WriteDocumentChunk(Written, ref Chunk);
+            return Written;
         }
 
         private static byte[] Content(IUserServices Service, DocumentItem Document)

@@ -82,8 +82,8 @@ namespace PrinoVex.Web.SysMicrosoft
         /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return this.PageFolders(ProviderQuery, () => this.ReadFolders<CalendarGroup>(CalendarGroups, FolderType.Calendar)
-                .Concat(this.ReadFolders<Calendar>(Calendars, FolderType.SubCalendarFolder)).ToList());
+            return this.PageFolders(ProviderQuery, () => this.ListFolders<CalendarGroup>(CalendarGroups, FolderType.Calendar)
+                .Concat(this.ListFolders<Calendar>(Calendars, FolderType.SubCalendarFolder)).ToList());
         }
 
         /// <summary>

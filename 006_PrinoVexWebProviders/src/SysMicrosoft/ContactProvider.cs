@@ -54,7 +54,7 @@ namespace PrinoVex.Web.SysMicrosoft
 
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return this.PageFolders(ProviderQuery, () => this.ReadFolders<ContactFolder>(ContactFolders, FolderType.Contacts));
+            return this.PageFolders(ProviderQuery, () => this.ListFolders<ContactFolder>(ContactFolders, FolderType.Contacts));
         }
 
         /// <summary>

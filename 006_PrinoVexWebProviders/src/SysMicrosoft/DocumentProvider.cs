@@ -114,7 +114,7 @@ namespace PrinoVex.Web.SysMicrosoft
 
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return this.PageFolders(ProviderQuery, () => this.ReadFolders<DriveItem>(DriveFolders, FolderType.Document));
+            return this.PageFolders(ProviderQuery, () => this.ListFolders<DriveItem>(DriveFolders, FolderType.Document));
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace PrinoVex.Web.SysMicrosoft
 
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return this.PageFolders(ProviderQuery, () => this.ReadFolders<MailFolder>(MailFolders, FolderType.Email));
+            return this.PageFolders(ProviderQuery, () => this.ListFolders<MailFolder>(MailFolders, FolderType.Email));
         }
 
         /// <summary>

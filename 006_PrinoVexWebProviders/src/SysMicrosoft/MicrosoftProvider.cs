@@ -79,7 +79,7 @@ namespace PrinoVex.Web.SysMicrosoft
         /// <summary>
         /// All folders of the collection as FolderItems of the given type.
         /// </summary>
-        protected List<FolderItem> ReadFolders<TFolder>(string Collection, FolderType FolderType) where TFolder : Microsoft.Graph.Entity
+        protected List<FolderItem> ListFolders<TFolder>(string Collection, FolderType FolderType) where TFolder : Microsoft.Graph.Entity
         {
             return this.Store.List(this.UserEmailID, Collection, null, null, null, null, 0, out string Unused)
                 .Select(Stored => this.ToFolder(Stored, Stored.Get<TFolder>(), FolderType)).ToList();
