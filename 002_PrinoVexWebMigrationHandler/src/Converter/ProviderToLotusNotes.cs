@@ -72,7 +72,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 			{
 				Users = new List<CNUser>();
 				var AppDataPath = Helper.GetAppDataFolderPath();
-				var CNFile = AppDataPath + "\\CNValueMapping.csv";
+				var CNFile = Path.Combine(AppDataPath, "CNValueMapping.csv");
 				if (File.Exists(CNFile))
 				{
 					using (var reader = new StreamReader(CNFile))
