@@ -124,12 +124,13 @@ namespace PrinoVex.Web.LotusNotes
             TenantStore Store = this.Store;
             return Store.List(this.UserEmailID, AttachmentCollection, DocumentID, null, null, null, 0, out _).Select(A =>
             {
+                NotesDocument File = A.Get<NotesDocument>();
                 long Length = Store.ContentLength(this.UserEmailID, AttachmentCollection, A.Id);
-                return new DocumentItem(this.UserEmailID, A.Get<NotesDocument>())
+                return new DocumentItem(this.UserEmailID, File)
                 {
                     ItemID = A.Id,
                     ParentItemID = DocumentID,
-                    ItemName = Text(A.Get<NotesDocument>(), "$FILE"),
+                    ItemName = Text(File, "$FILE"),
                     ItemDateTime = A.Date,
                     SizeEstimate = Length,
                     FileData = Store.ReadContent(this.UserEmailID, AttachmentCollection, A.Id, 0, (int)Length),
