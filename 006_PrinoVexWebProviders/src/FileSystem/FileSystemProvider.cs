@@ -34,11 +34,17 @@ namespace PrinoVex.Web.FileSystem
             get { return Path.Combine(this.Authenticator.Folder, this.UserEmailID, this.Category + ".index.json"); }
         }
 
+        /// <summary>
+        /// Not supported: nothing lists a destination's items.
+        /// </summary>
         public override IPageIterator<T> Read(ProviderQuery ProviderQuery)
         {
             throw new NotSupportedException();
         }
 
+        /// <summary>
+        /// Not supported: nothing lists a destination's folders.
+        /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
             throw new NotSupportedException();
