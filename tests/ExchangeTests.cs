@@ -12,6 +12,7 @@ using Tenant;
 using Xunit;
 using Contact = Microsoft.Exchange.WebServices.Data.Contact;
 using User = PrinoVex.Web.DataProvider.Model.Migration.User;
+using static PrinoVex.Web.Tests.MigrationSetup;
 
 namespace PrinoVex.Web.Tests
 {
@@ -87,22 +88,6 @@ namespace PrinoVex.Web.Tests
                 DateTimeReceived = Received,
                 DateTimeSent = Received
             };
-        }
-
-        private static ProviderQuery Everything()
-        {
-            return new ProviderQuery { From = DateTime.MinValue, To = DateTime.MaxValue };
-        }
-
-        private static List<T> All<T>(IPageIterator<T> Pages)
-        {
-            List<T> Items = new List<T>();
-            do
-            {
-                Items.AddRange(Pages.GetPageData());
-            }
-            while (Pages.HasNextPage());
-            return Items;
         }
     }
 }

@@ -27,6 +27,7 @@ using Importance = Microsoft.Exchange.WebServices.Data.Importance;
 using Message = Google.Apis.Gmail.v1.Data.Message;
 using MimeContent = Microsoft.Exchange.WebServices.Data.MimeContent;
 using User = PrinoVex.Web.DataProvider.Model.Migration.User;
+using static PrinoVex.Web.Tests.MigrationSetup;
 
 namespace PrinoVex.Web.Tests
 {
@@ -283,22 +284,6 @@ namespace PrinoVex.Web.Tests
                 Data.AddRange(Chunk.FileData);
             }
             return Data.ToArray();
-        }
-
-        private static ProviderQuery Everything()
-        {
-            return new ProviderQuery { From = DateTime.MinValue, To = DateTime.MaxValue };
-        }
-
-        private static List<T> All<T>(IPageIterator<T> Pages)
-        {
-            List<T> Items = new List<T>();
-            do
-            {
-                Items.AddRange(Pages.GetPageData());
-            }
-            while (Pages.HasNextPage());
-            return Items;
         }
     }
 }

@@ -106,6 +106,28 @@ namespace PrinoVex.Web.Tests
             return Repository.GetUserRepository(Profile.ID.ToString(), User.SourceEmailID).ProcessedItemRepo.GetAll().ToList();
         }
 
+        /// <summary>
+        /// A listing over every date.
+        /// </summary>
+        public static ProviderQuery Everything()
+        {
+            return new ProviderQuery { From = DateTime.MinValue, To = DateTime.MaxValue };
+        }
+
+        /// <summary>
+        /// Every item of every page.
+        /// </summary>
+        public static List<T> All<T>(IPageIterator<T> Pages)
+        {
+            List<T> Items = new List<T>();
+            do
+            {
+                Items.AddRange(Pages.GetPageData());
+            }
+            while (Pages.HasNextPage());
+            return Items;
+        }
+
         public void Dispose()
         {
             try
