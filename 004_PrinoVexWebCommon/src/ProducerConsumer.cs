@@ -22,7 +22,7 @@ namespace PrinoVex.Web.Common
         public ProducerConsumer(string Name, int ConsumerCount, ConsumerFunction Consumer)
         {
             this.Name = Name;
-            this.ConsumerCount = ConsumerCount < 1 ? 1 : ConsumerCount;
+            this.ConsumerCount = ConsumerCount;
             this.Consumer = Consumer;
             this.Queue = new BlockingCollection<T>();
             this.Consumers = new List<Thread>();
