@@ -15,7 +15,7 @@ namespace PrinoVex.Web.ProviderFacade
         public override IPageIterator<UserItem> ReadUsers(ProviderQuery ProviderQuery)
         {
             TenantStore Store = new TenantStore(this.Authenticator.Folder);
-            return PageUsers(Store.ReadUsers().Select(U => new UserItem(U.Email, U) { FirstName = U.FirstName, LastName = U.LastName }).ToList(), ProviderQuery.PageSize);
+            return PageIterator<UserItem>.Of(() => Store.ReadUsers().Select(U => new UserItem(U.Email, U) { FirstName = U.FirstName, LastName = U.LastName }), ProviderQuery.PageSize);
         }
     }
 
@@ -45,7 +45,7 @@ namespace PrinoVex.Web.ProviderFacade
             DirectoryInfo Folder = new DirectoryInfo(this.Authenticator.Folder);
             List<UserItem> Users = !Folder.Exists ? new List<UserItem>()
                 : Folder.GetDirectories().OrderBy(D => D.Name).Select(D => new UserItem(D.Name, D)).ToList();
-            return PageUsers(Users, ProviderQuery.PageSize);
+            return PageIterator<UserItem>.Of(() => Users, ProviderQuery.PageSize);
         }
     }
 
@@ -56,7 +56,7 @@ namespace PrinoVex.Web.ProviderFacade
     {
         public override IPageIterator<UserItem> ReadUsers(ProviderQuery ProviderQuery)
         {
-            return PageUsers((this.Authenticator.UserEmailIDs ?? new string[0]).Select(U => new UserItem(U, U)).ToList(), ProviderQuery.PageSize);
+            return PageIterator<UserItem>.Of(() => (this.Authenticator.UserEmailIDs ?? new string[0]).Select(U => new UserItem(U, U)), ProviderQuery.PageSize);
         }
     }
 }

@@ -76,20 +76,6 @@ namespace PrinoVex.Web.ProviderFacade
             return MetaData;
         }
 
-        /// <summary>
-        /// Gives the users in pages of PageSize.
-        /// </summary>
-        protected static IPageIterator<UserItem> PageUsers(List<UserItem> Users, int PageSize)
-        {
-            return new PageIterator<UserItem>((string PageToken, out string NextPageToken) =>
-            {
-                int Start = PageToken == null ? 0 : int.Parse(PageToken);
-                int Size = PageSize > 0 ? PageSize : Users.Count;
-                NextPageToken = Start + Size < Users.Count ? (Start + Size).ToString() : null;
-                return Users.Skip(Start).Take(Size).ToList();
-            });
-        }
-
         private static long Count<T>(IPageIterator<T> Pages, out long Size) where T : ProviderItem
         {
             long ItemCount = 0;

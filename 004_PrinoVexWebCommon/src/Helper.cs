@@ -83,6 +83,21 @@ namespace PrinoVex.Web.Common
         }
 
         /// <summary>
+        /// The folders under RootID, each parent before its children; folders not under RootID
+        /// are left out.
+        /// </summary>
+        public static List<FolderItem> ParentsFirst(List<FolderItem> Folders, string RootID)
+        {
+            List<FolderItem> Ordered = new List<FolderItem>();
+            for (int Index = -1; Index < Ordered.Count; Index++)
+            {
+                string ParentID = Index < 0 ? RootID : Ordered[Index].ItemID;
+                Ordered.AddRange(Folders.FindAll(F => F.ParentItemID == ParentID));
+            }
+            return Ordered;
+        }
+
+        /// <summary>
         /// The same date at 23:59:59.999.
         /// </summary>
         public static DateTime GetDateWithDayEndTime(DateTime Date)

@@ -92,7 +92,7 @@ namespace PrinoVex.Web.Common
 
         public virtual IPageIterator<T> Read(ProviderQuery ProviderQuery)
         {
-            return Empty<T>();
+            return PageIterator<T>.Of(System.Linq.Enumerable.Empty<T>, 0);
         }
 
         public virtual T Write(T Item)
@@ -107,7 +107,7 @@ namespace PrinoVex.Web.Common
 
         public virtual IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return Empty<FolderItem>();
+            return PageIterator<FolderItem>.Of(System.Linq.Enumerable.Empty<FolderItem>, 0);
         }
 
         public virtual FolderItem WriteFolder(FolderItem FolderItem)
@@ -123,18 +123,6 @@ namespace PrinoVex.Web.Common
         public virtual bool WriteChunk(T Item, ref ChunkData ChunkData)
         {
             throw new System.NotSupportedException();
-        }
-
-        /// <summary>
-        /// One empty page.
-        /// </summary>
-        protected static IPageIterator<TItem> Empty<TItem>()
-        {
-            return new PageIterator<TItem>((string PageToken, out string NextPageToken) =>
-            {
-                NextPageToken = null;
-                return new System.Collections.Generic.List<TItem>();
-            });
         }
     }
 }

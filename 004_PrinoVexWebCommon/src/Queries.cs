@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PrinoVex.Web.Common
 {
@@ -64,6 +65,23 @@ namespace PrinoVex.Web.Common
         public bool HasNextPage()
         {
             return !Started || PageToken != null;
+        }
+
+        /// <summary>
+        /// The items that ReadAll gives, read when the first page is asked for, in pages of
+        /// PageSize (all in one page when PageSize is not positive).
+        /// </summary>
+        public static IPageIterator<T> Of(Func<IEnumerable<T>> ReadAll, int PageSize)
+        {
+            List<T> Items = null;
+            return new PageIterator<T>((string PageToken, out string NextPageToken) =>
+            {
+                Items = Items ?? ReadAll().ToList();
+                int Start = PageToken == null ? 0 : int.Parse(PageToken);
+                int Size = PageSize > 0 ? PageSize : Items.Count;
+                NextPageToken = Start + Size < Items.Count ? (Start + Size).ToString() : null;
+                return Items.Skip(Start).Take(Size).ToList();
+            });
         }
     }
 

@@ -29,7 +29,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         public override IPageIterator<CalendarItem> Read(ProviderQuery ProviderQuery)
         {
-            return Pages(() => List(Events, ProviderQuery.From, ProviderQuery.To)
+            return PageIterator<CalendarItem>.Of(() => List(Events, ProviderQuery.From, ProviderQuery.To)
                 .Where(Stored => ProviderQuery.ParentID == null || Stored.ParentId == ProviderQuery.ParentID).Select(ToItem), ProviderQuery.PageSize);
         }
 
@@ -53,7 +53,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return Pages(() => AllCalendars().Select(ToFolder), ProviderQuery.PageSize);
+            return PageIterator<FolderItem>.Of(() => AllCalendars().Select(ToFolder), ProviderQuery.PageSize);
         }
 
         /// <summary>

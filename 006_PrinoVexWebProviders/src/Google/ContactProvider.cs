@@ -30,7 +30,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         public override IPageIterator<ContactItem> Read(ProviderQuery ProviderQuery)
         {
-            return Pages(() => List(Contacts, ProviderQuery.From, ProviderQuery.To).Select(ToItem)
+            return PageIterator<ContactItem>.Of(() => List(Contacts, ProviderQuery.From, ProviderQuery.To).Select(ToItem)
                 .Where(Item => ProviderQuery.ParentID == null || ((Contact)Item.Item).GroupMembership.Any(Membership => Membership.HRef == ProviderQuery.ParentID)), ProviderQuery.PageSize);
         }
 
@@ -56,7 +56,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return Pages(() => AllGroups().Select(ToFolder), ProviderQuery.PageSize);
+            return PageIterator<FolderItem>.Of(() => AllGroups().Select(ToFolder), ProviderQuery.PageSize);
         }
 
         /// <summary>

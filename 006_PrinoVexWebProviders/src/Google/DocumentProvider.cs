@@ -27,7 +27,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         public override IPageIterator<DocumentItem> Read(ProviderQuery ProviderQuery)
         {
-            return Pages(() => List(Files, ProviderQuery.From, ProviderQuery.To).Select(ToItem)
+            return PageIterator<DocumentItem>.Of(() => List(Files, ProviderQuery.From, ProviderQuery.To).Select(ToItem)
                 .Where(Item => ProviderQuery.ParentID == null || Item.ParentItemID == ProviderQuery.ParentID), ProviderQuery.PageSize);
         }
 
@@ -74,7 +74,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return Pages(() =>
+            return PageIterator<FolderItem>.Of(() =>
             {
                 List<DriveFile> Remaining = List(Folders, null, null).Select(Stored => Stored.Get<DriveFile>()).ToList();
                 List<DriveFile> Ordered = new List<DriveFile>();

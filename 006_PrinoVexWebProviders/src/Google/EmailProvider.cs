@@ -32,7 +32,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         public override IPageIterator<EmailItem> Read(ProviderQuery ProviderQuery)
         {
-            return Pages(() => List(Messages, ProviderQuery.From, ProviderQuery.To)
+            return PageIterator<EmailItem>.Of(() => List(Messages, ProviderQuery.From, ProviderQuery.To)
                 .Select(Stored => ToItem(Stored, ProviderQuery.ParentID))
                 .Where(Item => ProviderQuery.ParentID == null || ((Message)Item.Item).LabelIds.Contains(ProviderQuery.ParentID)), ProviderQuery.PageSize);
         }
@@ -60,7 +60,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return Pages(() => AllLabels().Select(ToFolder), ProviderQuery.PageSize);
+            return PageIterator<FolderItem>.Of(() => AllLabels().Select(ToFolder), ProviderQuery.PageSize);
         }
 
         /// <summary>

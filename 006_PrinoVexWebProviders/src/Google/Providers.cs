@@ -73,22 +73,5 @@ namespace PrinoVex.Web.Google
         {
             return Guid.NewGuid().ToString("N");
         }
-
-        /// <summary>
-        /// The items that ReadAll gives, read when the first page is asked for, in pages of
-        /// PageSize (all in one page when PageSize is not positive).
-        /// </summary>
-        protected static IPageIterator<TItem> Pages<TItem>(Func<IEnumerable<TItem>> ReadAll, int PageSize)
-        {
-            List<TItem> Items = null;
-            return new PageIterator<TItem>((string PageToken, out string NextPageToken) =>
-            {
-                Items = Items ?? ReadAll().ToList();
-                int Start = PageToken == null ? 0 : int.Parse(PageToken);
-                int Size = PageSize > 0 ? PageSize : Items.Count;
-                NextPageToken = Start + Size < Items.Count ? (Start + Size).ToString() : null;
-                return Items.Skip(Start).Take(Size).ToList();
-            });
-        }
     }
 }

@@ -45,14 +45,7 @@ namespace PrinoVex.Web.LotusNotes
         /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return new PageIterator<FolderItem>((string PageToken, out string NextPageToken) =>
-            {
-                List<FolderItem> Folders = Run(() => ReadAllFolders());
-                int Start = PageToken == null ? 0 : int.Parse(PageToken);
-                int Size = ProviderQuery.PageSize > 0 ? ProviderQuery.PageSize : Folders.Count;
-                NextPageToken = Start + Size < Folders.Count ? (Start + Size).ToString() : null;
-                return Folders.Skip(Start).Take(Size).ToList();
-            });
+            return PageIterator<FolderItem>.Of(() => Run(() => ReadAllFolders()), ProviderQuery.PageSize);
         }
 
         /// <summary>

@@ -68,20 +68,7 @@ namespace PrinoVex.Web.MicrosoftExchange
         /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return new PageIterator<FolderItem>((string PageToken, out string NextPageToken) =>
-            {
-                List<FolderItem> Folders = Call(() => this.Store().List(this.UserEmailID, this.FolderCollection, null, null, null, null, 0, out string Unused).Select(this.Folder).ToList());
-                List<FolderItem> Ordered = new List<FolderItem>();
-                for (int Index = -1; Index < Ordered.Count; Index++)
-                {
-                    string ParentID = Index < 0 ? Root : Ordered[Index].ItemID;
-                    Ordered.AddRange(Folders.Where(F => F.ParentItemID == ParentID));
-                }
-                int Start = PageToken == null ? 0 : int.Parse(PageToken);
-                int Size = ProviderQuery.PageSize > 0 ? ProviderQuery.PageSize : Ordered.Count;
-                NextPageToken = Start + Size < Ordered.Count ? (Start + Size).ToString() : null;
-                return Ordered.Skip(Start).Take(Size).ToList();
-            });
+            return PageIterator<FolderItem>.Of(() => Helper.ParentsFirst(Call(() => this.Store().List(this.UserEmailID, this.FolderCollection, null, null, null, null, 0, out string Unused).Select(this.Folder).ToList()), Root), ProviderQuery.PageSize);
         }
 
         private TenantStore Store()

@@ -60,20 +60,7 @@ namespace PrinoVex.Web.SysMicrosoft
         /// </summary>
         protected IPageIterator<FolderItem> PageFolders(ProviderQuery ProviderQuery, Func<List<FolderItem>> ReadAll)
         {
-            return new PageIterator<FolderItem>((string PageToken, out string NextPageToken) =>
-            {
-                List<FolderItem> Folders = Call(ReadAll);
-                List<FolderItem> Ordered = new List<FolderItem>();
-                for (int Index = -1; Index < Ordered.Count; Index++)
-                {
-                    string ParentID = Index < 0 ? Root : Ordered[Index].ItemID;
-                    Ordered.AddRange(Folders.Where(F => F.ParentItemID == ParentID));
-                }
-                int Start = PageToken == null ? 0 : int.Parse(PageToken);
-                int Size = ProviderQuery.PageSize > 0 ? ProviderQuery.PageSize : Ordered.Count;
-                NextPageToken = Start + Size < Ordered.Count ? (Start + Size).ToString() : null;
-                return Ordered.Skip(Start).Take(Size).ToList();
-            });
+            return PageIterator<FolderItem>.Of(() => Helper.ParentsFirst(Call(ReadAll), Root), ProviderQuery.PageSize);
         }
 
         /// <summary>
