@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using PrinoVex.Web.Common;
-using PrinoVex.Web.DataProvider;
 using PrinoVex.Web.DataProvider.Model;
 using PrinoVex.Web.DataProvider.Model.Migration;
 using PrinoVex.Web.DataProvider.Model.User;
@@ -19,35 +17,27 @@ namespace PrinoVex.Web.Tests
     /// </summary>
     public class UserContextTests : IDisposable
     {
-        private readonly string DataFolder;
-        private readonly IRepository Repository;
-        private readonly Profile Profile;
+        private readonly MigrationSetup Setup = new MigrationSetup();
         private readonly User User;
         private readonly UserJob UserJob;
 
         public UserContextTests()
         {
-            DataFolder = Path.Combine(Path.GetTempPath(), "prinovex-test-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("PRINOVEX_DATA", DataFolder);
-            Repository = new Repository("example.com");
-            Profile = new Profile { SourceDomainName = "example.com", From = new DateTime(2019, 1, 1) };
-            Profile.MigrationOptions.Email = new MigrationCategoryOption { MarkedForMigration = true, ApplyDateFilter = true, StartDate = new DateTime(2020, 1, 1), EndDate = new DateTime(2020, 3, 15) };
-            Repository.MasterMigrationRepo.ProfileRepo.Insert(Profile);
-            User = new User { SourceEmailID = "Ann@example.com", MarkedForMigrate = true };
-            Repository.MasterMigrationRepo.UserRepo.Insert(User);
+            Setup.Profile.MigrationOptions.Email = new MigrationCategoryOption { MarkedForMigration = true, ApplyDateFilter = true, StartDate = new DateTime(2020, 1, 1), EndDate = new DateTime(2020, 3, 15) };
+            User = Setup.AddUser("Ann@example.com", null);
             UserJob = new UserJob { UserID = User.ID, To = new DateTime(2020, 6, 1) };
-            Repository.MasterMigrationRepo.UserJobRepo.Insert(UserJob);
+            Setup.Repository.MasterMigrationRepo.UserJobRepo.Insert(UserJob);
         }
 
         public void Dispose()
         {
-            Directory.Delete(DataFolder, true);
+            Setup.Dispose();
         }
 
         private UserContext NewUserContext()
         {
             ModuleMigrationSettings Settings = JsonConvert.DeserializeObject<ModuleMigrationSettings>("{ \"Email\": { \"SplitType\": \"ByDuration\", \"SplitByDays\": 30 } }");
-            return new UserContext(Profile, User, UserJob.ID, Settings, null, null, false).Initialize();
+            return new UserContext(Setup.Profile, User, UserJob.ID, Settings, null, null, false).Initialize();
         }
 
         [Fact]
@@ -67,7 +57,7 @@ namespace PrinoVex.Web.Tests
         public void UserSummaryRollsUpFromProcessedItems()
         {
             UserContext Context = NewUserContext();
-            IUserMigrationRepository UserRepository = Repository.GetUserRepository(Profile.ID.ToString(), User.SourceEmailID);
+            IUserMigrationRepository UserRepository = Setup.Repository.GetUserRepository(Setup.Profile.ID.ToString(), User.SourceEmailID);
             ProcessedItem FailedItem = new ProcessedItem { SourceID = "m3", CategoryType = CategoryType.Mail, Status = MigrationStatus.Failed, ItemDateTime = new DateTime(2020, 1, 9), CompletedOn = DateTime.Now, Size = 50, Error = new Error(ErrorCode.DestinationWriteFailed, new InvalidOperationException("refused")) };
             UserRepository.ProcessedItemRepo.Insert(new List<ProcessedItem>
             {
@@ -78,7 +68,7 @@ namespace PrinoVex.Web.Tests
 
             Context.UpdateUserCategorySummary(CategoryType.Email);
 
-            CategorySummary Summary = Repository.MasterMigrationRepo.UserRepo.GetByID(User.ID).Summary.Email;
+            CategorySummary Summary = Setup.Repository.MasterMigrationRepo.UserRepo.GetByID(User.ID).Summary.Email;
             Assert.Equal(new long[] { 3, 1, 2, 300 }, new[] { Summary.ReadCount, Summary.FailedCount, Summary.ProcessedCount, Summary.TotalItemsProcessedSize });
             Assert.Equal(new DateTime(2020, 1, 5), Summary.From);
             Assert.Equal(new DateTime(2020, 2, 7), Summary.To);
