@@ -41,7 +41,8 @@ namespace PrinoVex.Web.Tests
         {
             byte[] Hello = Mime("Hello", "Inbox body");
             byte[] Plan = Mime("Plan", "Project body");
-            Append("ann@imap.example", Hello, DateTimeOffset.Now);
+            DateTimeOffset Sent = new DateTimeOffset(2019, 7, 4, 9, 30, 0, TimeSpan.Zero);
+            Append("ann@imap.example", Hello, Sent);
             Append("ann@imap.example", Plan, DateTimeOffset.Now, "Work", "Projects");
             GoogleFacade Destination = MigrationSetup.Facade<GoogleFacade>(Setup.Tenant("destination", AnnDestination));
             User User = Setup.AddUser("ann@imap.example", AnnDestination);
@@ -51,7 +52,9 @@ namespace PrinoVex.Web.Tests
             IUserServices Migrated = Destination.GetUserService(AnnDestination);
             Dictionary<string, string> Paths = Migrated.ReadEmailFolders(Everything).GetPageData().ToDictionary(Label => Label.ItemID, Label => Label.Path);
             Assert.Contains("Work", Paths.Values);
-            Dictionary<string, byte[]> Mails = Migrated.ReadEmails(Everything).GetPageData().Select(Mail => (Message)Mail.Item)
+            List<Message> Messages = Migrated.ReadEmails(Everything).GetPageData().Select(Mail => (Message)Mail.Item).ToList();
+            Assert.Contains(Sent.ToUnixTimeMilliseconds(), Messages.Select(Message => Message.InternalDate));
+            Dictionary<string, byte[]> Mails = Messages
                 .ToDictionary(Message => Paths[Message.LabelIds.Single()], Message => Convert.FromBase64String(Message.Raw.Replace('-', '+').Replace('_', '/')));
             Assert.Equal(new[] { "INBOX", "Work/Projects" }, Mails.Keys.OrderBy(Path => Path));
             Assert.Equal(Hello, Mails["INBOX"]);

@@ -52,7 +52,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                                     ItemID = SourceEmailItem.ItemID,
                                     SizeEstimate = SourceEmailItem.SizeEstimate
                                 };
-                returnEmail = EmailItem;
+                returnEmail = (EmailItem)Common(SourceEmailItem, EmailItem);
             }
             catch (Exception ex)
             {
