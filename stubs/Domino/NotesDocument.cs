@@ -10,14 +10,8 @@ namespace Domino
     /// </summary>
     public class NotesDocument
     {
-        /// <summary>
-        /// When the document was created.
-        /// </summary>
         public DateTime Created { get; set; }
 
-        /// <summary>
-        /// When the document was last modified.
-        /// </summary>
         public DateTime LastModified { get; set; }
 
         /// <summary>

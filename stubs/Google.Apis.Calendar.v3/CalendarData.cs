@@ -15,9 +15,6 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public string BackgroundColor { get; set; }
 
-        /// <summary>
-        /// The entity tag.
-        /// </summary>
         public string ETag { get; set; }
 
         /// <summary>
@@ -25,14 +22,8 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public string ForegroundColor { get; set; }
 
-        /// <summary>
-        /// The calendar ID.
-        /// </summary>
         public string Id { get; set; }
 
-        /// <summary>
-        /// Whether this is the user's primary calendar.
-        /// </summary>
         public bool? Primary { get; set; }
 
         /// <summary>
@@ -51,24 +42,12 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public IList<EventAttachment> Attachments { get; set; }
 
-        /// <summary>
-        /// The attendees.
-        /// </summary>
         public IList<EventAttendee> Attendees { get; set; }
 
-        /// <summary>
-        /// When the event was created.
-        /// </summary>
         public DateTime? Created { get; set; }
 
-        /// <summary>
-        /// The description.
-        /// </summary>
         public string Description { get; set; }
 
-        /// <summary>
-        /// The entity tag.
-        /// </summary>
         public string ETag { get; set; }
 
         /// <summary>
@@ -76,19 +55,10 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public EventDateTime End { get; set; }
 
-        /// <summary>
-        /// The Hangouts link.
-        /// </summary>
         public string HangoutLink { get; set; }
 
-        /// <summary>
-        /// The iCalendar UID.
-        /// </summary>
         public string ICalUID { get; set; }
 
-        /// <summary>
-        /// The event ID.
-        /// </summary>
         public string Id { get; set; }
 
         /// <summary>
@@ -96,9 +66,6 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public string Location { get; set; }
 
-        /// <summary>
-        /// The organizer.
-        /// </summary>
         public OrganizerData Organizer { get; set; }
 
         /// <summary>
@@ -106,9 +73,6 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public IList<string> Recurrence { get; set; }
 
-        /// <summary>
-        /// The reminders.
-        /// </summary>
         public RemindersData Reminders { get; set; }
 
         /// <summary>
@@ -136,9 +100,6 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public string Transparency { get; set; }
 
-        /// <summary>
-        /// When the event was last modified.
-        /// </summary>
         public DateTime? Updated { get; set; }
 
         /// <summary>
@@ -151,14 +112,8 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public class OrganizerData
         {
-            /// <summary>
-            /// The organizer's name.
-            /// </summary>
             public string DisplayName { get; set; }
 
-            /// <summary>
-            /// The organizer's email address.
-            /// </summary>
             public string Email { get; set; }
 
             /// <summary>
@@ -177,9 +132,6 @@ namespace Google.Apis.Calendar.v3.Data
             /// </summary>
             public IList<EventReminder> Overrides { get; set; }
 
-            /// <summary>
-            /// Whether the calendar's default reminders apply.
-            /// </summary>
             public bool? UseDefault { get; set; }
         }
     }
@@ -189,24 +141,12 @@ namespace Google.Apis.Calendar.v3.Data
     /// </summary>
     public class EventAttachment
     {
-        /// <summary>
-        /// The Drive file's ID.
-        /// </summary>
         public string FileId { get; set; }
 
-        /// <summary>
-        /// The link to the file.
-        /// </summary>
         public string FileUrl { get; set; }
 
-        /// <summary>
-        /// The file's media type.
-        /// </summary>
         public string MimeType { get; set; }
 
-        /// <summary>
-        /// The file's title.
-        /// </summary>
         public string Title { get; set; }
     }
 
@@ -215,24 +155,12 @@ namespace Google.Apis.Calendar.v3.Data
     /// </summary>
     public class EventAttendee
     {
-        /// <summary>
-        /// The attendee's name.
-        /// </summary>
         public string DisplayName { get; set; }
 
-        /// <summary>
-        /// The attendee's email address.
-        /// </summary>
         public string Email { get; set; }
 
-        /// <summary>
-        /// Whether the attendee is optional.
-        /// </summary>
         public bool? Optional { get; set; }
 
-        /// <summary>
-        /// Whether the attendee is the organizer.
-        /// </summary>
         public bool? Organizer { get; set; }
 
         /// <summary>
@@ -256,9 +184,6 @@ namespace Google.Apis.Calendar.v3.Data
         /// </summary>
         public string Date { get; set; }
 
-        /// <summary>
-        /// The date and time.
-        /// </summary>
         public DateTime? DateTime { get; set; }
 
         /// <summary>

@@ -9,14 +9,8 @@ namespace Google.Apis.Gmail.v1.Data
     /// </summary>
     public class Message
     {
-        /// <summary>
-        /// The entity tag.
-        /// </summary>
         public string ETag { get; set; }
 
-        /// <summary>
-        /// The message ID.
-        /// </summary>
         public string Id { get; set; }
 
         /// <summary>
@@ -24,9 +18,6 @@ namespace Google.Apis.Gmail.v1.Data
         /// </summary>
         public long? InternalDate { get; set; }
 
-        /// <summary>
-        /// The IDs of the labels on the message.
-        /// </summary>
         public IList<string> LabelIds { get; set; }
 
         /// <summary>
@@ -34,9 +25,6 @@ namespace Google.Apis.Gmail.v1.Data
         /// </summary>
         public string Raw { get; set; }
 
-        /// <summary>
-        /// The ID of the thread the message belongs to.
-        /// </summary>
         public string ThreadId { get; set; }
     }
 
@@ -45,14 +33,8 @@ namespace Google.Apis.Gmail.v1.Data
     /// </summary>
     public class Label
     {
-        /// <summary>
-        /// The entity tag.
-        /// </summary>
         public string ETag { get; set; }
 
-        /// <summary>
-        /// The label ID.
-        /// </summary>
         public string Id { get; set; }
 
         /// <summary>

@@ -8,19 +8,10 @@ namespace Google.GData.Client
     /// </summary>
     public class Entry
     {
-        /// <summary>
-        /// The entry's ID.
-        /// </summary>
         public string Id { get; set; }
 
-        /// <summary>
-        /// The entry's title.
-        /// </summary>
         public string Title { get; set; }
 
-        /// <summary>
-        /// The entry's summary.
-        /// </summary>
         public string Summary { get; set; }
 
         /// <summary>

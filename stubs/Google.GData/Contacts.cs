@@ -19,19 +19,10 @@ namespace Google.GData.Contacts
         /// </summary>
         public ExtensionCollection<Event> Events { get; } = new ExtensionCollection<Event>();
 
-        /// <summary>
-        /// The initials.
-        /// </summary>
         public string Initials { get; set; }
 
-        /// <summary>
-        /// The nickname.
-        /// </summary>
         public string Nickname { get; set; }
 
-        /// <summary>
-        /// The postal addresses.
-        /// </summary>
         public ExtensionCollection<StructuredPostalAddress> PostalAddresses { get; } = new ExtensionCollection<StructuredPostalAddress>();
 
         /// <summary>
@@ -44,9 +35,6 @@ namespace Google.GData.Contacts
         /// </summary>
         public ExtensionCollection<UserDefinedField> UserDefinedFields { get; } = new ExtensionCollection<UserDefinedField>();
 
-        /// <summary>
-        /// Web sites.
-        /// </summary>
         public ExtensionCollection<Website> Websites { get; } = new ExtensionCollection<Website>();
     }
 
@@ -60,9 +48,6 @@ namespace Google.GData.Contacts
         /// </summary>
         public string Relation { get; set; }
 
-        /// <summary>
-        /// When it is.
-        /// </summary>
         public When When { get; set; }
     }
 
@@ -71,9 +56,6 @@ namespace Google.GData.Contacts
     /// </summary>
     public class Website
     {
-        /// <summary>
-        /// The URL.
-        /// </summary>
         public string Href { get; set; }
 
         /// <summary>
@@ -114,23 +96,14 @@ namespace Google.GData.Contacts
     /// </summary>
     public class UserDefinedField
     {
-        /// <summary>
-        /// A field with the given value and key.
-        /// </summary>
         public UserDefinedField(string Value, string Key)
         {
             this.Value = Value;
             this.Key = Key;
         }
 
-        /// <summary>
-        /// The value.
-        /// </summary>
         public string Value { get; set; }
 
-        /// <summary>
-        /// The key.
-        /// </summary>
         public string Key { get; set; }
     }
 
@@ -139,9 +112,6 @@ namespace Google.GData.Contacts
     /// </summary>
     public class Nickname
     {
-        /// <summary>
-        /// The nickname.
-        /// </summary>
         public string Value { get; set; }
     }
 }

@@ -27,29 +27,14 @@ namespace Google.GData.Extensions
         /// </summary>
         public string AdditionalNamePhonetics { get; set; }
 
-        /// <summary>
-        /// The family name.
-        /// </summary>
         public string FamilyName { get; set; }
 
-        /// <summary>
-        /// How the family name is pronounced.
-        /// </summary>
         public string FamilyNamePhonetics { get; set; }
 
-        /// <summary>
-        /// The whole name as one text.
-        /// </summary>
         public string FullName { get; set; }
 
-        /// <summary>
-        /// The given name.
-        /// </summary>
         public string GivenName { get; set; }
 
-        /// <summary>
-        /// How the given name is pronounced.
-        /// </summary>
         public string GivenNamePhonetics { get; set; }
 
         /// <summary>
@@ -68,14 +53,8 @@ namespace Google.GData.Extensions
     /// </summary>
     public class Organization
     {
-        /// <summary>
-        /// The department.
-        /// </summary>
         public string Department { get; set; }
 
-        /// <summary>
-        /// The job description.
-        /// </summary>
         public string JobDescription { get; set; }
 
         /// <summary>
@@ -83,9 +62,6 @@ namespace Google.GData.Extensions
         /// </summary>
         public string Location { get; set; }
 
-        /// <summary>
-        /// The organization's name.
-        /// </summary>
         public string Name { get; set; }
 
         /// <summary>
@@ -104,14 +80,8 @@ namespace Google.GData.Extensions
         /// </summary>
         public string Rel { get; set; }
 
-        /// <summary>
-        /// The number.
-        /// </summary>
         public string Value { get; set; }
 
-        /// <summary>
-        /// Whether the number is of the given kind.
-        /// </summary>
         public bool IsType(string Rel)
         {
             return string.Equals(this.Rel, Rel, StringComparison.Ordinal);
@@ -123,9 +93,6 @@ namespace Google.GData.Extensions
     /// </summary>
     public class EMail
     {
-        /// <summary>
-        /// The address.
-        /// </summary>
         public string Address { get; set; }
 
         /// <summary>
@@ -133,9 +100,6 @@ namespace Google.GData.Extensions
         /// </summary>
         public string Label { get; set; }
 
-        /// <summary>
-        /// Whether this is the primary address.
-        /// </summary>
         public bool Primary { get; set; }
     }
 
@@ -144,9 +108,6 @@ namespace Google.GData.Extensions
     /// </summary>
     public class When
     {
-        /// <summary>
-        /// The start.
-        /// </summary>
         public DateTime StartTime { get; set; }
     }
 
@@ -155,14 +116,8 @@ namespace Google.GData.Extensions
     /// </summary>
     public class StructuredPostalAddress
     {
-        /// <summary>
-        /// The city.
-        /// </summary>
         public string City { get; set; }
 
-        /// <summary>
-        /// The country.
-        /// </summary>
         public string Country { get; set; }
 
         /// <summary>
@@ -170,14 +125,8 @@ namespace Google.GData.Extensions
         /// </summary>
         public string FormattedAddress { get; set; }
 
-        /// <summary>
-        /// The post office box.
-        /// </summary>
         public string Pobox { get; set; }
 
-        /// <summary>
-        /// The postal code.
-        /// </summary>
         public string Postcode { get; set; }
 
         /// <summary>
@@ -190,9 +139,6 @@ namespace Google.GData.Extensions
         /// </summary>
         public string Rel { get; set; }
 
-        /// <summary>
-        /// The street.
-        /// </summary>
         public string Street { get; set; }
     }
 
@@ -201,17 +147,11 @@ namespace Google.GData.Extensions
     /// </summary>
     public class IMAddress
     {
-        /// <summary>
-        /// An address with the given value.
-        /// </summary>
         public IMAddress(string Address)
         {
             this.Address = Address;
         }
 
-        /// <summary>
-        /// The address.
-        /// </summary>
         public string Address { get; set; }
     }
 }

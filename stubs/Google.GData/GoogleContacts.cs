@@ -18,34 +18,16 @@ namespace Google.Contacts
         /// </summary>
         public ContactEntry ContactEntry { get; } = new ContactEntry();
 
-        /// <summary>
-        /// The email addresses.
-        /// </summary>
         public ExtensionCollection<EMail> Emails { get; } = new ExtensionCollection<EMail>();
 
-        /// <summary>
-        /// The groups the contact belongs to.
-        /// </summary>
         public ExtensionCollection<GroupMembership> GroupMembership { get; } = new ExtensionCollection<GroupMembership>();
 
-        /// <summary>
-        /// The instant messaging addresses.
-        /// </summary>
         public ExtensionCollection<IMAddress> IMs { get; } = new ExtensionCollection<IMAddress>();
 
-        /// <summary>
-        /// The name.
-        /// </summary>
         public Name Name { get; set; }
 
-        /// <summary>
-        /// The organizations.
-        /// </summary>
         public ExtensionCollection<Organization> Organizations { get; } = new ExtensionCollection<Organization>();
 
-        /// <summary>
-        /// The phone numbers.
-        /// </summary>
         public ExtensionCollection<PhoneNumber> Phonenumbers { get; } = new ExtensionCollection<PhoneNumber>();
 
         /// <summary>

@@ -24,34 +24,16 @@ namespace Microsoft.Exchange.WebServices.Data
         {
         }
 
-        /// <summary>
-        /// The attachments.
-        /// </summary>
         public AttachmentCollection Attachments { get; } = new AttachmentCollection();
 
-        /// <summary>
-        /// The body.
-        /// </summary>
         public MessageBody Body { get; set; }
 
-        /// <summary>
-        /// The categories.
-        /// </summary>
         public StringList Categories { get; set; } = new StringList();
 
-        /// <summary>
-        /// The conversation the message belongs to.
-        /// </summary>
         public ConversationId ConversationId { get; set; }
 
-        /// <summary>
-        /// When the message was received.
-        /// </summary>
         public DateTime DateTimeReceived { get; set; }
 
-        /// <summary>
-        /// When the message was sent.
-        /// </summary>
         public DateTime DateTimeSent { get; set; }
 
         /// <summary>
@@ -59,29 +41,14 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public Dictionary<int, object> ExtendedProperties { get; } = new Dictionary<int, object>();
 
-        /// <summary>
-        /// The follow-up flag.
-        /// </summary>
         public Flag Flag { get; set; }
 
-        /// <summary>
-        /// The sender.
-        /// </summary>
         public EmailAddress From { get; set; }
 
-        /// <summary>
-        /// The importance.
-        /// </summary>
         public Importance Importance { get; set; } = Importance.Normal;
 
-        /// <summary>
-        /// Whether the message is a draft.
-        /// </summary>
         public bool IsDraft { get; set; }
 
-        /// <summary>
-        /// Whether the message has been read.
-        /// </summary>
         public bool IsRead { get; set; }
 
         /// <summary>
@@ -94,9 +61,6 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public int Size { get; set; }
 
-        /// <summary>
-        /// The subject.
-        /// </summary>
         public string Subject { get; set; }
 
         /// <summary>
@@ -107,9 +71,6 @@ namespace Microsoft.Exchange.WebServices.Data
             this.ExtendedProperties[Definition.Tag] = Value;
         }
 
-        /// <summary>
-        /// Gets an extended property's value, if it is set.
-        /// </summary>
         public bool TryGetProperty(ExtendedPropertyDefinition Definition, out object Value)
         {
             return this.ExtendedProperties.TryGetValue(Definition.Tag, out Value);
@@ -121,23 +82,14 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public class ExtendedPropertyDefinition
     {
-        /// <summary>
-        /// A property with the given tag and type.
-        /// </summary>
         public ExtendedPropertyDefinition(int Tag, MapiPropertyType MapiType)
         {
             this.Tag = Tag;
             this.MapiType = MapiType;
         }
 
-        /// <summary>
-        /// The property tag.
-        /// </summary>
         public int Tag { get; }
 
-        /// <summary>
-        /// The property type.
-        /// </summary>
         public MapiPropertyType MapiType { get; }
     }
 
@@ -148,7 +100,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         /// <summary>A 32-bit integer.</summary>
         Integer,
-        /// <summary>A string.</summary>
         String,
         /// <summary>A date and time.</summary>
         SystemTime
@@ -159,9 +110,6 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public class Flag
     {
-        /// <summary>
-        /// The flag's state.
-        /// </summary>
         public ItemFlagStatus FlagStatus { get; set; }
     }
 
@@ -170,9 +118,7 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public enum ItemFlagStatus
     {
-        /// <summary>Not flagged.</summary>
         NotFlagged,
-        /// <summary>Flagged.</summary>
         Flagged
     }
 
@@ -181,11 +127,8 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public enum Importance
     {
-        /// <summary>Low.</summary>
         Low,
-        /// <summary>Normal.</summary>
         Normal,
-        /// <summary>High.</summary>
         High
     }
 
@@ -194,30 +137,18 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public class MimeContent
     {
-        /// <summary>
-        /// Empty content.
-        /// </summary>
         public MimeContent()
         {
         }
 
-        /// <summary>
-        /// The given bytes in the given character set.
-        /// </summary>
         public MimeContent(string CharacterSet, byte[] Content)
         {
             this.CharacterSet = CharacterSet;
             this.Content = Content;
         }
 
-        /// <summary>
-        /// The character set.
-        /// </summary>
         public string CharacterSet { get; set; }
 
-        /// <summary>
-        /// The MIME bytes.
-        /// </summary>
         public byte[] Content { get; set; }
     }
 
@@ -241,14 +172,8 @@ namespace Microsoft.Exchange.WebServices.Data
             this.Text = Text;
         }
 
-        /// <summary>
-        /// HTML or text.
-        /// </summary>
         public BodyType BodyType { get; set; }
 
-        /// <summary>
-        /// The body's text.
-        /// </summary>
         public string Text { get; set; }
 
         /// <summary>
@@ -273,7 +198,6 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public enum BodyType
     {
-        /// <summary>HTML.</summary>
         HTML,
         /// <summary>Plain text.</summary>
         Text
@@ -284,9 +208,6 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public class ConversationId
     {
-        /// <summary>
-        /// The ID.
-        /// </summary>
         public string UniqueId { get; set; }
     }
 
@@ -302,9 +223,6 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public class EmailAddress
     {
-        /// <summary>
-        /// The address.
-        /// </summary>
         public string Address { get; set; }
 
         /// <summary>

@@ -10,9 +10,6 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public abstract class Recurrence
     {
-        /// <summary>
-        /// The first day of the recurrence.
-        /// </summary>
         public DateTime StartDate { get; set; }
 
         /// <summary>
@@ -46,14 +43,8 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public sealed class WeeklyPattern : Recurrence
         {
-            /// <summary>
-            /// The days of the week it falls on.
-            /// </summary>
             public DayOfTheWeekCollection DaysOfTheWeek { get; } = new DayOfTheWeekCollection();
 
-            /// <summary>
-            /// The first day of the week.
-            /// </summary>
             public DayOfWeek FirstDayOfWeek { get; set; }
 
             /// <summary>
@@ -67,9 +58,6 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public sealed class MonthlyPattern : Recurrence
         {
-            /// <summary>
-            /// The day of the month.
-            /// </summary>
             public int DayOfMonth { get; set; }
 
             /// <summary>
@@ -83,9 +71,6 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public sealed class RelativeMonthlyPattern : Recurrence
         {
-            /// <summary>
-            /// The day of the week.
-            /// </summary>
             public DayOfTheWeek DayOfTheWeek { get; set; }
 
             /// <summary>
@@ -104,14 +89,8 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public sealed class YearlyPattern : Recurrence
         {
-            /// <summary>
-            /// The day of the month.
-            /// </summary>
             public int DayOfMonth { get; set; }
 
-            /// <summary>
-            /// The month.
-            /// </summary>
             public Month Month { get; set; }
         }
 
@@ -120,9 +99,6 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public sealed class RelativeYearlyPattern : Recurrence
         {
-            /// <summary>
-            /// The day of the week.
-            /// </summary>
             public DayOfTheWeek DayOfTheWeek { get; set; }
 
             /// <summary>
@@ -130,9 +106,6 @@ namespace Microsoft.Exchange.WebServices.Data
             /// </summary>
             public DayOfTheWeekIndex DayOfTheWeekIndex { get; set; }
 
-            /// <summary>
-            /// The month.
-            /// </summary>
             public Month Month { get; set; }
         }
     }
@@ -142,19 +115,12 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public enum DayOfTheWeek
     {
-        /// <summary>Sunday.</summary>
         Sunday,
-        /// <summary>Monday.</summary>
         Monday,
-        /// <summary>Tuesday.</summary>
         Tuesday,
-        /// <summary>Wednesday.</summary>
         Wednesday,
-        /// <summary>Thursday.</summary>
         Thursday,
-        /// <summary>Friday.</summary>
         Friday,
-        /// <summary>Saturday.</summary>
         Saturday,
         /// <summary>Any day.</summary>
         Day,
@@ -169,15 +135,10 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public enum DayOfTheWeekIndex
     {
-        /// <summary>The first.</summary>
         First,
-        /// <summary>The second.</summary>
         Second,
-        /// <summary>The third.</summary>
         Third,
-        /// <summary>The fourth.</summary>
         Fourth,
-        /// <summary>The last.</summary>
         Last
     }
 
@@ -193,29 +154,17 @@ namespace Microsoft.Exchange.WebServices.Data
     /// </summary>
     public enum Month
     {
-        /// <summary>January.</summary>
         January = 1,
-        /// <summary>February.</summary>
         February = 2,
-        /// <summary>March.</summary>
         March = 3,
-        /// <summary>April.</summary>
         April = 4,
-        /// <summary>May.</summary>
         May = 5,
-        /// <summary>June.</summary>
         June = 6,
-        /// <summary>July.</summary>
         July = 7,
-        /// <summary>August.</summary>
         August = 8,
-        /// <summary>September.</summary>
         September = 9,
-        /// <summary>October.</summary>
         October = 10,
-        /// <summary>November.</summary>
         November = 11,
-        /// <summary>December.</summary>
         December = 12
     }
 }

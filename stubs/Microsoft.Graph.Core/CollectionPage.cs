@@ -9,14 +9,8 @@ namespace Microsoft.Graph
     /// </summary>
     public interface ICollectionPage<T> : IList<T>
     {
-        /// <summary>
-        /// The items of this page.
-        /// </summary>
         IList<T> CurrentPage { get; }
 
-        /// <summary>
-        /// Extra data that came with the page.
-        /// </summary>
         IDictionary<string, object> AdditionalData { get; set; }
     }
 
@@ -25,21 +19,12 @@ namespace Microsoft.Graph
     /// </summary>
     public class CollectionPage<T> : List<T>, ICollectionPage<T>
     {
-        /// <summary>
-        /// An empty page.
-        /// </summary>
         public CollectionPage()
         {
         }
 
-        /// <summary>
-        /// The items of this page.
-        /// </summary>
         public IList<T> CurrentPage => this;
 
-        /// <summary>
-        /// Extra data that came with the page.
-        /// </summary>
         public IDictionary<string, object> AdditionalData { get; set; }
     }
 }

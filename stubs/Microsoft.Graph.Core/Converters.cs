@@ -33,17 +33,11 @@ namespace Microsoft.Graph
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class | AttributeTargets.Interface)]
     public class InterfaceConverterAttribute : Attribute
     {
-        /// <summary>
-        /// Names the converter type.
-        /// </summary>
         public InterfaceConverterAttribute(Type ConverterType)
         {
             this.ConverterType = ConverterType;
         }
 
-        /// <summary>
-        /// The converter type.
-        /// </summary>
         public Type ConverterType { get; }
     }
 }

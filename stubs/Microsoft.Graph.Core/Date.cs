@@ -19,9 +19,6 @@ namespace Microsoft.Graph
 
         internal DateTime DateTime { get; }
 
-        /// <summary>
-        /// The year.
-        /// </summary>
         public int Year => this.DateTime.Year;
 
         /// <summary>
