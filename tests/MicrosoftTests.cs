@@ -49,12 +49,13 @@ namespace PrinoVex.Web.Tests
         [Fact]
         public void StartMigratesMicrosoftToMicrosoft()
         {
-            MicrosoftFacade Source = MigrationSetup.Facade<MicrosoftFacade>(Setup.Tenant("source", Ann));
+            string SourceFolder = Setup.Tenant("source", Ann);
+            MicrosoftFacade Source = MigrationSetup.Facade<MicrosoftFacade>(SourceFolder);
             MicrosoftFacade Destination = MigrationSetup.Facade<MicrosoftFacade>(Setup.Tenant("destination", AnnDestination));
             IUserServices Seed = Source.GetUserService(Ann);
             FolderItem Inbox = Seed.WriteEmailFolder(new FolderItem(Ann, new MailFolder()) { ItemName = "Inbox", ParentItemID = "ROOT" });
             FolderItem Projects = Seed.WriteEmailFolder(new FolderItem(Ann, new MailFolder()) { ItemName = "Projects", ParentItemID = Inbox.ItemID });
-            Seed.Write(Mail("Hello", Inbox.ItemID, "t1", 1));
+            WriteRecord(SourceFolder, "Hello", Inbox.ItemID, 1, ", \"ConversationId\": {\"UniqueId\": \"t1\"}");
             Seed.Write(Mail("Re: Hello", Projects.ItemID, "t1", 2));
             FolderItem Reports = Seed.WriteDocumentFolder(new FolderItem(Ann, new DriveItem()) { ItemName = "Reports", ParentItemID = "ROOT" });
             byte[] Small = Encoding.UTF8.GetBytes("quarterly figures");
@@ -128,7 +129,7 @@ namespace PrinoVex.Web.Tests
             {
                 Summary = "Meeting",
                 Organizer = new GoogleEvent.OrganizerData { Email = Ann },
-                Start = new EventDateTime { DateTime = new DateTime(2024, 3, 1, 10, 0, 0), TimeZone = "Europe/Berlin" },
+                Start = new EventDateTime { DateTime = new DateTime(2024, 3, 1, 10, 0, 0), DateTimeRaw = "2024-03-01T10:00:00+01:00", TimeZone = "Europe/Berlin" },
                 End = new EventDateTime { DateTime = new DateTime(2024, 3, 1, 11, 0, 0), TimeZone = "Europe/Berlin" }
             };
             Seed.Write(new CalendarItem(Ann, Meeting) { ParentItemID = Ann, Attachments = new List<DocumentItem> { Agenda } });
@@ -157,13 +158,15 @@ namespace PrinoVex.Web.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, TargetBob.Photobytes);
             CalendarItem Event = Target.ReadCalendar(new ProviderSelect(Assert.Single(All(Target.ReadCalendars(Everything()))).ItemID));
             Assert.Equal(("Meeting", All(Target.ReadCalendarFolders(new ProviderQuery())).Single(F => F.ItemName == "Calendar").ItemID), (Event.ItemName, Event.ParentItemID));
+            Assert.Equal("2024-03-01T10:00:00", ((Event)Event.Item).Start.DateTime);
             Assert.Equal(("agenda.txt", "agenda"), (Assert.Single(Event.Attachments).ItemName, Encoding.UTF8.GetString(Event.Attachments[0].FileData)));
         }
 
         [Fact]
         public void StartMigratesMicrosoftToGoogle()
         {
-            MicrosoftFacade Source = MigrationSetup.Facade<MicrosoftFacade>(Setup.Tenant("source", Ann));
+            string SourceFolder = Setup.Tenant("source", Ann);
+            MicrosoftFacade Source = MigrationSetup.Facade<MicrosoftFacade>(SourceFolder);
             GoogleFacade Destination = MigrationSetup.Facade<GoogleFacade>(Setup.Tenant("destination", AnnDestination));
             IUserServices Seed = Source.GetUserService(Ann);
             FolderItem Inbox = Seed.WriteEmailFolder(new FolderItem(Ann, new MailFolder()) { ItemName = "Inbox", ParentItemID = "ROOT" });
@@ -172,7 +175,7 @@ namespace PrinoVex.Web.Tests
             EmailItem Hello = Mail("Hello", Inbox.ItemID, null, 1);
             ((EmailMessage)Hello.Item).Importance = Importance.Low;
             Seed.Write(Hello);
-            Seed.Write(Mail("Filed", Archive.ItemID, null, 2));
+            WriteRecord(SourceFolder, "Filed", Archive.ItemID, 2);
             EmailItem Reply = Mail("Re: Hello", Projects.ItemID, null, 3);
             ((EmailMessage)Reply.Item).IsRead = false;
             Seed.Write(Reply);
@@ -197,6 +200,8 @@ namespace PrinoVex.Web.Tests
             Assert.Equal(new[] { "Hello", "Filed", "Re: Hello" }, Mails.Select(M => M.ItemName));
             Assert.Equal(new[] { "INBOX", LabelID("LowPriorityEmail") }, ((Message)Mails[0].Item).LabelIds);
             Assert.Equal(new[] { "CATEGORY_PERSONAL", LabelID("ArchiveEmail") }, ((Message)Mails[1].Item).LabelIds);
+            Assert.Equal(new DateTimeOffset(2024, 1, 2, 9, 0, 0, TimeSpan.Zero).ToUnixTimeMilliseconds(), ((Message)Mails[1].Item).InternalDate);
+            Assert.Contains("Filed", Setup.ProcessedItems(User).Select(I => I.SourceName));
             Assert.Equal(new[] { LabelID("INBOX/Projects"), "UNREAD" }, ((Message)Mails[2].Item).LabelIds);
             List<FolderItem> DriveFolders = All(Target.ReadDocumentFolders(new ProviderQuery()));
             List<DocumentItem> Files = All(Target.ReadDocuments(Everything())).OrderBy(D => D.ItemName, StringComparer.Ordinal).ToList();
@@ -240,6 +245,17 @@ namespace PrinoVex.Web.Tests
                 DateTimeReceived = new DateTime(2024, 1, Day, 9, 0, 0, DateTimeKind.Utc)
             };
             return new EmailItem(Ann, Message) { ParentItemID = ParentID, ThreadID = ThreadID };
+        }
+
+        /// <summary>
+        /// A message record as the README lays one out: MIME content and IsRead, received on the record's Date.
+        /// </summary>
+        private static void WriteRecord(string TenantFolder, string Subject, string ParentID, int Day, string More = "")
+        {
+            string Messages = Path.Combine(TenantFolder, Ann, "Messages");
+            System.IO.Directory.CreateDirectory(Messages);
+            System.IO.File.WriteAllText(Path.Combine(Messages, "m" + Day + ".json"), $"{{\"ParentId\": \"{ParentID}\", \"Date\": \"2024-01-0{Day}T09:00:00Z\", "
+                + $"\"Item\": {{\"MimeContent\": {{\"Content\": \"{Convert.ToBase64String(Encoding.UTF8.GetBytes(MimeText(Subject)))}\"}}, \"IsRead\": true{More}}}}}");
         }
 
         private static Event NewEvent(string Subject)

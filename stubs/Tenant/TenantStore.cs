@@ -37,7 +37,9 @@ namespace Tenant
 
         public T Get<T>()
         {
-            return Item == null ? default(T) : Item.ToObject<T>(TenantStore.Serializer);
+            // Read from the stored text, as the service does: strings stay as written, and dates
+            // are read in DateTime members and untyped values.
+            return Item == null ? default(T) : TenantStore.Serializer.Deserialize<T>(new JsonTextReader(new StringReader(Item.ToString())));
         }
 
         public static TenantItem Of(string ParentId, DateTime Date, object Item)
@@ -180,7 +182,7 @@ namespace Tenant
 
         private static TenantItem ReadFile(string FilePath)
         {
-            TenantItem Item = JsonConvert.DeserializeObject<TenantItem>(File.ReadAllText(FilePath));
+            TenantItem Item = JsonConvert.DeserializeObject<TenantItem>(File.ReadAllText(FilePath), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             Item.Id = Item.Id ?? Path.GetFileNameWithoutExtension(FilePath);
             return Item;
         }

@@ -89,6 +89,8 @@ namespace PrinoVex.Web.SysMicrosoft
         {
             EmailMessage Message = Stored.Get<EmailMessage>();
             Message.Size = Message.MimeContent?.Content?.Length ?? 0;
+            Message.Subject = Message.Subject ?? Helper.GetEmailSubject(Encoding.UTF8.GetString(Message.MimeContent?.Content ?? new byte[0]));
+            Message.DateTimeReceived = Message.DateTimeReceived == default(DateTime) ? Stored.Date : Message.DateTimeReceived;
             return new EmailItem(this.UserEmailID, Message)
             {
                 ItemID = Stored.Id,
