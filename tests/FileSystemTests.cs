@@ -95,6 +95,7 @@ namespace PrinoVex.Web.Tests
             Seed.Write(Mail("Hello", Inbox.ItemID, 1));
             Seed.Write(Mail("Report", Projects.ItemID, 2));
             Seed.Write(Mail("Hello", Inbox.ItemID, 3));
+            string Untitled = Seed.Write(Mail(null, Inbox.ItemID, 4)).ItemID;
             FolderItem Reports = Seed.WriteDocumentFolder(new FolderItem(Ann, new DriveItem()) { ItemName = "Reports", ParentItemID = "ROOT" });
             DocumentItem Figures = Seed.Write(new DocumentItem(Ann, new DriveItem { File = new Microsoft.Graph.File { MimeType = "text/plain" } }) { ItemName = "figures.txt", ParentItemID = Reports.ItemID });
             ChunkData Chunk = new ChunkData(7, 7) { FileData = Encoding.UTF8.GetBytes("figures"), EndOffset = 6, IsEOF = true };
@@ -102,6 +103,7 @@ namespace PrinoVex.Web.Tests
             FolderItem Friends = Seed.WriteContactFolder(new FolderItem(Ann, new ContactFolder()) { ItemName = "Friends", ParentItemID = "ROOT" });
             GraphContact Bob = new GraphContact { GivenName = "Bob", Surname = "Lee", DisplayName = "Bob Lee", EmailAddresses = new List<EmailAddress> { new EmailAddress { Address = "bob@example.com" } } };
             Seed.Write(new ContactItem(Ann, Bob) { ParentItemID = Friends.ItemID });
+            Seed.Write(new ContactItem(Ann, new GraphContact { GivenName = "Eve", DisplayName = "Eve" }) { ParentItemID = "ROOT", Photobytes = new byte[] { 1, 2, 3 } });
             FolderItem Calendar = Seed.WriteCalendarFolder(new FolderItem(Ann, new Microsoft.Graph.Calendar()) { ItemName = "Calendar", ParentItemID = "ROOT", FolderType = FolderType.Calendar });
             Seed.Write(new CalendarItem(Ann, new GraphEvent
             {
@@ -111,13 +113,15 @@ namespace PrinoVex.Web.Tests
                 Organizer = new Recipient { EmailAddress = new EmailAddress { Name = "Ann", Address = Ann } },
                 Attendees = new List<Attendee> { new Attendee { EmailAddress = new EmailAddress { Address = "bob@example.com" } } }
             }) { ParentItemID = Calendar.ItemID });
+            Seed.Write(new CalendarItem(Ann, new GraphEvent { Subject = "Standup", Start = new DateTimeTimeZone { DateTime = "2024-03-03T10:00:00", TimeZone = "UTC" }, End = new DateTimeTimeZone { DateTime = "2024-03-03T10:15:00", TimeZone = "UTC" } }) { ParentItemID = "ROOT" });
             Seed.Write(new CalendarItem(Ann, new GraphEvent { Subject = "Retro", Start = new DateTimeTimeZone { DateTime = "2024-03-02T10:00:00", TimeZone = "UTC" }, End = new DateTimeTimeZone { DateTime = "2024-03-02T11:00:00", TimeZone = "UTC" } }) { ParentItemID = Calendar.ItemID });
             User User = Setup.AddUser(Ann, AnnDestination);
             string Target = Path.Combine(Setup.Folder, "files");
 
-            Setup.Start(Setup.Handler(Source, MigrationSetup.Facade<FileSystemFacade>(Target)));
+            Handler Handler = Setup.Handler(Source, MigrationSetup.Facade<FileSystemFacade>(Target));
+            Setup.Start(Handler);
 
-            AssertCompleted(User, 7);
+            AssertCompleted(User, 10);
             string Home = Path.Combine(Target, AnnDestination);
             AssertMail(Path.Combine(Home, "Email", "Inbox", "Hello.eml"), "Hello");
             AssertMail(Path.Combine(Home, "Email", "Inbox", "Hello (2).eml"), "Hello");
@@ -132,6 +136,13 @@ namespace PrinoVex.Web.Tests
             Assert.Contains("ORGANIZER;CN=\"Ann\":mailto:" + Ann + "\r\n", Events);
             Assert.Contains("mailto:bob@example.com\r\n", Events);
             Assert.Contains("SUMMARY:Retro\r\n", Events);
+            // The source's top (the default contact folder and calendar) is the category's top.
+            Assert.Contains("PHOTO:data:image/jpeg;base64,AQID\r\n", System.IO.File.ReadAllText(Path.Combine(Home, "Contact", "Eve.vcf")));
+            Assert.Contains("SUMMARY:Standup\r\n", System.IO.File.ReadAllText(Path.Combine(Home, "Calendar", "Calendar.ics")));
+            Assert.StartsWith("From: ann@source.example\r\n", System.IO.File.ReadAllText(Path.Combine(Home, "Email", "Inbox", Untitled + ".eml")));
+            UserMetaData Written = Handler.GetDestinationUserMetaData(new UserItem(AnnDestination, null));
+            Assert.Equal((4, 1, 2, 2), (Written.EmailCount, Written.DocumentCount, Written.ContactCount, Written.CalendarCount));
+            Assert.Equal(7, Written.DocumentSize);
         }
 
         [Fact]
@@ -174,7 +185,7 @@ namespace PrinoVex.Web.Tests
 
         private static byte[] Mime(string Subject)
         {
-            return Encoding.UTF8.GetBytes("From: ann@source.example\r\nTo: bob@example.com\r\nSubject: " + Subject + "\r\n\r\nText of " + Subject + "\r\n");
+            return Encoding.UTF8.GetBytes("From: ann@source.example\r\nTo: bob@example.com\r\n" + (Subject == null ? "" : "Subject: " + Subject + "\r\n") + "\r\nText of " + Subject + "\r\n");
         }
 
         private static EmailItem Mail(string Subject, string ParentID, int Day)

@@ -1289,6 +1289,22 @@ namespace PrinoVex.Web.MigrationHandler
                     }
                     break;
             }
+            // The file system destination puts the items of the source's top in the category's
+            // top, which the converters find through a ROOT folder record.
+            if (ErrorObj == null && Context.Destination is FilesystemUserService
+                && !Context.UserContext.GetFolderItems(Context.CategoryJob.CategoryType).Any(F => F.SourceID == WellKnownFolder.ROOT_FOLDERID))
+            {
+                Context.UserContext.AddUpdateFolderItem(new Folder
+                {
+                    SourceID = WellKnownFolder.ROOT_FOLDERID,
+                    SourceName = Context.CategoryJob.CategoryType.ToString(),
+                    DestinationID = WellKnownFolder.ROOT_FOLDERID,
+                    CategoryType = Context.CategoryJob.CategoryType,
+                    Status = MigrationStatus.Success,
+                    SourcePath = "\\",
+                    DestinationPath = "\\"
+                });
+            }
             return ErrorObj;
         }
 

@@ -140,7 +140,7 @@ namespace PrinoVex.Web.Common
         {
             using (MemoryStream Stream = new MemoryStream(Encoding.UTF8.GetBytes(MimeText ?? "")))
             {
-                return MimeKit.HeaderList.Load(Stream)[MimeKit.HeaderId.Subject];
+                return MimeKit.HeaderList.Load(Stream)[MimeKit.HeaderId.Subject] ?? string.Empty;
             }
         }
 

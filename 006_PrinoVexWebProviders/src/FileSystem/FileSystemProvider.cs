@@ -11,10 +11,10 @@ namespace PrinoVex.Web.FileSystem
     /// What the four file system providers share. A category's files go under
     /// &lt;Folder&gt;/&lt;user&gt;/&lt;Category&gt;; source folders become directories there, and
     /// &lt;Folder&gt;/&lt;user&gt;/&lt;Category&gt;.index.json maps each written folder's ID to its
-    /// directory, so items find their folder by ParentItemID. The file system is a destination
-    /// only: nothing is read or listed.
+    /// directory, so items find their folder by ParentItemID. Items are listed as the files
+    /// there; folders are not listed.
     /// </summary>
-    public abstract class FileSystemProvider<T> : ProviderBase<T>
+    public abstract class FileSystemProvider<T> : ProviderBase<T> where T : ProviderItem
     {
         /// <summary>
         /// Serialises name choice, file creation and the index for every user, since one user's
@@ -35,11 +35,26 @@ namespace PrinoVex.Web.FileSystem
         }
 
         /// <summary>
-        /// Not supported: nothing lists a destination's items.
+        /// An item per file under the category's directory, its size the file's length.
         /// </summary>
         public override IPageIterator<T> Read(ProviderQuery ProviderQuery)
         {
-            throw new NotSupportedException();
+            string Top = this.FullPath("");
+            return PageIterator<T>.Of(() => Directory.Exists(Top) ? Directory.GetFiles(Top, "*", SearchOption.AllDirectories).Select(this.ReadFile) : Enumerable.Empty<T>(), ProviderQuery.PageSize);
+        }
+
+        /// <summary>
+        /// The file as an item: its ID as Write gives it, its name, size and last write time.
+        /// </summary>
+        protected T ReadFile(string FilePath)
+        {
+            FileInfo Info = new FileInfo(FilePath);
+            T Item = (T)Activator.CreateInstance(typeof(T), this.UserEmailID, null);
+            Item.ItemID = this.Category + "/" + Path.GetRelativePath(this.FullPath(""), FilePath).Replace(Path.DirectorySeparatorChar, '/');
+            Item.ItemName = Info.Name;
+            Item.SizeEstimate = Info.Length;
+            Item.ItemDateTime = Info.LastWriteTime;
+            return Item;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System.IO;
 using PrinoVex.Web.Common;
 using PrinoVex.Web.FileSystem.Documents.ICalendar;
+using PrinoVex.Web.FileSystem.Documents.VCards;
 
 namespace PrinoVex.Web.FileSystem
 {
@@ -40,6 +41,16 @@ namespace PrinoVex.Web.FileSystem
                 string ItemID = this.WriteFile(Item.ParentItemID, Item.ItemName, "");
                 return new DocumentItem(this.UserEmailID, null) { ItemID = ItemID, ParentItemID = Item.ParentItemID, ItemName = Path.GetFileName(ItemID), MimeType = Item.MimeType };
             });
+        }
+
+        /// <summary>
+        /// The file written with that ID, its content in FileData.
+        /// </summary>
+        public override DocumentItem Read(ProviderSelect ProviderSelect)
+        {
+            DocumentItem Item = this.ReadFile(this.ItemPath(ProviderSelect.ID));
+            Item.FileData = File.ReadAllBytes(this.ItemPath(ProviderSelect.ID));
+            return Item;
         }
 
         /// <summary>
@@ -91,7 +102,7 @@ namespace PrinoVex.Web.FileSystem
     }
 
     /// <summary>
-    /// Writes each contact as &lt;ItemName&gt;.vcf from its VCard.
+    /// Writes each contact as &lt;ItemName&gt;.vcf from its VCard, with its photo.
     /// </summary>
     public class ContactProvider : FileSystemProvider<ContactItem>, IContactProvider<ContactItem>
     {
@@ -103,6 +114,7 @@ namespace PrinoVex.Web.FileSystem
         {
             return this.Locked(() =>
             {
+                ((VCard)Item.Item).Photo = Item.Photobytes;
                 string ItemID = this.WriteFile(Item.ParentItemID, Item.ItemName + ".vcf", Item.Item.ToString());
                 return new ContactItem(this.UserEmailID, null) { ItemID = ItemID, ParentItemID = Item.ParentItemID, ItemName = Path.GetFileName(ItemID) };
             });

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -55,6 +56,7 @@ namespace PrinoVex.Web.FileSystem.Documents.VCards
         public VCardPhone Pager { get; set; } = new VCardPhone();
         public VCardAddress WorkAddress { get; set; } = new VCardAddress();
         public VCardAddress HomeAddress { get; set; } = new VCardAddress();
+        public byte[] Photo { get; set; }
 
         public VCard(VCardVersion Version)
         {
@@ -84,6 +86,7 @@ namespace PrinoVex.Web.FileSystem.Documents.VCards
             HomePage.ForEach(Url => Line(Text, "URL;TYPE=home", Url));
             WorkPage.ForEach(Url => Line(Text, "URL;TYPE=work", Url));
             Line(Text, "NOTE", Note);
+            Line(Text, "PHOTO", Photo == null || Photo.Length == 0 ? null : "data:image/jpeg;base64," + Convert.ToBase64String(Photo), false);
             Text.Append("END:VCARD\r\n");
             return Text.ToString();
         }
