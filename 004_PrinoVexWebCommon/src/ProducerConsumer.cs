@@ -47,9 +47,9 @@ namespace PrinoVex.Web.Common
                 {
                     Consumer(Item);
                 }
-                catch (System.Exception Ex)
+                catch (System.Exception ex)
                 {
-                    ErrorQueue.Enqueue(new Error(ErrorCode.Exception, Ex));
+                    ErrorQueue.Enqueue(new Error(ErrorCode.Exception, ex));
                 }
             }
         }

@@ -83,22 +83,16 @@ namespace Tenant
         }
 
         /// <summary>
-        /// One page of a collection, ordered by date: the items under ParentId (all when null)
-        /// dated From to To (inclusive, unbounded when null). The page token is the index of the
-        /// page's first item; NextPageToken is null after the last page.
+        /// A collection, ordered by date: the items under ParentId (all when null) dated From to To
+        /// (inclusive, unbounded when null).
         /// </summary>
-        public List<TenantItem> List(string User, string Collection, string ParentId, DateTime? From, DateTime? To,
-            string PageToken, int PageSize, out string NextPageToken)
+        public List<TenantItem> List(string User, string Collection, string ParentId, DateTime? From, DateTime? To)
         {
             string CollectionPath = CollectionFolder(User, Collection);
-            List<TenantItem> Items = !Directory.Exists(CollectionPath) ? new List<TenantItem>()
+            return !Directory.Exists(CollectionPath) ? new List<TenantItem>()
                 : Directory.GetFiles(CollectionPath, "*.json").Select(ReadFile)
                     .Where(I => (ParentId == null || I.ParentId == ParentId) && (From == null || I.Date >= From) && (To == null || I.Date <= To))
                     .OrderBy(I => I.Date).ThenBy(I => I.Id, StringComparer.Ordinal).ToList();
-            int Start = PageToken == null ? 0 : int.Parse(PageToken);
-            int Size = PageSize > 0 ? PageSize : Items.Count;
-            NextPageToken = Start + Size < Items.Count ? (Start + Size).ToString() : null;
-            return Items.Skip(Start).Take(Size).ToList();
         }
 
         /// <summary>

@@ -104,9 +104,9 @@ namespace PrinoVex.Web.FileSystem
                     return Write();
                 }
             }
-            catch (Exception Exception) when (!(Exception is ProviderException))
+            catch (Exception ex) when (!(ex is ProviderException))
             {
-                throw new ProviderException("File system write failed", new Error(ErrorCode.DestinationWriteFailed, Exception));
+                throw new ProviderException("File system write failed", new Error(ErrorCode.DestinationWriteFailed, ex));
             }
         }
 

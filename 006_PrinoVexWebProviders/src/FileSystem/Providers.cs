@@ -66,9 +66,9 @@ namespace PrinoVex.Web.FileSystem
                 }
                 return true;
             }
-            catch (System.Exception Exception)
+            catch (System.Exception ex)
             {
-                throw new ProviderException("File system write failed", new Error(ErrorCode.DestinationWriteFailed, Exception));
+                throw new ProviderException("File system write failed", new Error(ErrorCode.DestinationWriteFailed, ex));
             }
         }
     }

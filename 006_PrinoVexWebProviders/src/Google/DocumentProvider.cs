@@ -76,17 +76,9 @@ namespace PrinoVex.Web.Google
         {
             return PageIterator<FolderItem>.Of(() =>
             {
-                List<DriveFile> Remaining = List(Folders, null, null).Select(Stored => Stored.Get<DriveFile>()).ToList();
-                List<DriveFile> Ordered = new List<DriveFile>();
-                HashSet<string> Listed = new HashSet<string> { "ROOT" };
-                List<DriveFile> Next;
-                while ((Next = Remaining.Where(Folder => Listed.Contains(Parent(Folder))).ToList()).Count > 0)
-                {
-                    Ordered.AddRange(Next);
-                    Remaining.RemoveAll(Next.Contains);
-                    Listed.UnionWith(Next.Select(Folder => Folder.Id));
-                }
-                return Ordered.Concat(Remaining).Select(ToFolder);
+                List<FolderItem> All = List(Folders, null, null).Select(Stored => ToFolder(Stored.Get<DriveFile>())).ToList();
+                List<FolderItem> Ordered = Helper.ParentsFirst(All, "ROOT");
+                return Ordered.Concat(All.Except(Ordered));
             }, ProviderQuery.PageSize);
         }
 

@@ -31,7 +31,7 @@ namespace PrinoVex.Web.Google
         /// </summary>
         protected List<TenantItem> List(string Collection, DateTime? From, DateTime? To)
         {
-            return this.Store.List(this.UserEmailID, Collection, null, From, To, null, 0, out string NextPageToken);
+            return this.Store.List(this.UserEmailID, Collection, null, From, To);
         }
 
         /// <summary>
@@ -59,9 +59,9 @@ namespace PrinoVex.Web.Google
             {
                 this.Store.Write(this.UserEmailID, Collection, Stored);
             }
-            catch (IOException Exception)
+            catch (IOException ex)
             {
-                throw new ProviderException("Writing to " + Collection + " failed", new Error(ErrorCode.DestinationWriteFailed, Exception));
+                throw new ProviderException("Writing to " + Collection + " failed", new Error(ErrorCode.DestinationWriteFailed, ex));
             }
             return Stored;
         }

@@ -185,9 +185,9 @@ namespace PrinoVex.Web.IMAP
                 {
                     throw;
                 }
-                catch (Exception Exception)
+                catch (Exception ex)
                 {
-                    throw new ProviderException(Action + " failed for " + this.UserEmailID, new Error(ErrorCode.ProviderReadItemFailed, Exception));
+                    throw new ProviderException(Action + " failed for " + this.UserEmailID, new Error(ErrorCode.ProviderReadItemFailed, ex));
                 }
             }
         }

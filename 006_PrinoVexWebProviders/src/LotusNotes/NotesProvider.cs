@@ -53,14 +53,8 @@ namespace PrinoVex.Web.LotusNotes
         /// </summary>
         public override IPageIterator<T> Read(ProviderQuery ProviderQuery)
         {
-            return new PageIterator<T>((string PageToken, out string NextPageToken) =>
-            {
-                string Next = null;
-                List<T> Page = Run(() => this.Store.List(this.UserEmailID, this.DocumentCollection, ProviderQuery.ParentID,
-                    ProviderQuery.From, ProviderQuery.To, PageToken, ProviderQuery.PageSize, out Next).Select(ToItem).ToList());
-                NextPageToken = Next;
-                return Page;
-            });
+            return PageIterator<T>.Of(() => Run(() => this.Store.List(this.UserEmailID, this.DocumentCollection, ProviderQuery.ParentID,
+                ProviderQuery.From, ProviderQuery.To).Select(ToItem).ToList()), ProviderQuery.PageSize);
         }
 
         public override T Read(ProviderSelect ProviderSelect)
@@ -70,19 +64,17 @@ namespace PrinoVex.Web.LotusNotes
 
         private List<FolderItem> ReadAllFolders()
         {
-            Dictionary<string, TenantItem> Folders = this.Store.List(this.UserEmailID, this.FolderCollection, null, null, null, null, 0, out _)
+            Dictionary<string, TenantItem> Folders = this.Store.List(this.UserEmailID, this.FolderCollection, null, null, null)
                 .ToDictionary(F => F.Id);
-            List<KeyValuePair<int, FolderItem>> Items = new List<KeyValuePair<int, FolderItem>>();
-            foreach (TenantItem Stored in Folders.Values)
+            return Helper.ParentsFirst(Folders.Values.Select(Stored =>
             {
                 NotesDocument Document = Stored.Get<NotesDocument>();
                 string Path = "";
-                int Depth = 0;
-                for (TenantItem Folder = Stored; Folder != null; Folder = Folder.ParentId == null ? null : Folders[Folder.ParentId], Depth++)
+                for (TenantItem Folder = Stored; Folder != null; Folder = Folder.ParentId == null ? null : Folders[Folder.ParentId])
                 {
                     Path = "\\" + Text(Folder.Get<NotesDocument>(), "$TITLE") + Path;
                 }
-                Items.Add(new KeyValuePair<int, FolderItem>(Depth, new FolderItem(this.UserEmailID, Document)
+                return new FolderItem(this.UserEmailID, Document)
                 {
                     ItemID = Stored.Id,
                     ParentItemID = Stored.ParentId ?? "ROOT",
@@ -91,9 +83,8 @@ namespace PrinoVex.Web.LotusNotes
                     Path = Path,
                     ItemDateTime = Stored.Date,
                     ItemCreatedDateTime = Document.Created
-                }));
-            }
-            return Items.OrderBy(I => I.Key).Select(I => I.Value).ToList();
+                };
+            }).ToList(), "ROOT");
         }
 
         /// <summary>
@@ -115,7 +106,7 @@ namespace PrinoVex.Web.LotusNotes
         protected List<DocumentItem> ReadAttachments(string DocumentID)
         {
             TenantStore Store = this.Store;
-            return Store.List(this.UserEmailID, AttachmentCollection, DocumentID, null, null, null, 0, out _).Select(A =>
+            return Store.List(this.UserEmailID, AttachmentCollection, DocumentID, null, null).Select(A =>
             {
                 NotesDocument File = A.Get<NotesDocument>();
                 long Length = Store.ContentLength(this.UserEmailID, AttachmentCollection, A.Id);
@@ -161,9 +152,9 @@ namespace PrinoVex.Web.LotusNotes
             {
                 throw;
             }
-            catch (Exception Exception)
+            catch (Exception ex)
             {
-                throw new ProviderException("Notes read failed: " + Exception.Message, new Error(ErrorCode.ProviderReadItemFailed, Exception));
+                throw new ProviderException("Notes read failed: " + ex.Message, new Error(ErrorCode.ProviderReadItemFailed, ex));
             }
         }
     }

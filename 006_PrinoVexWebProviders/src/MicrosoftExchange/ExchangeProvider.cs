@@ -53,14 +53,8 @@ namespace PrinoVex.Web.MicrosoftExchange
         /// </summary>
         public override IPageIterator<T> Read(ProviderQuery ProviderQuery)
         {
-            return new PageIterator<T>((string PageToken, out string NextPageToken) =>
-            {
-                string Next = null;
-                List<T> Page = Call(() => this.Store().List(this.UserEmailID, this.Collection, ProviderQuery.ParentID,
-                    ProviderQuery.From, ProviderQuery.To, PageToken, ProviderQuery.PageSize, out Next).Select(this.Item).ToList());
-                NextPageToken = Next;
-                return Page;
-            });
+            return PageIterator<T>.Of(() => Call(() => this.Store().List(this.UserEmailID, this.Collection, ProviderQuery.ParentID,
+                ProviderQuery.From, ProviderQuery.To).Select(this.Item).ToList()), ProviderQuery.PageSize);
         }
 
         /// <summary>
@@ -68,7 +62,7 @@ namespace PrinoVex.Web.MicrosoftExchange
         /// </summary>
         public override IPageIterator<FolderItem> ReadFolders(ProviderQuery ProviderQuery)
         {
-            return PageIterator<FolderItem>.Of(() => Helper.ParentsFirst(Call(() => this.Store().List(this.UserEmailID, this.FolderCollection, null, null, null, null, 0, out string Unused).Select(this.Folder).ToList()), Root), ProviderQuery.PageSize);
+            return PageIterator<FolderItem>.Of(() => Helper.ParentsFirst(Call(() => this.Store().List(this.UserEmailID, this.FolderCollection, null, null, null).Select(this.Folder).ToList()), Root), ProviderQuery.PageSize);
         }
 
         private TenantStore Store()
@@ -107,9 +101,9 @@ namespace PrinoVex.Web.MicrosoftExchange
             {
                 return Action();
             }
-            catch (Exception Excep) when (!(Excep is ProviderException))
+            catch (Exception ex) when (!(ex is ProviderException))
             {
-                throw new ProviderException("Exchange read failed: " + Excep.Message, new Error(ErrorCode.ProviderReadItemFailed, Excep));
+                throw new ProviderException("Exchange read failed: " + ex.Message, new Error(ErrorCode.ProviderReadItemFailed, ex));
             }
         }
     }

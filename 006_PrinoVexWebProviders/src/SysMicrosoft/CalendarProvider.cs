@@ -28,7 +28,7 @@ namespace PrinoVex.Web.SysMicrosoft
             return Call(() =>
             {
                 CalendarItem Calendar = this.ToItem(this.ReadStored(Events, ProviderSelect.ID, ErrorCode.ProviderReadItemFailed));
-                Calendar.Attachments = this.Store.List(this.UserEmailID, EventAttachments, Calendar.ItemID, null, null, null, 0, out string Unused)
+                Calendar.Attachments = this.Store.List(this.UserEmailID, EventAttachments, Calendar.ItemID, null, null)
                     .Select(Stored => this.ToAttachment(Stored, Calendar.ItemID)).ToList();
                 Calendar.HasAttachments = Calendar.Attachments.Count > 0;
                 return Calendar;

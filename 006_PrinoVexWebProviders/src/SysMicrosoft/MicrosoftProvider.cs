@@ -45,14 +45,8 @@ namespace PrinoVex.Web.SysMicrosoft
         /// </summary>
         protected IPageIterator<T> Page(string Collection, ProviderQuery ProviderQuery, Func<TenantItem, T> ToItem)
         {
-            return new PageIterator<T>((string PageToken, out string NextPageToken) =>
-            {
-                string Next = null;
-                List<T> Items = Call(() => this.Store.List(this.UserEmailID, Collection, ProviderQuery.ParentID,
-                    ProviderQuery.From, ProviderQuery.To, PageToken, ProviderQuery.PageSize, out Next).Select(ToItem).ToList());
-                NextPageToken = Next;
-                return Items;
-            });
+            return PageIterator<T>.Of(() => Call(() => this.Store.List(this.UserEmailID, Collection, ProviderQuery.ParentID,
+                ProviderQuery.From, ProviderQuery.To).Select(ToItem).ToList()), ProviderQuery.PageSize);
         }
 
         /// <summary>
@@ -68,7 +62,7 @@ namespace PrinoVex.Web.SysMicrosoft
         /// </summary>
         protected List<FolderItem> ListFolders<TFolder>(string Collection, FolderType FolderType) where TFolder : Microsoft.Graph.Entity
         {
-            return this.Store.List(this.UserEmailID, Collection, null, null, null, null, 0, out string Unused)
+            return this.Store.List(this.UserEmailID, Collection, null, null, null)
                 .Select(Stored => this.ToFolder(Stored, Stored.Get<TFolder>(), FolderType)).ToList();
         }
 
@@ -105,7 +99,7 @@ namespace PrinoVex.Web.SysMicrosoft
             {
                 lock (FolderLock)
                 {
-                    TenantItem Stored = this.Store.List(this.UserEmailID, Collection, ParentID ?? Root, null, null, null, 0, out string Unused)
+                    TenantItem Stored = this.Store.List(this.UserEmailID, Collection, ParentID ?? Root, null, null)
                         .FirstOrDefault(F => string.Equals(FolderName(F), Name, StringComparison.OrdinalIgnoreCase));
                     if (Stored == null)
                     {
@@ -157,9 +151,9 @@ namespace PrinoVex.Web.SysMicrosoft
             {
                 throw;
             }
-            catch (Exception Exception)
+            catch (Exception ex)
             {
-                throw new ProviderException(Exception.Message, new Error(Code, Exception));
+                throw new ProviderException(ex.Message, new Error(Code, ex));
             }
         }
     }
