@@ -108,5 +108,21 @@ namespace PrinoVex.Web.Common
         {
             this.Error = Error;
         }
+
+        /// <summary>
+        /// Runs a provider call; any failure other than a ProviderException becomes one with the
+        /// code, its message Prefix followed by the failure's.
+        /// </summary>
+        public static TResult Wrap<TResult>(Func<TResult> Call, ErrorCode Code, string Prefix)
+        {
+            try
+            {
+                return Call();
+            }
+            catch (Exception ex) when (!(ex is ProviderException))
+            {
+                throw new ProviderException(Prefix + ex.Message, new Error(Code, ex));
+            }
+        }
     }
 }

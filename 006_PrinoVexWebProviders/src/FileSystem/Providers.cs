@@ -48,8 +48,9 @@ namespace PrinoVex.Web.FileSystem
         /// </summary>
         public override DocumentItem Read(ProviderSelect ProviderSelect)
         {
-            DocumentItem Item = this.ReadFile(this.ItemPath(ProviderSelect.ID));
-            Item.FileData = File.ReadAllBytes(this.ItemPath(ProviderSelect.ID));
+            string FilePath = this.ItemPath(ProviderSelect.ID);
+            DocumentItem Item = this.ReadFile(FilePath);
+            Item.FileData = File.ReadAllBytes(FilePath);
             return Item;
         }
 

@@ -144,18 +144,7 @@ namespace PrinoVex.Web.LotusNotes
         /// </summary>
         internal static TResult Run<TResult>(Func<TResult> Read)
         {
-            try
-            {
-                return Read();
-            }
-            catch (ProviderException)
-            {
-                throw;
-            }
-            catch (Exception ex)
-            {
-                throw new ProviderException("Notes read failed: " + ex.Message, new Error(ErrorCode.ProviderReadItemFailed, ex));
-            }
+            return ProviderException.Wrap(Read, ErrorCode.ProviderReadItemFailed, "Notes read failed: ");
         }
     }
 }

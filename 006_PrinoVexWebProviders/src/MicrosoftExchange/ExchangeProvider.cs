@@ -97,14 +97,7 @@ namespace PrinoVex.Web.MicrosoftExchange
         /// </summary>
         private static TResult Call<TResult>(Func<TResult> Action)
         {
-            try
-            {
-                return Action();
-            }
-            catch (Exception ex) when (!(ex is ProviderException))
-            {
-                throw new ProviderException("Exchange read failed: " + ex.Message, new Error(ErrorCode.ProviderReadItemFailed, ex));
-            }
+            return ProviderException.Wrap(Action, ErrorCode.ProviderReadItemFailed, "Exchange read failed: ");
         }
     }
 }

@@ -143,18 +143,7 @@ namespace PrinoVex.Web.SysMicrosoft
         /// </summary>
         protected static TResult Call<TResult>(Func<TResult> Action, ErrorCode Code = ErrorCode.ProviderReadItemFailed)
         {
-            try
-            {
-                return Action();
-            }
-            catch (ProviderException)
-            {
-                throw;
-            }
-            catch (Exception ex)
-            {
-                throw new ProviderException(ex.Message, new Error(Code, ex));
-            }
+            return ProviderException.Wrap(Action, Code, "");
         }
     }
 }
