@@ -213,14 +213,16 @@ namespace PrinoVex.Web.MigrationHandler
                 if (File.Exists(SettingsJsonPath))
                 {
                     // The file is decrypted before it is parsed as JSON. If decryption or parsing
-                    // throws, the exception is swallowed and the defaults built above are
-                    // returned.
+                    // throws, the exception is logged and the defaults built above are returned.
                     _SettingJsonObj =
                         JsonConvert.DeserializeObject<SettingJson>
                             (Helper.DecryptFileContents(SettingsJsonPath));
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                HandlerBase.HandlerLogger.Error("Settings file not loaded, defaults used: " + SettingsJsonPath, ex);
+            }
             return _SettingJsonObj;
         }
         public static ModuleMigrationSettings GoogleToGoogle { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.GoogleToGoogle; } }

@@ -209,7 +209,7 @@ namespace PrinoVex.Web.MigrationHandler
                                             ItemID = ItemContextObj.SourceItem?.ItemID,
                                             CategoryType = CategoryType.Email.ToString(),
                                             Message = "Email write failed "
-                                        }, PrvExcep, HandlerLogger);
+                                        }, uploadExcep, HandlerLogger);
                                 }
                             }
                             else
@@ -648,6 +648,9 @@ namespace PrinoVex.Web.MigrationHandler
                     WriteChunkTask = new Task<Error>(() =>
                     {
                         bool Success = false;
+                        // Each write keeps its own error: ResultErrorObj is reset by the loop
+                        // thread while it waits on this task.
+                        Error WriteErrorObj = null;
                         try
                         {
                             Success = Context.Destination.WriteDocumentChunk(DestinationDocument,
@@ -659,7 +662,7 @@ namespace PrinoVex.Web.MigrationHandler
                         }
                         catch (ProviderException Excep)
                         {
-                            ResultErrorObj = new Error(ErrorCode.DestinationWriteFailed, Excep);
+                            WriteErrorObj = new Error(ErrorCode.DestinationWriteFailed, Excep);
                             Success = false;
                             Context.UserContext.LogError(
                             new LogInformation()
@@ -669,7 +672,7 @@ namespace PrinoVex.Web.MigrationHandler
                                 CategoryType = CategoryType.Document.ToString(),
                                 Message = "Error processing chuncks"
                             }, Excep, HandlerLogger);
-                            return ResultErrorObj;
+                            return WriteErrorObj;
                         }
                         // Uses a non-short-circuit &, which gives the same result as && for two
                         // bools.
@@ -677,7 +680,7 @@ namespace PrinoVex.Web.MigrationHandler
                         {
                             DestinationDocument.IsEOF = true;
                             ChunkDataObj.FileData = null;
-                            ResultErrorObj = null;
+                            WriteErrorObj = null;
                         }
                         try
                         {
@@ -702,7 +705,7 @@ namespace PrinoVex.Web.MigrationHandler
                         }
                         catch { }
 
-                        return ResultErrorObj;
+                        return WriteErrorObj;
                     });
                     WriteChunkTask.Start();
                     ChunkCount++;
@@ -815,9 +818,9 @@ namespace PrinoVex.Web.MigrationHandler
                         return new Error(ErrorCode.DocumentOverSize, new Exception("Over Size Attachment"));
                     }
 
-                    // Reads only chunk 0, so an attachment this path can carry is expected to fit
-                    // in one configured chunk.
-                    var chunkData = new ChunkData(this.MigrationSettings.Document.ChunkSize,
+                    // Reads only chunk 0, made at least as large as the attachment, so the
+                    // whole attachment is carried even past the configured chunk size.
+                    var chunkData = new ChunkData(Math.Max(this.MigrationSettings.Document.ChunkSize, (int)SourceDocumentItem.SizeEstimate),
                                                           ((DocumentItem)SourceDocumentItem).SizeEstimate)
                     { ChunkIndex = 0 };
                     try
@@ -1077,8 +1080,8 @@ namespace PrinoVex.Web.MigrationHandler
                     IsSuccess = Context.Destination.WriteDocumentChunk(DestinationDocumentItem,
                                                                                 ref ChunkDataObj);
 
-                    // A failed EOF write does not break the loop. The loop ends only once the
-                    // destination reports EOF.
+                    // The loop ends once the destination reports EOF, or at the first failed
+                    // write, in the middle or at the end.
                     if (ChunkDataObj.IsEOF && IsSuccess)
                     {
                         DestinationDocumentItem.IsEOF = true;
@@ -1089,12 +1092,13 @@ namespace PrinoVex.Web.MigrationHandler
                     ChunkCount++;
 
                 }
-                while (!DestinationDocumentItem.IsEOF);
-                // A failed final write clears only this local variable, so
-                // ItemContextObj.DestinationItem keeps the created empty file.
+                while (IsSuccess && !DestinationDocumentItem.IsEOF);
+                // A failed write clears only this local variable, so
+                // ItemContextObj.DestinationItem keeps the partly written file.
                 if (!IsSuccess)
                 {
                     DestinationDocumentItem = null;
+                    ErrorObj = new Error(ErrorCode.DestinationWriteFailed, new Exception("Write Chunk Fails"));
                 }
             }
             catch (Exception exception)
@@ -1782,7 +1786,8 @@ namespace PrinoVex.Web.MigrationHandler
                     }
                 }
                 // The last item's write must finish before the batch reports that it is complete.
-                if (WriteTask != null && !WriteTask.IsCompleted) { WriteTask.Wait(); }
+                // A faulted write is logged there, so the batch still reports.
+                if (WriteTask != null && !WriteTask.IsCompleted) { WaitForAsyncTask(Context, Context.CategoryJob.CategoryType, WriteTask, out _); }
 
                 // Callback that raises the batch completed event.
                 // this is how the parent knows that this particular batch has been completed.

@@ -747,11 +747,12 @@ namespace PrinoVex.Web.MigrationHandler
     {
       if (!(Sender is BatchExecutionContext Context))
         return;
-      // The counter is incremented under a lock, but it is read outside the lock, so two batches
-      // finishing at the same time could both see the final count.
+      // The counter is incremented and read under one lock, so only the batch that finishes last
+      // sees the final count.
+      int BatchsCompletedCount;
       lock (Context.CategoryJob)
-        ++Context.CategoryJob.BatchsCompletedCount;
-      if (Context.CategoryJob.BatchsCompletedCount != Context.CategoryJob.BatchsCreatedCount)
+        BatchsCompletedCount = ++Context.CategoryJob.BatchsCompletedCount;
+      if (BatchsCompletedCount != Context.CategoryJob.BatchsCreatedCount)
         return;
       if (Context.ErrorQueue.Count<Web.Common.Error>() == 0)
       {

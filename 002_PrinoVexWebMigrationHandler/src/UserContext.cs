@@ -105,14 +105,17 @@ namespace PrinoVex.Web.MigrationHandler
             CategoryJobList = UserMigrationRepo.CategoryJobRepo.Search(CJD => CJD.UserJobID == UserJobID && CJD.CategoryType == CategoryType && CJD.ExcludeFromJob == false).ToList();
             // The cache is refreshed here because UpdateUserJobSummary rolls up from
             // CategoryJobTypeList[CurrentActiveCategory]. That lookup throws if GetCategoryJobs
-            // has not run for the active category.
-            if (CategoryJobTypeList.Keys.Contains(CategoryType))
+            // has not run for the active category. It is changed under the roll-up's lock.
+            lock (UserJobSummaryUpdateLock)
             {
-                CategoryJobTypeList[CategoryType] = CategoryJobList;
-            }
-            else
-            {
-                CategoryJobTypeList.Add(CategoryType, CategoryJobList);
+                if (CategoryJobTypeList.Keys.Contains(CategoryType))
+                {
+                    CategoryJobTypeList[CategoryType] = CategoryJobList;
+                }
+                else
+                {
+                    CategoryJobTypeList.Add(CategoryType, CategoryJobList);
+                }
             }
             return CategoryJobList;
         }
@@ -324,11 +327,14 @@ namespace PrinoVex.Web.MigrationHandler
                 Name = "Retry Failed Items - " + CategoryType.ToString(),
             };
             UserMigrationRepo.CategoryJobRepo.Insert(CategoryJob);
-            if(!CategoryJobTypeList.ContainsKey(CategoryType))
+            lock (UserJobSummaryUpdateLock)
             {
-                CategoryJobTypeList.Add(CategoryType, new List<CategoryJob>());
+                if(!CategoryJobTypeList.ContainsKey(CategoryType))
+                {
+                    CategoryJobTypeList.Add(CategoryType, new List<CategoryJob>());
+                }
+                CategoryJobTypeList[CategoryType].Add(CategoryJob);
             }
-            CategoryJobTypeList[CategoryType].Add(CategoryJob);
             return CategoryJob;
         }
 
