@@ -2022,8 +2022,9 @@ namespace PrinoVex.Web.MigrationHandler
                         };
                     batchExecutionContext.OnCompleted +=
                         new ExecutionContext.Completed(OnProcessCategortJobBacthCompleted);
-                    Context.ProducerConsumer.AddItem(batchExecutionContext);
+                    // Counted before it is queued, so a batch that finishes at once sees itself counted.
                     Context.CategoryJob.BatchsCreatedCount++;
+                    Context.ProducerConsumer.AddItem(batchExecutionContext);
 
                     ToProcessItems = new List<ProviderItem>();
                     ProcessedItems = new List<ProcessedItem>();
@@ -2131,8 +2132,8 @@ namespace PrinoVex.Web.MigrationHandler
 
                     batchExecutionContext.OnCompleted +=
                         new ExecutionContext.Completed(OnProcessCategortJobBacthCompleted);
-                    Context.ProducerConsumer.AddItem(batchExecutionContext);
                     Context.CategoryJob.BatchsCreatedCount++;
+                    Context.ProducerConsumer.AddItem(batchExecutionContext);
 
                     ProcessedItems = new List<ProcessedItem>();
                     ToProcessItemsContexts = new List<ItemContext>();
