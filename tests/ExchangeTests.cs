@@ -43,6 +43,7 @@ namespace PrinoVex.Web.Tests
             Exchange.Write(Ann, "Messages", TenantItem.Of(Projects, Day.AddHours(1), Message("Plan", Day.AddHours(1))));
             string Calendar = Exchange.Write(Ann, "CalendarFolders", TenantItem.Of("ROOT", Day, new { DisplayName = "Calendar" }));
             Appointment Review = new Appointment { Subject = "Review", Start = Day.AddDays(1), End = Day.AddDays(1).AddHours(1), HasAttachments = true };
+            Review.Recurrence = new Recurrence.RelativeMonthlyPattern { StartDate = Day.AddDays(1), DayOfTheWeek = DayOfTheWeek.Day, DayOfTheWeekIndex = DayOfTheWeekIndex.Second, Interval = 1 };
             Review.Attachments.AddFileAttachment("agenda.txt", Encoding.UTF8.GetBytes("agenda"));
             Exchange.Write(Ann, "Appointments", TenantItem.Of(Calendar, Day, Review));
             string Friends = Exchange.Write(Ann, "ContactFolders", TenantItem.Of("ROOT", Day, new { DisplayName = "Friends" }));
@@ -66,6 +67,7 @@ namespace PrinoVex.Web.Tests
             FolderItem TargetCalendar = Assert.Single(All(Target.ReadCalendarFolders(new ProviderQuery())));
             CalendarItem Event = Target.ReadCalendar(new ProviderSelect(Assert.Single(All(Target.ReadCalendars(Everything()))).ItemID));
             Assert.Equal(("Review", TargetCalendar.ItemID, "Calendar"), (Event.ItemName, Event.ParentItemID, TargetCalendar.ItemName));
+            Assert.Equal(7, ((Microsoft.Graph.Event)Event.Item).Recurrence.Pattern.DaysOfWeek.Distinct().Count());
             DocumentItem Agenda = Assert.Single(Event.Attachments);
             Assert.Equal(("agenda.txt", "agenda"), (Agenda.ItemName, Encoding.UTF8.GetString(Agenda.FileData)));
             ContactItem Bob = Assert.Single(All(Target.ReadContact(Everything())));

@@ -695,8 +695,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 case "Sunday":
                     dtw.Add(Microsoft.Graph.DayOfWeek.Sunday);
                     break;
+                // A day value (any day of the month) expands to all seven days.
                 case "Day":
-                    dtw.Add(Microsoft.Graph.DayOfWeek.Sunday);
+                    dtw.AddRange((Microsoft.Graph.DayOfWeek[])Enum.GetValues(typeof(Microsoft.Graph.DayOfWeek)));
                     break;
                 default:
                     break;
