@@ -124,10 +124,12 @@ namespace PrinoVex.Web.Tests
             string Friends = Seed.WriteContactFolder(new FolderItem(Ann, new GoogleGroup { Title = "Friends" })).ItemID;
             GoogleContact Bob = new GoogleContact { Name = new Name { GivenName = "Bob", FamilyName = "Lee", FullName = "Bob Lee" } };
             Bob.GroupMembership.Add(new GroupMembership { HRef = Friends });
+            Bob.ContactEntry.Birthday = "--03-15";
             Seed.Write(new ContactItem(Ann, Bob) { Photobytes = new byte[] { 1, 2, 3 } });
             GoogleEvent Meeting = new GoogleEvent
             {
                 Summary = "Meeting",
+                Recurrence = new List<string> { "RRULE:FREQ=YEARLY;BYMONTH=3;BYDAY=1FR" },
                 Organizer = new GoogleEvent.OrganizerData { Email = Ann },
                 Start = new EventDateTime { DateTime = new DateTime(2024, 3, 1, 10, 0, 0), DateTimeRaw = "2024-03-01T10:00:00+01:00", TimeZone = "Europe/Berlin" },
                 End = new EventDateTime { DateTime = new DateTime(2024, 3, 1, 11, 0, 0), TimeZone = "Europe/Berlin" }
@@ -156,9 +158,13 @@ namespace PrinoVex.Web.Tests
             ContactItem TargetBob = Assert.Single(All(Target.ReadContact(Everything())));
             Assert.Equal(("Bob", All(Target.ReadContactFolders(new ProviderQuery())).Single(F => F.ItemName == "Friends").ItemID), (((Contact)TargetBob.Item).GivenName, TargetBob.ParentItemID));
             Assert.Equal(new byte[] { 1, 2, 3 }, TargetBob.Photobytes);
+            Assert.Equal(new DateTimeOffset(1604, 3, 15, 0, 0, 0, TimeSpan.Zero), ((Contact)TargetBob.Item).Birthday);
             CalendarItem Event = Target.ReadCalendar(new ProviderSelect(Assert.Single(All(Target.ReadCalendars(Everything()))).ItemID));
             Assert.Equal(("Meeting", All(Target.ReadCalendarFolders(new ProviderQuery())).Single(F => F.ItemName == "Calendar").ItemID), (Event.ItemName, Event.ParentItemID));
             Assert.Equal("2024-03-01T10:00:00", ((Event)Event.Item).Start.DateTime);
+            RecurrencePattern Yearly = ((Event)Event.Item).Recurrence.Pattern;
+            Assert.Equal((RecurrencePatternType.RelativeYearly, WeekIndex.First, 3), (Yearly.Type, Yearly.Index, Yearly.Month));
+            Assert.Equal(new[] { Microsoft.Graph.DayOfWeek.Friday }, Yearly.DaysOfWeek);
             Assert.Equal(("agenda.txt", "agenda"), (Assert.Single(Event.Attachments).ItemName, Encoding.UTF8.GetString(Event.Attachments[0].FileData)));
         }
 

@@ -968,12 +968,13 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     {
                         weekday = weekday.Substring(0, weekday.IndexOf(';'));
                     }
-                    string weekindex = weekday.Substring(0, 1);
-                    // A leading digit other than 1 is removed from BYDAY. For example, "2SU"
-                    // becomes "SU". A leading "1" stays, and getWeekDays then ignores the token.
-                    if (weekindex.Any(char.IsDigit) && int.Parse(weekindex) - 1 != 0)
+                    string weekindex = weekday.Substring(0, weekday.StartsWith("-") ? 2 : 1);
+                    // A leading ordinal is removed from BYDAY and becomes the week index. For
+                    // example, "1SU" gives "1" and "SU", and "-1FR" gives "-1" and "FR".
+                    if (weekindex.Any(char.IsDigit))
                     {
-                        weekday = weekday.Substring(1);
+                        weekday = weekday.Substring(weekindex.Length);
+                        getWeekIndex(weekindex, DestinationEvent);
                     }
                     DestinationEvent.Recurrence.Pattern.DaysOfWeek = getWeekDays(weekday);
                     DestinationEvent.Recurrence.Pattern.Type = Microsoft.Graph.RecurrencePatternType.RelativeYearly;
@@ -1570,8 +1571,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 if (GoogleContact.ContactEntry.Birthday != null)
                 {
                     // The birthday string is parsed in the invariant culture and stored as
-                    // midnight UTC.
-                    DateTime birthday = (DateTime)System.Convert.ChangeType(GoogleContact.ContactEntry.Birthday, typeof(DateTime), CultureInfo.InvariantCulture);
+                    // midnight UTC. A birthday without a year ("--MM-dd") takes the year 1604,
+                    // which Microsoft contacts use for a birthday with no year.
+                    DateTime birthday = (DateTime)System.Convert.ChangeType(GoogleContact.ContactEntry.Birthday.Replace("--", "1604-"), typeof(DateTime), CultureInfo.InvariantCulture);
                     DestinationContact.Birthday = new DateTimeOffset(birthday, TimeSpan.Zero);
                 }
                 if (GoogleContact.ContactEntry.Events.Count > 0)
