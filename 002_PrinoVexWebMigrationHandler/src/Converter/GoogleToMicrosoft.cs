@@ -1000,10 +1000,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                         DestinationEvent.Recurrence.Pattern.DayOfMonth = monthy;
                     }
                 }
-                // This check also matches inside "BYMONTHDAY", but IndexOf("BYMONTH=") only finds
-                // the real BYMONTH key. With no BYMONTH= key, the index is -1 and the substring
-                // starts at character 7.
-                if (recPattern.Contains("BYMONTH"))
+                // The check looks for "BYMONTH=", so "BYMONTHDAY" alone does not match it.
+                if (recPattern.Contains("BYMONTH="))
                 {
                     string monthyearly = recPattern.Substring(recPattern.IndexOf("BYMONTH=") + "BYMONTH=".Length);
                     if (monthyearly.Contains(";"))
