@@ -228,9 +228,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 string dName = SourceFolderItem.ItemName;
                 if (SourceFolderItem.FolderType == FolderType.Document)
                 {
-                    dName = TrimName(dName, ConverterParam.MigrationSettings.Document.MaxFolderNameLength, true);
-                    // This renames the source item only. dName was computed before this line, so
-                    // the destination root folder is still named after the source folder.
+                    dName = TrimName(SourceFolderItem.IsRootFolder ? SourceFolderItem.UserEmailID : dName, ConverterParam.MigrationSettings.Document.MaxFolderNameLength, true);
+                    // The root folder is named after the user's address, on the source item and
+                    // on the destination folder alike.
                     if (SourceFolderItem.IsRootFolder) { SourceFolderItem.ItemName = SourceFolderItem.UserEmailID; }
                     DriveItem destFolder = new DriveItem()
                     {
