@@ -181,18 +181,29 @@ namespace PrinoVex.Web.Tests
             Seed.Write(Reply);
             FolderItem Reports = Seed.WriteDocumentFolder(new FolderItem(Ann, new DriveItem()) { ItemName = "Reports", ParentItemID = "ROOT" });
             byte[] Small = Encoding.UTF8.GetBytes("quarterly figures");
-            WriteFile(Seed, "figures.txt", Reports.ItemID, Small);
+            Permission Guest = new Permission { Roles = new[] { "read" }, GrantedTo = new IdentitySet { User = new Identity { DisplayName = "Guest", AdditionalData = new Dictionary<string, object>() } } };
+            WriteFile(Seed, new DocumentItem(Ann, new DriveItem { File = new Microsoft.Graph.File { MimeType = "text/plain" }, Permissions = new DriveItemPermissionsCollectionPage { Guest } }) { ItemName = "figures.txt", ParentItemID = Reports.ItemID }, Small);
             FolderItem Friends = Seed.WriteContactFolder(new FolderItem(Ann, new ContactFolder()) { ItemName = "Friends", ParentItemID = "ROOT" });
-            Seed.Write(new ContactItem(Ann, new Contact { GivenName = "Bob", Surname = "Lee", DisplayName = "Bob Lee" }) { ParentItemID = Friends.ItemID });
+            Seed.Write(new ContactItem(Ann, new Contact { GivenName = "Bob", Surname = "Lee", DisplayName = "Bob Lee", Birthday = new DateTimeOffset(1990, 3, 7, 0, 0, 0, TimeSpan.Zero) }) { ParentItemID = Friends.ItemID });
             FolderItem Calendar = Seed.WriteCalendarFolder(new FolderItem(Ann, new Calendar()) { ItemName = "Calendar", ParentItemID = "ROOT", FolderType = FolderType.SubCalendarFolder });
             CalendarItem Review = new CalendarItem(Ann, NewEvent("Review")) { ParentItemID = Calendar.ItemID };
+            ((Microsoft.Graph.Event)Review.Item).Recurrence = new PatternedRecurrence { Pattern = new RecurrencePattern { Type = RecurrencePatternType.Weekly, Interval = 1, DaysOfWeek = new[] { Microsoft.Graph.DayOfWeek.Friday } },
+                Range = new RecurrenceRange { Type = RecurrenceRangeType.Numbered, NumberOfOccurrences = 4 } };
+            Seed.Write(new CalendarItem(Ann, new Microsoft.Graph.Event
+            {
+                Subject = "Holiday", IsAllDay = true, OriginalStartTimeZone = "UTC", OriginalEndTimeZone = "",
+                Start = new DateTimeTimeZone { DateTime = "2024-12-25T00:00:00", TimeZone = "UTC" },
+                End = new DateTimeTimeZone { DateTime = "2024-12-26T00:00:00", TimeZone = "UTC" },
+                Recurrence = new PatternedRecurrence { Pattern = new RecurrencePattern { Type = RecurrencePatternType.AbsoluteYearly, Interval = 1, Month = 12, DayOfMonth = 25 },
+                    Range = new RecurrenceRange { Type = RecurrenceRangeType.Numbered, NumberOfOccurrences = 3 } }
+            }) { ParentItemID = Calendar.ItemID });
             Review.Attachments.Add(new DocumentItem(null, new FileAttachment { Name = "agenda.txt", ContentType = "text/plain", ContentBytes = Encoding.UTF8.GetBytes("agenda") }));
             Seed.Write(Review);
             User User = Setup.AddUser(Ann, AnnDestination);
 
             Setup.Start(Setup.Handler(Source, Destination));
 
-            AssertCompleted(User, 6);
+            AssertCompleted(User, 7);
             IUserServices Target = Destination.GetUserService(AnnDestination);
             List<FolderItem> Labels = All(Target.ReadEmailFolders(new ProviderQuery()));
             string LabelID(string Path) => Labels.Single(L => L.Path == Path).ItemID;
@@ -211,9 +222,15 @@ namespace PrinoVex.Web.Tests
             Assert.Equal(Small, Content(Target, Files[1]));
             ContactItem Bob = Assert.Single(All(Target.ReadContact(Everything())));
             Assert.Equal(All(Target.ReadContactFolders(new ProviderQuery())).Single(F => F.ItemName == "Friends").ItemID, Bob.ParentItemID);
-            CalendarItem Event = Assert.Single(All(Target.ReadCalendars(Everything())));
+            Assert.Equal("1990-03-07", ((GoogleContact)Bob.Item).ContactEntry.Birthday);
+            List<CalendarItem> Events = All(Target.ReadCalendars(Everything()));
+            Assert.Equal(new[] { "Review", "Holiday" }, Events.Select(E => E.ItemName));
+            CalendarItem Event = Events[0];
             Assert.Equal(("Review", AnnDestination), (Event.ItemName, Event.ParentItemID));
             Assert.Equal(Files[0].ItemID, Assert.Single(Event.Attachments).ItemID);
+            Assert.Equal("RRULE:FREQ=WEEKLY;INTERVAL=1;COUNT=4;BYDAY=FR", Assert.Single(((GoogleEvent)Event.Item).Recurrence));
+            GoogleEvent Holiday = (GoogleEvent)Events[1].Item;
+            Assert.Equal(("2024-12-25", null, "2024-12-26", "RRULE:FREQ=YEARLY;BYMONTH=12;BYMONTHDAY=25;INTERVAL=1;COUNT=3"), (Holiday.Start.Date, Holiday.Start.DateTime, Holiday.End.Date, Assert.Single(Holiday.Recurrence)));
         }
 
         private void AssertCompleted(User User, int ItemCount)

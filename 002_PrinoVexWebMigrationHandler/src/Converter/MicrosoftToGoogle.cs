@@ -445,7 +445,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         }
 
         /// <summary>
-        /// Maps source sharing entries to Drive user permissions. Only entries granted to a user
+        /// Maps source sharing entries to Drive user permissions. Only users with an email key
         /// are considered. An empty role list means read access. "owner" stays owner only for the
         /// source mailbox's own address and otherwise becomes "write". Owner entries are never
         /// copied, because ownership moves with the account itself. Read becomes "reader", and any
@@ -464,7 +464,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 {
                     foreach (var item in PermissionList)
                     {
-                        if (item.GrantedTo?.User != null)
+                        if (item.GrantedTo?.User?.AdditionalData?.ContainsKey("email") == true)
                         {
                             permission = new GoogleDrive.Permission();
                             string permissionRole = null;
@@ -475,9 +475,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                             else
                                 permissionRole = item.Roles?.ToList()[0].ToString();
                            
-                            // This reads the "email" key from the grantee's additional data, and a
-                            // missing key throws a KeyNotFoundException. That exception is wrapped
-                            // as a ConvertException and aborts the whole item.
                             if (permissionRole == "owner" && item.GrantedTo.User.AdditionalData["email"].ToString() != SourceEmailId)
                             {
                                 permissionRole = "write";
@@ -966,9 +963,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 }
                 if (SourceItem.Birthday.HasValue)
                 {
-                    // The birthday is written as year-month-day without zero padding, for example
-                    // 1990-3-7.
-                    DestinationItem.ContactEntry.Birthday = SourceItem.Birthday.Value.Year + "-" + SourceItem.Birthday.Value.Month + "-" + SourceItem.Birthday.Value.Day;
+                    // The birthday is written as year-month-day with zero padding, for example
+                    // 1990-03-07.
+                    DestinationItem.ContactEntry.Birthday = SourceItem.Birthday.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                 }
                 DestinationItem.ContactEntry.Initials = SourceItem.Initials;
                 DestinationItem.Content = SourceItem.PersonalNotes;
@@ -1166,8 +1163,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 TimeZoneInfo sourceEventTimeZone = TimeZoneInfo.FindSystemTimeZoneById(SourceItem.OriginalStartTimeZone);
                 DateTime StartEventUTCDateTime = TimeZoneInfo.ConvertTimeToUtc(sourceStartEventDateTime, sourceEventTimeZone);
                 // Start is replaced here, so the all-day check earlier ran while Start was still
-                // null and had no effect. The all-day handling that takes effect is the End
-                // adjustment further down.
+                // null and had no effect. The all-day handling that takes effect is the date-only
+                // Start and End further down.
                 calendarEvent.Start = new MessageBody
                 {
                     DateTimeRaw = StartEventUTCDateTime.ToString(),
@@ -1177,9 +1174,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 if (SourceItem.End != null)
                 {
                     DateTime sourceEndEventDateTime = DateTime.Parse(SourceItem.End.DateTime);
-                    // End uses OriginalEndTimeZone for the UTC conversion. Only the TimeZone name
-                    // falls back to the start zone when the end zone is empty.
-                    TimeZoneInfo destinationEventTimeZone = TimeZoneInfo.FindSystemTimeZoneById(SourceItem.OriginalEndTimeZone);
+                    // End uses OriginalEndTimeZone for the UTC conversion and the TimeZone name, and
+                    // both fall back to the start zone when the end zone is empty.
+                    TimeZoneInfo destinationEventTimeZone = TimeZoneInfo.FindSystemTimeZoneById(string.IsNullOrEmpty(SourceItem.OriginalEndTimeZone) ? SourceItem.OriginalStartTimeZone : SourceItem.OriginalEndTimeZone);
                     DateTime EndEventUTCDateTime = TimeZoneInfo.ConvertTimeToUtc(sourceEndEventDateTime, destinationEventTimeZone);
                     calendarEvent.End = new MessageBody()
                     {
@@ -1190,13 +1187,14 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 }
 
 
-                // For all-day events, End is given the same UTC instant as Start. This runs only
-                // after End was built above, and End must be non-null at this point.
+                // All-day events keep only the source's own dates, "yyyy-MM-dd", with End the day
+                // after the last one as in the source; without an End the event lasts one day.
                 if (SourceItem.IsAllDay != null && SourceItem.IsAllDay == true)
                 {
                     if (calendarEvent.Start != null)
                     {
-                        calendarEvent.End.DateTime = calendarEvent.Start.DateTime;
+                        calendarEvent.End = new MessageBody { Date = (SourceItem.End != null ? DateTime.Parse(SourceItem.End.DateTime) : sourceStartEventDateTime.AddDays(1)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
+                        calendarEvent.Start = new MessageBody { Date = sourceStartEventDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
                     }
                 }
                
@@ -1320,8 +1318,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     Rrule_value.Append(";");
                 }
 
-                // The yearly rule adds UNTIL only for EndDate ranges. Numbered ranges add no COUNT
-                // here.
+                // The yearly rule adds UNTIL for EndDate ranges and COUNT for Numbered ranges.
                 if (sourceItem.Recurrence.Range.Type is RecurrenceRangeType.EndDate)
                 {
                     // eventEndDate supplies only the hour, minute and second of UNTIL. The
@@ -1330,6 +1327,10 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     var eventEndDate = DateTime.Parse(sourceItem.End.DateTime, CultureInfo.InvariantCulture);
                     var timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(sourceItem.OriginalStartTimeZone);
                     Rrule_value.Append(GetUNTILDateRange(sourceItem.Recurrence.Range.EndDate, eventEndDate));
+                }
+                if (sourceItem.Recurrence.Range.Type is RecurrenceRangeType.Numbered)
+                {
+                    Rrule_value.Append("COUNT=" + sourceItem.Recurrence.Range.NumberOfOccurrences);
                 }
             }
             catch (Exception ex)
@@ -1405,6 +1406,10 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     var timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(sourceItem.OriginalStartTimeZone);
                     Rrule_value.Append(GetUNTILDateRange(sourceItem.Recurrence.Range.EndDate, eventEndDate));
                     Rrule_value.Append(";");
+                }
+                if (sourceItem.Recurrence.Range.Type is RecurrenceRangeType.Numbered)
+                {
+                    Rrule_value.Append("COUNT=" + sourceItem.Recurrence.Range.NumberOfOccurrences + ";");
                 }
                 Rrule_value.Append(GetBYDAYValue(sourceItem.Recurrence.Pattern.DaysOfWeek.ToList()));
             }
