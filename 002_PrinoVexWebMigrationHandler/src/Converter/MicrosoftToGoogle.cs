@@ -652,8 +652,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <summary>
         /// For file attachments, this fills in the item's name, bytes, type and size and marks it
         /// as partial data. It also points the item at the "Document_CalendarFolder" folder. Any
-        /// other attachment type, or any error, returns null, and the caller then builds the file
-        /// from a null drive item.
+        /// other attachment type returns null, and the caller then builds the file from a null
+        /// drive item. An error is thrown as a ConvertException.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private File GetDocumentItemForAttachment(DocumentItem sourceDocumentItem)
@@ -682,8 +682,10 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     };
                 }
             }
-            catch
-            { return null; }
+            catch (Exception ex)
+            {
+                throw new ConvertException("Error convert attachment item", new Error(ErrorCode.MigrationHandlerToolException_ErrorInConvertingData, ex));
+            }
 
             return destinationGoogleFile;
         }
