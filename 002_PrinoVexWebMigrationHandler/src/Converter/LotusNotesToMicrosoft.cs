@@ -122,7 +122,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         public override ContactItem Convert(ContactItem ContactItem, ConverterParam ConverterParam)
         {
             // The contact is built in three passes that all write to one StringBuilder. Source
-            // fields with no Graph equivalent are gathered there as "name = value" lines.
+            // fields with no Graph equivalent are gathered there as "name = value" lines, which are
+            // then added to the personal notes.
             Microsoft.Graph.Contact DestinationContact = new Microsoft.Graph.Contact();
             Domino.NotesDocument SourceContact = (Domino.NotesDocument)ContactItem.Item;
             ContactItem ConvertedContactItem = new ContactItem(ConverterParam.DestinationEmailID, DestinationContact);
@@ -134,6 +135,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             GetPersonalDetails(SourceContact, DestinationContact, ref PropertySetInBody);
             GetContactAddresses(SourceContact, DestinationContact, ref PropertySetInBody);
             GetOtherContactProerties(SourceContact, DestinationContact, ref PropertySetInBody);
+            DestinationContact.PersonalNotes += System.Environment.NewLine + "--------------------------------" + System.Environment.NewLine + " Missing Properties " + System.Environment.NewLine + System.Environment.NewLine + PropertySetInBody;
             // The photo bytes are passed through unchanged from the source item.
             ConvertedContactItem.Photobytes = ContactItem.Photobytes;
             return ConvertedContactItem;
@@ -201,7 +203,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             //Assign email types to destination contact
             var emailAddress1 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(emailAddress?.TrimStart('<').TrimEnd('>')) } as Microsoft.Graph.EmailAddress;
             var emailAddress2 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone1"))[0] as string) } as Microsoft.Graph.EmailAddress;
-            var emailAddress3 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone1"))[0] as string) } as Microsoft.Graph.EmailAddress;
+            var emailAddress3 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone2"))[0] as string) } as Microsoft.Graph.EmailAddress;
             List<Microsoft.Graph.EmailAddress> lstEmailTypes = new List<Microsoft.Graph.EmailAddress>();
             // Addresses that map to null or empty are left out, so EmailAddresses can end up as an
             // empty list.
@@ -386,9 +388,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             // The message flags property is set to 1 before the MIME content is assigned.
             DestinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E07, MapiPropertyType.Integer), "1");//PidTagMessageFlags
 
-            // The raw source text is encoded as UTF-8 and becomes the message's MIME content.
-            // Subject, body and headers are carried in it.
-            DestinationEmail.MimeContent = new Microsoft.Exchange.WebServices.Data.MimeContent()
+            // The raw source text, when there is one, is encoded as UTF-8 and becomes the message's
+            // MIME content. Subject, body and headers are carried in it.
+            DestinationEmail.MimeContent = string.IsNullOrEmpty(EmailItem.Raw) ? null : new Microsoft.Exchange.WebServices.Data.MimeContent()
             {
                 Content = Encoding.UTF8.GetBytes(EmailItem.Raw)
             };
@@ -410,18 +412,21 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 string pri = Importance[0].ToString();
                 if (!string.IsNullOrEmpty(pri))
                 {
-                    // Matching is case-insensitive, and any value other than high, normal or low
-                    // is treated as Normal.
+                    // Matching is case-insensitive, the codes 1, 2 and 3 stand for high, normal and
+                    // low, and any other value is treated as Normal.
                     switch (pri.ToLower())
                     {
+                        case "1":
                         case "high":
                             DestinationEmail.Importance = Microsoft.Exchange.WebServices.Data.Importance.High;
                             break;
 
+                        case "2":
                         case "normal":
                             DestinationEmail.Importance = Microsoft.Exchange.WebServices.Data.Importance.Normal;
                             break;
 
+                        case "3":
                         case "low":
                             DestinationEmail.Importance = Microsoft.Exchange.WebServices.Data.Importance.Low;
                             break;
@@ -596,11 +601,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             DateTime startDateTimedatetime = ReadDates(calendarDocument, "STARTDATETIME");
             DateTime endDateTimeDatetime = ReadDates(calendarDocument, "EndDateTime");
 
-            // The start and end are written with DateTime.ToString(), so their text follows the
-            // current thread culture. The time zone is this machine's standard-time name, not the
-            // time zone stored with the source document.
-            destinationEvent.Start = new DateTimeTimeZone() { DateTime = startDateTimedatetime.ToString(), TimeZone = TimeZone.CurrentTimeZone.StandardName };
-            destinationEvent.End = new DateTimeTimeZone() { DateTime = endDateTimeDatetime.ToString(), TimeZone = TimeZone.CurrentTimeZone.StandardName };
+            // The start and end are written as ISO 8601 text such as "2024-03-01T10:00:00". The
+            // time zone is this machine's standard-time name, not the time zone stored with the
+            // source document.
+            destinationEvent.Start = new DateTimeTimeZone() { DateTime = startDateTimedatetime.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture), TimeZone = TimeZone.CurrentTimeZone.StandardName };
+            destinationEvent.End = new DateTimeTimeZone() { DateTime = endDateTimeDatetime.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture), TimeZone = TimeZone.CurrentTimeZone.StandardName };
 
             // Non-recurring events stop here, so Recurrence stays unset and the event keeps only
             // the start and end set above.
@@ -612,13 +617,14 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             destinationEvent.Recurrence.Range = new RecurrenceRange();
             strRepeatUnit = ReadAttribute(calendarDocument, "RepeatUnit");
             RepeatUnits = ReadAttribute(calendarDocument, "RepeatHow");
-            // "U" maps to a numbered range and "F" to a range with an end date. Every other value,
-            // including an empty one, produces a range with no end.
-            if (RepeatUnits == "U")
+            // "F" (for a number of repeats) maps to a numbered range and "U" (until a date) to a
+            // range with an end date. Every other value, including an empty one, produces a range
+            // with no end.
+            if (RepeatUnits == "F")
             {
                 destinationEvent.Recurrence.Range.Type = RecurrenceRangeType.Numbered;
             }
-            else if (RepeatUnits == "F")
+            else if (RepeatUnits == "U")
             {
                 destinationEvent.Recurrence.Range.Type = RecurrenceRangeType.EndDate;
                 var lastRepeatDate = ((object[])calendarDocument.GetItemValue("RepeatDates"));
@@ -669,11 +675,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     break;
 
                 case "MD":
-                    destinationEvent.Recurrence.Pattern.Type = RecurrencePatternType.RelativeMonthly;
+                    destinationEvent.Recurrence.Pattern.Type = RecurrencePatternType.AbsoluteMonthly;
                     break;
 
                 case "MP":
-                    destinationEvent.Recurrence.Pattern.Type = RecurrencePatternType.AbsoluteMonthly;
+                    destinationEvent.Recurrence.Pattern.Type = RecurrencePatternType.RelativeMonthly;
                     break;
             }
         }
@@ -805,7 +811,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             // including a missing one, shows it as free.
             DestinationEvent.ShowAs = ReadAttribute(CalendarDocument, "$BusyPriority") == "1" ? FreeBusyStatus.Busy : FreeBusyStatus.Free;
             // "$PublicAccess" values "1", "2" and "3" map to Personal, Private and Confidential.
-            // Any other value gives Normal.
+            // Any other value keeps the Private of a confidential entry, else gives Normal.
             switch (orgFreeBusyValue)
             {
                 case "1":
@@ -821,7 +827,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     break;
 
                 default:
-                    DestinationEvent.Sensitivity = Microsoft.Graph.Sensitivity.Normal;
+                    DestinationEvent.Sensitivity = DestinationEvent.Sensitivity ?? Microsoft.Graph.Sensitivity.Normal;
                     break;
             }
             string notice = ReadAttribute(CalendarDocument, "NOTICETYPE");
@@ -862,13 +868,13 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             int alarmOffset = 0;           
             {
                 // "Alarms" is preferred. "$Alarm" is read only when "Alarms" gave nothing, and
-                // only the text "1" turns the reminder on.
+                // only the value 1 turns the reminder on.
                 if (((object[])calendarDocument.GetItemValue("Alarms"))[0] != null && ((object[])calendarDocument.GetItemValue("Alarms"))[0].ToString() != string.Empty)
-                    alarm = ((object[])calendarDocument.GetItemValue("Alarms"))[0] as string;
+                    alarm = ((object[])calendarDocument.GetItemValue("Alarms"))[0].ToString();
             }
             {
                 if (string.IsNullOrEmpty(alarm) && ((object[])calendarDocument.GetItemValue("$Alarm"))[0] != null && ((object[])calendarDocument.GetItemValue("$Alarm"))[0].ToString() != string.Empty)
-                    alarm = ((object[])calendarDocument.GetItemValue("$Alarm"))[0] as string;
+                    alarm = ((object[])calendarDocument.GetItemValue("$Alarm"))[0].ToString();
             }            
             destinationEvent.IsReminderOn = (alarm == "1");
             // An unset "$AlarmOffset" comes back as DBNull and is skipped, which leaves the offset
@@ -893,7 +899,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         private void AddAttendees(Microsoft.Graph.Event DestinationEvent, CalendarItem calendarItem, Domino.NotesDocument calendarDocument)
         {
             List<Microsoft.Graph.Attendee> destinationAttendeeslist = new List<Microsoft.Graph.Attendee>();
-            // The "From" value is added first as a required attendee, ahead of any listed names.
+            // The "From" value is added first as a required attendee, ahead of any listed names, so
+            // a list holding only it has no required names yet.
             AddAttendee(ref destinationAttendeeslist, ReadAttribute(calendarDocument, "From"), AttendeeType.Required);
             foreach (string attendee in ((object[])calendarDocument.GetItemValue("AltRequiredNames")))
             {
@@ -902,7 +909,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     AddAttendee(ref destinationAttendeeslist, attendee, AttendeeType.Required);
                 }
             }
-            if (destinationAttendeeslist.Count == 0)
+            if (destinationAttendeeslist.Count == 1)
             {
                 foreach (string attendee in ((object[])calendarDocument.GetItemValue("RequiredAttendees")))
                 {
@@ -912,7 +919,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     }
                 }
             }
-            if (destinationAttendeeslist.Count == 0)
+            if (destinationAttendeeslist.Count == 1)
             {
                 foreach (string attendee in ((object[])calendarDocument.GetItemValue("SendTo")))
                 {

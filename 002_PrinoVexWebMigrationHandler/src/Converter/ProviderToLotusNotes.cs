@@ -66,11 +66,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 		}
 		private List<CNUser> GetUserList()
 		{
-			// The mapping file is read once and cached; an absent file leaves an empty list that
-			// is never reloaded.
+			// The mapping file is read once and cached when fully read; an absent file leaves an
+			// empty list that is never reloaded.
 			if (Users == null)
 			{
-				Users = new List<CNUser>();
+				List<CNUser> UserList = new List<CNUser>();
 				var AppDataPath = Helper.GetAppDataFolderPath();
 				var CNFile = Path.Combine(AppDataPath, "CNValueMapping.csv");
 				if (File.Exists(CNFile))
@@ -87,10 +87,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 								CNValue = Values[0],
 								SMTPAddress = Values[1]
 							};
-							Users.Add(user);
+							UserList.Add(user);
 						}
 					}
 				}
+				Users = UserList;
 			}
 			return Users;
 		}
