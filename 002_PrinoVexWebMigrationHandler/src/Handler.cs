@@ -1786,8 +1786,8 @@ namespace PrinoVex.Web.MigrationHandler
                     }
                 }
                 // The last item's write must finish before the batch reports that it is complete.
-                // A faulted write is logged there, so the batch still reports.
-                if (WriteTask != null && !WriteTask.IsCompleted) { WaitForAsyncTask(Context, Context.CategoryJob.CategoryType, WriteTask, out _); }
+                // WaitForAsyncTask logs a faulted write instead of throwing, so the batch still reports.
+                WaitForAsyncTask(Context, Context.CategoryJob.CategoryType, WriteTask, out _);
 
                 // Callback that raises the batch completed event.
                 // this is how the parent knows that this particular batch has been completed.
