@@ -1,11 +1,7 @@
 using Newtonsoft.Json;
-using PrinoVex.Web.DataProvider.Controller.Migration;
-using PrinoVex.Web.DataProvider.Controller.Profile;
-using PrinoVex.Web.DataProvider.Controller.User;
 using PrinoVex.Web.DataProvider.Model;
 using PrinoVex.Web.DataProvider.Model.Migration;
 using PrinoVex.Web.DataProvider.Model.User;
-using PrinoVex.Web.DataProvider.Repository;
 using PrinoVex.Web.MigrationHandler.Converter;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using PrinoVex.Web.Common;
-using static PrinoVex.Web.MigrationHandler.Constants;
 using PrinoVex.Web.MigrationHandler.Converter;
 using System.Globalization;
 using PrinoVex.Web.DataProvider.Model.User;
