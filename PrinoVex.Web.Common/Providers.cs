@@ -66,10 +66,7 @@ namespace PrinoVex.Web.Common
     public static class EWSHelper
     {
     }
-}
 
-namespace PrinoVex.Web.Common
-{
     /// <summary>
     /// Defaults for a provider: a listing gives no items (a category the service does not have),
     /// and a read or write that no job reaches is not supported.
