@@ -134,7 +134,7 @@ namespace PrinoVex.Web.Common
         }
 
         /// <summary>
-        /// The Subject header of MIME text, null when there is none.
+        /// The Subject header of MIME text, empty when there is none.
         /// </summary>
         public static string GetEmailSubject(string MimeText)
         {
