@@ -66,9 +66,6 @@ namespace PrinoVex.Web.Google
             return Stored;
         }
 
-        /// <summary>
-        /// A new ID for an object of the service.
-        /// </summary>
         protected static string NewID()
         {
             return Guid.NewGuid().ToString("N");
