@@ -9,7 +9,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using PrinoVex.Web.Common;
 using PrinoVex.Web.ProviderFacade;
 
@@ -17,7 +16,6 @@ namespace PrinoVex.Web.MigrationHandler
 {
     public class HandlerHelper
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static ModuleMigrationOptions GetModuleMigrationOptions(CategoryType CategoryType, ModuleMigrationSettings MigrationSettings)
         {
             // Categories without a settings slot return null, so callers must handle null for any
@@ -36,7 +34,6 @@ namespace PrinoVex.Web.MigrationHandler
                     return null;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static MigrationCategoryOption GetProfileModuleMigrationOptions(CategoryType CategoryType, Profile Profile)
         {
             // This mirrors GetModuleMigrationOptions but reads the profile's chosen options
@@ -56,7 +53,6 @@ namespace PrinoVex.Web.MigrationHandler
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetFolderDestinationPath(Folder Folder)
         {
             // An explicit destination path wins, and otherwise the folder keeps its source path.
@@ -65,7 +61,6 @@ namespace PrinoVex.Web.MigrationHandler
                 return Folder.DestinationPath;
             return Folder.SourcePath;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetItemDestinationName(ProcessedItem ProcessedItem)
         {
             // As with folders, only a null destination name falls back to the source name, so an
@@ -74,7 +69,6 @@ namespace PrinoVex.Web.MigrationHandler
                 return ProcessedItem.DestinationName;
             return ProcessedItem.SourceName;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Folder GetEmailDestinationParentFolder(string FolderPath, ConverterParam ConverterParam)
         {
             Folder Destination = null;
@@ -99,7 +93,6 @@ namespace PrinoVex.Web.MigrationHandler
             // A top-level path with no "/" has no parent here, and a null path also gives null.
             return null;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Folder GetEmailDestinationParentFolder(FolderItem SourceFolderItem, ConverterParam ConverterParam)
         {
             // Matching by parent ID is tried first and is limited to the converter's current

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
-using System.Runtime.CompilerServices;
 
 namespace PrinoVex.Web.MigrationHandler
 {
@@ -15,34 +14,34 @@ namespace PrinoVex.Web.MigrationHandler
         /// would be dropped and the initializers kept.
         /// </summary>
         [JsonProperty]
-        public int ConcurrentUsers { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1;
+        public int ConcurrentUsers { get; private set; } = 1;
 		
         [JsonProperty]
-        public int UserListPageSize { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 100;
+        public int UserListPageSize { get; private set; } = 100;
         /// <summary>
         /// Defaults to 100, the same as the page size; both are plain counts with no bounds check
         /// here.
         /// </summary>
         [JsonProperty]
-        public int UpdatedJobAfter { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 100;
+        public int UpdatedJobAfter { get; private set; } = 100;
         /// <summary>
         /// Default order when the JSON omits this key. A JSON array replaces the whole list, so
         /// each category to run must be listed.
         /// </summary>
         [JsonProperty]
 
-        public string[] CategoryOrder { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new string[] { "Email", "Document", "Contact", "Calendar" };
+        public string[] CategoryOrder { get; private set; } = new string[] { "Email", "Document", "Contact", "Calendar" };
         [JsonProperty]
-        public ModuleMigrationOptions Email { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new ModuleMigrationOptions();
+        public ModuleMigrationOptions Email { get; private set; } = new ModuleMigrationOptions();
 
         [JsonProperty]
-        public ModuleMigrationOptions Document { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new ModuleMigrationOptions();
+        public ModuleMigrationOptions Document { get; private set; } = new ModuleMigrationOptions();
 
         [JsonProperty]
-        public ModuleMigrationOptions Contact { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new ModuleMigrationOptions();
+        public ModuleMigrationOptions Contact { get; private set; } = new ModuleMigrationOptions();
 
         [JsonProperty]
-        public ModuleMigrationOptions Calendar { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new ModuleMigrationOptions();
+        public ModuleMigrationOptions Calendar { get; private set; } = new ModuleMigrationOptions();
     }
     /// <summary>
     /// Every field has a default, so an empty JSON object gives a usable set of options.
@@ -51,54 +50,54 @@ namespace PrinoVex.Web.MigrationHandler
     {
 
         [JsonProperty]
-        public bool IsApplicable { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = true;
+        public bool IsApplicable { get; private set; } = true;
 
         /// <summary>
         /// Without a value in the JSON this is the enum's zero member.
         /// </summary>
         [JsonProperty]
-        public JobSplitType SplitType { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+        public JobSplitType SplitType { get; private set; }
 
         [JsonProperty]
-        public int ConcurrentJobs { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1;
+        public int ConcurrentJobs { get; private set; } = 1;
 
         /// <summary>
         /// Counted in days, default 30; zero or a negative count would give no usable date range.
         /// </summary>
         [JsonProperty]
-        public int SplitByDays { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 30;
+        public int SplitByDays { get; private set; } = 30;
 
         [JsonProperty]
-        public int ListPageSize { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 100;
+        public int ListPageSize { get; private set; } = 100;
 
         /// <summary>
         /// Used only when the JSON leaves it out; a DateTime given without an offset is read as
         /// local or unspecified kind.
         /// </summary>
         [JsonProperty]
-        public DateTime MinSupportedStartDate { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = new DateTime(1990, 1, 1);
+        public DateTime MinSupportedStartDate { get; private set; } = new DateTime(1990, 1, 1);
 
         [JsonProperty]
-        public bool CreateRootFolder { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = false;
+        public bool CreateRootFolder { get; private set; } = false;
 
         [JsonProperty]
-        public bool RequiredUniqueName { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = false;
+        public bool RequiredUniqueName { get; private set; } = false;
 
         /// <summary>
         /// 10 MiB: 1024 * 1024 * 10 = 10,485,760 bytes. Fits in int with room to spare, but a value
         /// beyond about 2 GiB would overflow.
         /// </summary>
         [JsonProperty]
-        public int ChunkSize { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = (1024 * 1024) * 10;
+        public int ChunkSize { get; private set; } = (1024 * 1024) * 10;
         [JsonProperty]
-        public bool MigratePermissions { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = true;
+        public bool MigratePermissions { get; private set; } = true;
 
         [JsonProperty]
-        public int MaxPathLength { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1000;
+        public int MaxPathLength { get; private set; } = 1000;
         [JsonProperty]
-        public int MaxFileNameLength { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1000;
+        public int MaxFileNameLength { get; private set; } = 1000;
         [JsonProperty]
-        public int MaxFolderNameLength { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = 1000;
+        public int MaxFolderNameLength { get; private set; } = 1000;
     }
 
 }

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using PrinoVex.Web.Common;
 
 namespace PrinoVex.Web.MigrationHandler
@@ -44,7 +43,6 @@ namespace PrinoVex.Web.MigrationHandler
         /// </summary>
         private static SettingJson SettingJsonObj = LoadSettings();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static SettingJson LoadSettings()
         {
             SettingJson _SettingJsonObj = new SettingJson();
@@ -67,14 +65,14 @@ namespace PrinoVex.Web.MigrationHandler
             }
             return _SettingJsonObj;
         }
-        public static ModuleMigrationSettings GoogleToGoogle { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.GoogleToGoogle; } }
-        public static ModuleMigrationSettings MicrosoftToMicrosoft { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.MicrosoftToMicrosoft; } }
-        public static ModuleMigrationSettings GoogleToMicrosoft { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.GoogleToMicrosoft; } }
-        public static ModuleMigrationSettings MicrosoftToGoogle { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.MicrosoftToGoogle; } }
-        public static ModuleMigrationSettings MicrosoftToFileSystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.MicrosoftToFileSystem; } }
-        public static ModuleMigrationSettings GoogleToFileSystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.GoogleToFileSystem; } }
-        public static ModuleMigrationSettings LotusNotesToMicrosoft { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.LotusNotesToMicrosoft; } }
-        public static ModuleMigrationSettings ExchageToO365 { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.ExchageToO365; } }
-        public static ModuleMigrationSettings ImapToGoogle { [MethodImpl(MethodImplOptions.NoInlining)] get { return SettingJsonObj.ImapToGoogle; } }
+        public static ModuleMigrationSettings GoogleToGoogle { get { return SettingJsonObj.GoogleToGoogle; } }
+        public static ModuleMigrationSettings MicrosoftToMicrosoft { get { return SettingJsonObj.MicrosoftToMicrosoft; } }
+        public static ModuleMigrationSettings GoogleToMicrosoft { get { return SettingJsonObj.GoogleToMicrosoft; } }
+        public static ModuleMigrationSettings MicrosoftToGoogle { get { return SettingJsonObj.MicrosoftToGoogle; } }
+        public static ModuleMigrationSettings MicrosoftToFileSystem { get { return SettingJsonObj.MicrosoftToFileSystem; } }
+        public static ModuleMigrationSettings GoogleToFileSystem { get { return SettingJsonObj.GoogleToFileSystem; } }
+        public static ModuleMigrationSettings LotusNotesToMicrosoft { get { return SettingJsonObj.LotusNotesToMicrosoft; } }
+        public static ModuleMigrationSettings ExchageToO365 { get { return SettingJsonObj.ExchageToO365; } }
+        public static ModuleMigrationSettings ImapToGoogle { get { return SettingJsonObj.ImapToGoogle; } }
     }
 }
