@@ -1390,8 +1390,8 @@ namespace PrinoVex.Web.MigrationHandler
                                 // A synthetic "ROOT" folder is inserted only if no successful ROOT
                                 // mapping exists yet, so a retry creates it again after a failure.
                                 if (!PageInitialized
-                                    && FolderList.Where(lbl => lbl.SourceID == "ROOT"
-                                                            && lbl.Status == MigrationStatus.Success)
+                                    && FolderList.Where(folder => folder.SourceID == "ROOT"
+                                                            && folder.Status == MigrationStatus.Success)
                                                           .FirstOrDefault() == null)
                                 {
                                     FolderType RootFolderType = FolderType.Unknown;
@@ -1419,7 +1419,7 @@ namespace PrinoVex.Web.MigrationHandler
                                 // When folders split the job but no root is created, a ROOT
                                 // mapping is recorded that points to itself. Microsoft document
                                 // and contact folders can then resolve their parent as "ROOT".
-                                if (FolderList.Where(lbl => lbl.SourceID == "ROOT").FirstOrDefault() == null
+                                if (FolderList.Where(folder => folder.SourceID == "ROOT").FirstOrDefault() == null
                                     && ReadProvider is MicrosoftUserService
                                     && CategroyJobObj.CategoryType != CategoryType.Calendar
                                     && CategroyJobObj.CategoryType != CategoryType.Email)
@@ -1457,8 +1457,8 @@ namespace PrinoVex.Web.MigrationHandler
                             {
                                 // skip if the mapping store already knows about this folder item
                                 Folder Foldr
-                                    = FolderList.Where(lbl =>
-                                        lbl.SourceID == SourcefolderItem.ItemID).FirstOrDefault();
+                                    = FolderList.Where(folder =>
+                                        folder.SourceID == SourcefolderItem.ItemID).FirstOrDefault();
 
                                 // Folders already mapped successfully are skipped. Failed ones are
                                 // tried again, and their record is reused.
@@ -1655,9 +1655,9 @@ namespace PrinoVex.Web.MigrationHandler
             // Names are compared case-insensitively, and only among folders under the same
             // destination parent.
             int CountWithSameName
-                    = FolderList.Where(lbl =>
-                        HandlerHelper.GetItemDestinationName(lbl).ToLower() == ConvertedItem.ItemName.ToLower()
-                        && lbl.DestinationParentID == ConvertedItem.ParentItemID)
+                    = FolderList.Where(folder =>
+                        HandlerHelper.GetItemDestinationName(folder).ToLower() == ConvertedItem.ItemName.ToLower()
+                        && folder.DestinationParentID == ConvertedItem.ParentItemID)
                                         .Count();
 
             if (CountWithSameName > 0)
@@ -1670,9 +1670,9 @@ namespace PrinoVex.Web.MigrationHandler
                     // name is found.
                     NextName = Helper.PrepareFileFolderNameWithCounter(ConvertedItem.ItemName, CountWithSameName);
                     CountWithSameNameInner
-                        = FolderList.Where(lbl =>
-                                    HandlerHelper.GetItemDestinationName(lbl).ToLower() == NextName.ToLower()
-                                && lbl.DestinationParentID == ConvertedItem.ParentItemID)
+                        = FolderList.Where(folder =>
+                                    HandlerHelper.GetItemDestinationName(folder).ToLower() == NextName.ToLower()
+                                && folder.DestinationParentID == ConvertedItem.ParentItemID)
                                 .Count();
                     if (CountWithSameNameInner > 0)
                     {

@@ -97,7 +97,7 @@ namespace PrinoVex.Web.MigrationHandler
         {
             // Matching by parent ID is tried first and is limited to the converter's current
             // category, so a folder with the same ID in another category is not picked.
-            Folder Destination = ConverterParam.Folders.Where(lbl => lbl.SourceID == SourceFolderItem.ParentItemID && lbl.CategoryType == ConverterParam.CategoryType).FirstOrDefault();
+            Folder Destination = ConverterParam.Folders.Where(folder => folder.SourceID == SourceFolderItem.ParentItemID && folder.CategoryType == ConverterParam.CategoryType).FirstOrDefault();
             if (Destination == null)
             {
                 // If no folder matches by ID, the source path is used to find the nearest ancestor

@@ -749,7 +749,7 @@ namespace PrinoVex.Web.MigrationHandler
             int MaxTry = 500;
             // The starting counter is the number of items already using this name in the
             // destination parent. Names are compared without case through GetItemDestinationName.
-            int CounterTrace = UserMigrationRepo.ProcessedItemRepo.Search(lbl => HandlerHelper.GetItemDestinationName(lbl).ToLower() == ConvertdProviderItem.ItemName.ToLower() && lbl.DestinationParentID == ConvertdProviderItem.ParentItemID).Count();
+            int CounterTrace = UserMigrationRepo.ProcessedItemRepo.Search(PItem => HandlerHelper.GetItemDestinationName(PItem).ToLower() == ConvertdProviderItem.ItemName.ToLower() && PItem.DestinationParentID == ConvertdProviderItem.ParentItemID).Count();
 
             if (CounterTrace > 0)
             {
@@ -760,7 +760,7 @@ namespace PrinoVex.Web.MigrationHandler
                 do
                 {
                     NextName = Helper.PrepareFileFolderNameWithCounter(ConvertdProviderItem.ItemName, CounterTrace);
-                    Exists = UserMigrationRepo.ProcessedItemRepo.Search(lbl => HandlerHelper.GetItemDestinationName(lbl).ToLower() == NextName.ToLower() && lbl.DestinationParentID == ConvertdProviderItem.ParentItemID).Count();
+                    Exists = UserMigrationRepo.ProcessedItemRepo.Search(PItem => HandlerHelper.GetItemDestinationName(PItem).ToLower() == NextName.ToLower() && PItem.DestinationParentID == ConvertdProviderItem.ParentItemID).Count();
                     if (Exists > 0)
                         CounterTrace++;
                     MaxTry--;
