@@ -820,7 +820,7 @@ namespace PrinoVex.Web.MigrationHandler
                     // Reads only chunk 0, made at least as large as the attachment, so the
                     // whole attachment is carried even past the configured chunk size.
                     var chunkData = new ChunkData(Math.Max(this.MigrationSettings.Document.ChunkSize, (int)SourceDocumentItem.SizeEstimate),
-                                                          ((DocumentItem)SourceDocumentItem).SizeEstimate)
+                                                          SourceDocumentItem.SizeEstimate)
                     { ChunkIndex = 0 };
                     try
                     {

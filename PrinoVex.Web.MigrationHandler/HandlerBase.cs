@@ -128,7 +128,7 @@ namespace PrinoVex.Web.MigrationHandler
       this.Profile = this.Repository.MasterMigrationRepo.ProfileRepo.GetByID(this.ProfileID);
       if (this.Profile == null)
         throw new Exception("Given Profile not found");
-      return (IHandler) this;
+      return this;
     }
 
     public void Pause() => this.ManualResetEventObj.Reset();
@@ -142,13 +142,13 @@ namespace PrinoVex.Web.MigrationHandler
       if (this.ExecutionInProgress)
         throw new Exception("Other Execution is In Progress");
       if (HandlerStartParams.FailedItemsRetry)
-        this.WriteLog((Exception) null, new Web.Common.LogInformation()
+        this.WriteLog(null, new Web.Common.LogInformation()
         {
           FunctionName = nameof (Start),
           Message = " FailedItemsRetry Parameter set to true"
         }, false);
       if (HandlerStartParams.IgnoreStartDateOffSet)
-        this.WriteLog((Exception) null, new Web.Common.LogInformation()
+        this.WriteLog(null, new Web.Common.LogInformation()
         {
           FunctionName = nameof (Start),
           Message = " IgnoreStartDateOffSet Parameter set to true"
@@ -157,7 +157,7 @@ namespace PrinoVex.Web.MigrationHandler
       // The event is created signalled, so processing runs until Pause resets it. Pause and Resume
       // before the first Start or FetchUsers dereference a null event.
       this.ManualResetEventObj = new ManualResetEvent(true);
-      List<PrinoVex.Web.DataProvider.Model.Migration.User> user_List = (List<PrinoVex.Web.DataProvider.Model.Migration.User>) null;
+      List<PrinoVex.Web.DataProvider.Model.Migration.User> user_List = null;
       // The flag is set before the try, and the finally always clears it, even when Start fails.
       // This check-then-set is not atomic, so two threads calling Start together can both pass the
       // guard.
@@ -167,7 +167,7 @@ namespace PrinoVex.Web.MigrationHandler
         this.ProfileJobID = HandlerStartParams.ProfileJobID;
         // Only a job of this profile with a status below Completed can be started. A finished job
         // is reported as not found instead of being rerun.
-        this.ProfileJob = this.Repository.MasterMigrationRepo.ProfileJobRepo.Search((System.Linq.Expressions.Expression<Func<PrinoVex.Web.DataProvider.Model.Migration.ProfileJob, bool>>) (job => (long) job.ProfileID == this.Profile.ID && (long) job.ID == HandlerStartParams.ProfileJobID && job.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)).FirstOrDefault<PrinoVex.Web.DataProvider.Model.Migration.ProfileJob>();
+        this.ProfileJob = this.Repository.MasterMigrationRepo.ProfileJobRepo.Search(job => (long) job.ProfileID == this.Profile.ID && (long) job.ID == HandlerStartParams.ProfileJobID && job.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).FirstOrDefault<PrinoVex.Web.DataProvider.Model.Migration.ProfileJob>();
         if (this.ProfileJob == null)
           throw new Exception("Given Profile Job not found");
         // The converter receives a snapshot of every user and group, not just the selected ones.
@@ -177,9 +177,9 @@ namespace PrinoVex.Web.MigrationHandler
         // A null or empty UserIDList selects every user marked for migration. In both branches,
         // important users sort first, so they enter the consumer queue first.
         if (HandlerStartParams.UserIDList != null && HandlerStartParams.UserIDList.Length != 0)
-          user_List = this.Repository.MasterMigrationRepo.UserRepo.Search((System.Linq.Expressions.Expression<Func<PrinoVex.Web.DataProvider.Model.Migration.User, bool>>) (User => User.MarkedForMigrate && ((IEnumerable<long>) HandlerStartParams.UserIDList).Contains<long>(User.ID))).OrderByDescending<PrinoVex.Web.DataProvider.Model.Migration.User, bool>((Func<PrinoVex.Web.DataProvider.Model.Migration.User, bool>) (user => user.MarkedAsImportant)).ToList<PrinoVex.Web.DataProvider.Model.Migration.User>();
+          user_List = this.Repository.MasterMigrationRepo.UserRepo.Search(User => User.MarkedForMigrate && ((IEnumerable<long>) HandlerStartParams.UserIDList).Contains<long>(User.ID)).OrderByDescending<PrinoVex.Web.DataProvider.Model.Migration.User, bool>(user => user.MarkedAsImportant).ToList<PrinoVex.Web.DataProvider.Model.Migration.User>();
         else
-          user_List = this.Repository.MasterMigrationRepo.UserRepo.Search((System.Linq.Expressions.Expression<Func<PrinoVex.Web.DataProvider.Model.Migration.User, bool>>) (User => User.MarkedForMigrate)).OrderByDescending<PrinoVex.Web.DataProvider.Model.Migration.User, bool>((Func<PrinoVex.Web.DataProvider.Model.Migration.User, bool>) (user => user.MarkedAsImportant)).ToList<PrinoVex.Web.DataProvider.Model.Migration.User>();
+          user_List = this.Repository.MasterMigrationRepo.UserRepo.Search(User => User.MarkedForMigrate).OrderByDescending<PrinoVex.Web.DataProvider.Model.Migration.User, bool>(user => user.MarkedAsImportant).ToList<PrinoVex.Web.DataProvider.Model.Migration.User>();
         this.RaiseProgressEvent(new ProgressEventData()
         {
           EventName = ProgressEventName.ProfileJob_Started,
@@ -189,10 +189,10 @@ namespace PrinoVex.Web.MigrationHandler
         // events are raised.
         if (user_List != null && user_List.Count > 0)
         {
-          this.WriteLog((Exception) null, new Web.Common.LogInformation()
+          this.WriteLog(null, new Web.Common.LogInformation()
           {
             FunctionName = nameof (Start),
-            Message = "Number of Entries in UserList = " + (object) user_List.Count<PrinoVex.Web.DataProvider.Model.Migration.User>()
+            Message = "Number of Entries in UserList = " + user_List.Count<PrinoVex.Web.DataProvider.Model.Migration.User>()
           }, false);
           this.ProfileJob.Status = PrinoVex.Web.DataProvider.Model.MigrationStatus.Processing;
           this.Repository.MasterMigrationRepo.ProfileJobRepo.Update(this.ProfileJob);
@@ -200,7 +200,7 @@ namespace PrinoVex.Web.MigrationHandler
           bool flag = true;
           // The job counts as Completed only if every user job under it is Completed. The first
           // user job that is not Completed ends the scan and marks the job CompletedWithError.
-          foreach (PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob in this.Repository.MasterMigrationRepo.UserJobRepo.Search((System.Linq.Expressions.Expression<Func<PrinoVex.Web.DataProvider.Model.Migration.UserJob, bool>>) (UserJob => (long) UserJob.ProfileJobID == (long) this.ProfileJob.ID)).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>())
+          foreach (PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob in this.Repository.MasterMigrationRepo.UserJobRepo.Search(UserJob => (long) UserJob.ProfileJobID == (long) this.ProfileJob.ID).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>())
           {
             if (flag && userJob.OverallStatus != PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)
             {
@@ -290,7 +290,7 @@ namespace PrinoVex.Web.MigrationHandler
           }, false);
           // The search reuses an unfinished user job of this profile job if there is one, so a
           // rerun resumes that job instead of creating a second one.
-          PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob = this.Repository.MasterMigrationRepo.UserJobRepo.Search((System.Linq.Expressions.Expression<Func<PrinoVex.Web.DataProvider.Model.Migration.UserJob, bool>>) (job => (long) job.UserID == User.ID && (long) job.ProfileJobID == (long) this.ProfileJob.ID && job.OverallStatus < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)).FirstOrDefault<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
+          PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob = this.Repository.MasterMigrationRepo.UserJobRepo.Search(job => (long) job.UserID == User.ID && (long) job.ProfileJobID == (long) this.ProfileJob.ID && job.OverallStatus < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).FirstOrDefault<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
           // In retry mode, a user whose summary shows zero failures in all four categories is
           // skipped. A missing summary, or a missing category, does not count as zero, so such a
           // user is still processed.
@@ -305,7 +305,7 @@ namespace PrinoVex.Web.MigrationHandler
           {
             // Any finished user job for this user, from any profile job, makes the new job
             // Subsequent. With none, it is Initial.
-            List<PrinoVex.Web.DataProvider.Model.Migration.UserJob> list = this.Repository.MasterMigrationRepo.UserJobRepo.Search((System.Linq.Expressions.Expression<Func<PrinoVex.Web.DataProvider.Model.Migration.UserJob, bool>>) (job => (long) job.UserID == User.ID && job.OverallStatus >= PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
+            List<PrinoVex.Web.DataProvider.Model.Migration.UserJob> list = this.Repository.MasterMigrationRepo.UserJobRepo.Search(job => (long) job.UserID == User.ID && job.OverallStatus >= PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
             if (list.Count != 0)
               migrationType = PrinoVex.Web.DataProvider.Model.MigrationType.Subsequent;
             else
@@ -327,8 +327,8 @@ namespace PrinoVex.Web.MigrationHandler
           }
           Web.Common.LogInformation logInformation = new Web.Common.LogInformation();
           logInformation.FunctionName = "ProcessUser";
-          logInformation.Message = "\r\nSource ID:- " + User.SourceEmailID + "\r\nDestination ID:- " + User.DestinationEmailID + "\r\nJob Type :- " + (object) userJob.JobType;
-          this.WriteLog((Exception) null, logInformation);
+          logInformation.Message = "\r\nSource ID:- " + User.SourceEmailID + "\r\nDestination ID:- " + User.DestinationEmailID + "\r\nJob Type :- " + userJob.JobType;
+          this.WriteLog(null, logInformation);
           // A job found or created above always has a status below Completed, so in practice this
           // guard only protects against a null job.
           if (userJob != null && userJob.OverallStatus < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)
@@ -353,7 +353,7 @@ namespace PrinoVex.Web.MigrationHandler
       }
       finally
       {
-        this.WriteLog((Exception) null, new Web.Common.LogInformation()
+        this.WriteLog(null, new Web.Common.LogInformation()
         {
           FunctionName = nameof (ProcessUser),
           UserEmailID = User.SourceEmailID,
@@ -438,7 +438,7 @@ namespace PrinoVex.Web.MigrationHandler
           {
             UserContextObj.LogError(new Web.Common.LogInformation()
             {
-              ItemID = (string) null,
+              ItemID = null,
               CategoryType = str,
               Message = "ProcessUserJob() : CategoryType iteration = " + str
             }, ex, HandlerBase.HandlerLogger);
@@ -482,7 +482,7 @@ namespace PrinoVex.Web.MigrationHandler
       ModuleMigrationOptions ModuleMigrationOptions,
       out List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> CategoryJobDetailsListAll)
     {
-      Web.Common.Error error = (Web.Common.Error) null;
+      Web.Common.Error error = null;
       CategoryJobDetailsListAll = new List<PrinoVex.Web.DataProvider.Model.User.CategoryJob>();
       try
       {
@@ -506,7 +506,7 @@ namespace PrinoVex.Web.MigrationHandler
             // Only category jobs below Completed are queued, so a rerun skips work that has
             // already finished.
             List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> categoryJobList = UserContextObj.GetCategoryJobs(CategoryType, true);
-            List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> list1 = categoryJobList.FindAll((Predicate<PrinoVex.Web.DataProvider.Model.User.CategoryJob>) (C => C.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed));
+            List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> list1 = categoryJobList.FindAll(C => C.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed);
             if ((list1 != null ? (list1.Count > 0 ? 1 : 0) : 0) != 0)
             {
               Web.Common.ProducerConsumer<BatchExecutionContext> CategoryBatchExecutionProcessor = new Web.Common.ProducerConsumer<BatchExecutionContext>(UserContextObj.User.SourceEmailID + " : " + CategoryType.ToString() + " Category Job Items ", ModuleMigrationOptions.ConcurrentJobs, new Web.Common.ProducerConsumer<BatchExecutionContext>.ConsumerFunction(this.ProcessCategoryJobMainEx));
@@ -599,7 +599,7 @@ namespace PrinoVex.Web.MigrationHandler
       {
         UserContextObj.LogError(new Web.Common.LogInformation()
         {
-          ItemID = (string) null,
+          ItemID = null,
           CategoryType = CategoryJob.CategoryType.ToString(),
           Message = "ProcessCategortJob= "
         }, ex, HandlerBase.HandlerLogger);
@@ -626,7 +626,7 @@ namespace PrinoVex.Web.MigrationHandler
         Context.ProducerConsumer.AddingCompleted();
         Context.ProducerConsumer.WaitToFinish();
         Context.CategoryJob.ProcessCompletedOn = new DateTime?(DateTime.Now);
-        Web.Common.Error Error = (Web.Common.Error) null;
+        Web.Common.Error Error = null;
         // Only the first queued error is stored. Any error at all marks the job Failed, and the
         // rest of the errors are dropped.
         if (Context.ProducerConsumer.ErrorQueue.Count<Web.Common.Error>() > 0)
@@ -678,14 +678,14 @@ namespace PrinoVex.Web.MigrationHandler
       List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> CategoryJobDetailsList)
     {
       // Returns true for an empty list, since zero of zero counts as all.
-      return CategoryJobDetailsList.Where<PrinoVex.Web.DataProvider.Model.User.CategoryJob>((Func<PrinoVex.Web.DataProvider.Model.User.CategoryJob, bool>) (CategoryJob => CategoryJob.Status == PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)).ToList<PrinoVex.Web.DataProvider.Model.User.CategoryJob>().Count == CategoryJobDetailsList.Count;
+      return CategoryJobDetailsList.Where<PrinoVex.Web.DataProvider.Model.User.CategoryJob>(CategoryJob => CategoryJob.Status == PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).ToList<PrinoVex.Web.DataProvider.Model.User.CategoryJob>().Count == CategoryJobDetailsList.Count;
     }
 
     private bool AllCategoryJobsCompletedWithError(
       List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> CategoryJobDetailsList)
     {
       // Treats every status at or beyond Completed as finished, including the error statuses.
-      return CategoryJobDetailsList.Where<PrinoVex.Web.DataProvider.Model.User.CategoryJob>((Func<PrinoVex.Web.DataProvider.Model.User.CategoryJob, bool>) (CategoryJob => CategoryJob.Status >= PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)).ToList<PrinoVex.Web.DataProvider.Model.User.CategoryJob>().Count == CategoryJobDetailsList.Count;
+      return CategoryJobDetailsList.Where<PrinoVex.Web.DataProvider.Model.User.CategoryJob>(CategoryJob => CategoryJob.Status >= PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).ToList<PrinoVex.Web.DataProvider.Model.User.CategoryJob>().Count == CategoryJobDetailsList.Count;
     }
 
     private bool ValidateUser(PrinoVex.Web.DataProvider.Model.Migration.User user)
@@ -792,7 +792,7 @@ namespace PrinoVex.Web.MigrationHandler
         {
           PageSize = this.MigrationSettings.UserListPageSize
         });
-        Task userWriteTask = (Task) null;
+        Task userWriteTask = null;
         do
         {
           this.ManualResetEventObj.WaitOne();
@@ -801,7 +801,7 @@ namespace PrinoVex.Web.MigrationHandler
           // is still being written, which keeps inserts in page order.
           if (userWriteTask != null)
             userWriteTask.Wait();
-          userWriteTask = new Task((Action) (() =>
+          userWriteTask = new Task(() =>
           {
             try
             {
@@ -809,7 +809,7 @@ namespace PrinoVex.Web.MigrationHandler
               foreach (Web.Common.UserItem userItem in UserItems)
               {
                 PrinoVex.Web.DataProvider.Model.Migration.User user = new PrinoVex.Web.DataProvider.Model.Migration.User();
-                user.SourceEmailID = ((Web.Common.ProviderItem) userItem).UserEmailID;
+                user.SourceEmailID = userItem.UserEmailID;
                 user.FirstName = userItem.FirstName;
                 user.LastName = userItem.LastName;
                 userList.Add(user);
@@ -817,7 +817,7 @@ namespace PrinoVex.Web.MigrationHandler
               // Only source users are inserted. Destination users are passed to the callback
               // without being stored.
               if (AddToDatabase)
-                this.Repository.MasterMigrationRepo.UserRepo.Insert((IEnumerable<PrinoVex.Web.DataProvider.Model.Migration.User>) userList);
+                this.Repository.MasterMigrationRepo.UserRepo.Insert(userList);
               OnUserFecth?.Invoke(new UserFetchEventData()
               {
                 EventName = UserFetchEventName.User_PageFetch,
@@ -828,12 +828,12 @@ namespace PrinoVex.Web.MigrationHandler
             {
               this.WriteLog(ex, new Web.Common.LogInformation()
               {
-                ItemID = (string) null,
+                ItemID = null,
                 CategoryType = "User ",
                 Message = "FetchUsers() : WriteUserTask : "
               });
             }
-          }));
+          });
           userWriteTask.Start();
         }
         while (userPagesIterator.HasNextPage());
@@ -850,10 +850,10 @@ namespace PrinoVex.Web.MigrationHandler
       {
         this.WriteLog(ex, new Web.Common.LogInformation()
         {
-          ItemID = (string) null,
+          ItemID = null,
           CategoryType = "User ",
           Message = "FetchUsers() ",
-          UserEmailID = (string) null
+          UserEmailID = null
         });
         throw new Web.Common.ProviderException("Error fetching error", new Web.Common.Error(Web.Common.ErrorCode.UnknownError, ex));
       }
