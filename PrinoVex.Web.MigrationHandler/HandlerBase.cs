@@ -197,18 +197,18 @@ namespace PrinoVex.Web.MigrationHandler
           this.ProfileJob.Status = PrinoVex.Web.DataProvider.Model.MigrationStatus.Processing;
           this.Repository.MasterMigrationRepo.ProfileJobRepo.Update(this.ProfileJob);
           this.ProcessUserList(user_List);
-          bool flag = true;
+          bool allUserJobsCompleted = true;
           // The job counts as Completed only if every user job under it is Completed. The first
           // user job that is not Completed ends the scan and marks the job CompletedWithError.
           foreach (PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob in this.Repository.MasterMigrationRepo.UserJobRepo.Search(UserJob => (long) UserJob.ProfileJobID == (long) this.ProfileJob.ID).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>())
           {
-            if (flag && userJob.OverallStatus != PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)
+            if (allUserJobsCompleted && userJob.OverallStatus != PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)
             {
-              flag = false;
+              allUserJobsCompleted = false;
               break;
             }
           }
-          this.ProfileJob.Status = flag ? PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed : PrinoVex.Web.DataProvider.Model.MigrationStatus.CompletedWithError;
+          this.ProfileJob.Status = allUserJobsCompleted ? PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed : PrinoVex.Web.DataProvider.Model.MigrationStatus.CompletedWithError;
           this.Repository.MasterMigrationRepo.ProfileJobRepo.Update(this.ProfileJob);
         }
         this.RaiseProgressEvent(new ProgressEventData()
@@ -305,8 +305,8 @@ namespace PrinoVex.Web.MigrationHandler
           {
             // Any finished user job for this user, from any profile job, makes the new job
             // Subsequent. With none, it is Initial.
-            List<PrinoVex.Web.DataProvider.Model.Migration.UserJob> list = this.Repository.MasterMigrationRepo.UserJobRepo.Search(job => (long) job.UserID == User.ID && job.OverallStatus >= PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
-            if (list.Count != 0)
+            List<PrinoVex.Web.DataProvider.Model.Migration.UserJob> finishedUserJobs = this.Repository.MasterMigrationRepo.UserJobRepo.Search(job => (long) job.UserID == User.ID && job.OverallStatus >= PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
+            if (finishedUserJobs.Count != 0)
               migrationType = PrinoVex.Web.DataProvider.Model.MigrationType.Subsequent;
             else
               migrationType = PrinoVex.Web.DataProvider.Model.MigrationType.Initial;
@@ -384,13 +384,13 @@ namespace PrinoVex.Web.MigrationHandler
         });
         // A retry run walks FailedItemsCategoryOrder, and a normal run walks CategoryOrder. Names
         // other than the four handled below are ignored without any message.
-        foreach (string str in this.StartParams.FailedItemsRetry ? this.StartParams.FailedItemsCategoryOrder : this.MigrationSettings.CategoryOrder)
+        foreach (string categoryName in this.StartParams.FailedItemsRetry ? this.StartParams.FailedItemsCategoryOrder : this.MigrationSettings.CategoryOrder)
         {
           // Errors are caught per category, so a failure in one category does not stop the ones
           // after it.
           try
           {
-            switch (str)
+            switch (categoryName)
             {
               case "Calendar":
                 if (this.Profile.MigrationOptions.Calendar.MarkedForMigration && this.MigrationSettings.Calendar.IsApplicable)
@@ -439,8 +439,8 @@ namespace PrinoVex.Web.MigrationHandler
             UserContextObj.LogError(new Web.Common.LogInformation()
             {
               ItemID = null,
-              CategoryType = str,
-              Message = "ProcessUserJob() : CategoryType iteration = " + str
+              CategoryType = categoryName,
+              Message = "ProcessUserJob() : CategoryType iteration = " + categoryName
             }, ex, HandlerBase.HandlerLogger);
           }
         }
@@ -506,12 +506,12 @@ namespace PrinoVex.Web.MigrationHandler
             // Only category jobs below Completed are queued, so a rerun skips work that has
             // already finished.
             List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> categoryJobList = UserContextObj.GetCategoryJobs(CategoryType, true);
-            List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> list1 = categoryJobList.FindAll(C => C.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed);
-            if ((list1 != null ? (list1.Count > 0 ? 1 : 0) : 0) != 0)
+            List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> pendingCategoryJobs = categoryJobList.FindAll(C => C.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed);
+            if ((pendingCategoryJobs != null ? (pendingCategoryJobs.Count > 0 ? 1 : 0) : 0) != 0)
             {
               Web.Common.ProducerConsumer<BatchExecutionContext> CategoryBatchExecutionProcessor = new Web.Common.ProducerConsumer<BatchExecutionContext>(UserContextObj.User.SourceEmailID + " : " + CategoryType.ToString() + " Category Job Items ", ModuleMigrationOptions.ConcurrentJobs, new Web.Common.ProducerConsumer<BatchExecutionContext>.ConsumerFunction(this.ProcessCategoryJobMainEx));
               CategoryBatchExecutionProcessor.StartConsumer();
-              foreach (PrinoVex.Web.DataProvider.Model.User.CategoryJob CategoryJob in list1)
+              foreach (PrinoVex.Web.DataProvider.Model.User.CategoryJob CategoryJob in pendingCategoryJobs)
               {
                 // Once any batch has reported an error, the remaining category jobs are not queued
                 // for this run.

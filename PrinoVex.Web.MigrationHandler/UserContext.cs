@@ -823,19 +823,19 @@ namespace PrinoVex.Web.MigrationHandler
 
         public Thread GetEmailThread(string sourceThreadID)
         {
-            Thread newList = null;
+            Thread bufferedThread = null;
             lock (ToAddThreadDetails)
             {
                 if (ToAddThreadDetails.Count > 0)
                 {
                     // Threads still buffered are searched first, so a thread added since the last
                     // flush is found and not inserted twice.
-                    newList = ToAddThreadDetails.Where(t => t.SourceThreadID == sourceThreadID).FirstOrDefault();
+                    bufferedThread = ToAddThreadDetails.Where(t => t.SourceThreadID == sourceThreadID).FirstOrDefault();
                 }
             }
-            if (newList != null)
+            if (bufferedThread != null)
             {
-                return newList;
+                return bufferedThread;
             }
             return UserMigrationRepo.EmailThreadRepo.Search(thread => thread.SourceThreadID == sourceThreadID).FirstOrDefault();
         }
