@@ -507,7 +507,7 @@ namespace PrinoVex.Web.MigrationHandler
             // already finished.
             List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> categoryJobList = UserContextObj.GetCategoryJobs(CategoryType, true);
             List<PrinoVex.Web.DataProvider.Model.User.CategoryJob> pendingCategoryJobs = categoryJobList.FindAll(C => C.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed);
-            if ((pendingCategoryJobs != null ? (pendingCategoryJobs.Count > 0 ? 1 : 0) : 0) != 0)
+            if (pendingCategoryJobs != null && pendingCategoryJobs.Count > 0)
             {
               Web.Common.ProducerConsumer<BatchExecutionContext> CategoryBatchExecutionProcessor = new Web.Common.ProducerConsumer<BatchExecutionContext>(UserContextObj.User.SourceEmailID + " : " + CategoryType.ToString() + " Category Job Items ", ModuleMigrationOptions.ConcurrentJobs, new Web.Common.ProducerConsumer<BatchExecutionContext>.ConsumerFunction(this.ProcessCategoryJobMainEx));
               CategoryBatchExecutionProcessor.StartConsumer();
