@@ -749,7 +749,7 @@ namespace PrinoVex.Web.MigrationHandler
             int MaxTry = 500;
             // The starting counter is the number of items already using this name in the
             // destination parent. Names are compared without case through GetItemDestinationName.
-            int CounterTrace = UserMigrationRepo.ProcessedItemRepo.Search(lbl => HandlerHelper.GetItemDestinationName(lbl).ToLower() == ConvertdProviderItem.ItemName.ToLower() && lbl.DestinationParentID == ConvertdProviderItem.ParentItemID).Count();
+            int CounterTrace = UserMigrationRepo.ProcessedItemRepo.Search(PItem => HandlerHelper.GetItemDestinationName(PItem).ToLower() == ConvertdProviderItem.ItemName.ToLower() && PItem.DestinationParentID == ConvertdProviderItem.ParentItemID).Count();
 
             if (CounterTrace > 0)
             {
@@ -760,7 +760,7 @@ namespace PrinoVex.Web.MigrationHandler
                 do
                 {
                     NextName = Helper.PrepareFileFolderNameWithCounter(ConvertdProviderItem.ItemName, CounterTrace);
-                    Exists = UserMigrationRepo.ProcessedItemRepo.Search(lbl => HandlerHelper.GetItemDestinationName(lbl).ToLower() == NextName.ToLower() && lbl.DestinationParentID == ConvertdProviderItem.ParentItemID).Count();
+                    Exists = UserMigrationRepo.ProcessedItemRepo.Search(PItem => HandlerHelper.GetItemDestinationName(PItem).ToLower() == NextName.ToLower() && PItem.DestinationParentID == ConvertdProviderItem.ParentItemID).Count();
                     if (Exists > 0)
                         CounterTrace++;
                     MaxTry--;
@@ -823,19 +823,19 @@ namespace PrinoVex.Web.MigrationHandler
 
         public Thread GetEmailThread(string sourceThreadID)
         {
-            Thread newList = null;
+            Thread bufferedThread = null;
             lock (ToAddThreadDetails)
             {
                 if (ToAddThreadDetails.Count > 0)
                 {
                     // Threads still buffered are searched first, so a thread added since the last
                     // flush is found and not inserted twice.
-                    newList = ToAddThreadDetails.Where(t => t.SourceThreadID == sourceThreadID).FirstOrDefault();
+                    bufferedThread = ToAddThreadDetails.Where(t => t.SourceThreadID == sourceThreadID).FirstOrDefault();
                 }
             }
-            if (newList != null)
+            if (bufferedThread != null)
             {
-                return newList;
+                return bufferedThread;
             }
             return UserMigrationRepo.EmailThreadRepo.Search(thread => thread.SourceThreadID == sourceThreadID).FirstOrDefault();
         }
