@@ -1,5 +1,4 @@
 using PrinoVex.Web.Common;
-using ProviderAccount = PrinoVex.Web.DataProvider.Model.User.ProviderAccount;
 using PrinoVex.Web.ProviderFacade;
 using PrinoVex.Web.DataProvider.Model.User;
 

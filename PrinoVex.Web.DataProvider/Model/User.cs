@@ -90,12 +90,4 @@ namespace PrinoVex.Web.DataProvider.Model.User
         public string SourceThreadID { get; set; }
         public string DestinationThreadID { get; set; }
     }
-
-    /// <summary>
-    /// A provider account; named by the handler but holding nothing it uses.
-    /// </summary>
-    public class ProviderAccount
-    {
-        public long ID { get; set; }
-    }
 }
