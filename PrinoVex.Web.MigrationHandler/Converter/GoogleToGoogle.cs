@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PrinoVex.Web.Common;
-using System.Runtime.CompilerServices;
 using PrinoVex.Web.DataProvider.Model;
 using PrinoVex.Web.DataProvider.Model.User;
 
@@ -16,7 +15,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
     public class GoogleToGoogle : BaseConverter
     {
         #region Private Methods
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private ProviderItem Common(ProviderItem Source,  ProviderItem Destination)
         {
             Destination.ItemDateTime = Source.ItemDateTime;
@@ -27,13 +25,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         #endregion Private Methods
 
         #region Public Methods
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override UserItem Convert(UserItem UserItem, ConverterParam converterParam)
         {
             return UserItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override EmailItem Convert(EmailItem SourceEmailItem, ConverterParam converterParam)
         {
             EmailItem DestinationEmailItem = null;
@@ -76,7 +72,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return DestinationEmailItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override FolderItem Convert(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             Folder ParentFolder = null;
@@ -212,7 +207,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return MappedFolderItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DocumentItem Convert(DocumentItem SourceDocumentItem, ConverterParam converterParam)
         {
             List<Google.Apis.Drive.v3.Data.Permission> PermissionList = null;
@@ -334,7 +328,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// no mapping are dropped. Permissions with no address, such as domain or anyone grants,
         /// are kept as they are.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Google.Apis.Drive.v3.Data.File SetPermissionToDocument(Google.Apis.Drive.v3.Data.File DestinationFile, List<Google.Apis.Drive.v3.Data.Permission> PermissionList, out Error Error)
         {
             string TargetPermissionEmailAddress = null;
@@ -375,7 +368,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return DestinationFile;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override CalendarItem Convert(CalendarItem SourceCalendarItem, ConverterParam converterParam)
         {
             CalendarItem CalendarItem = null;
@@ -449,7 +441,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return CalendarItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override ContactItem Convert(ContactItem SourceContactItem, ConverterParam converterParam)
         {
             ContactItem MappedContactItem = null;
