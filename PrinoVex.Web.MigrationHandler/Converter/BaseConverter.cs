@@ -113,7 +113,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             {
                 // The category filter comes from ConverterParam, so a folder saved under another
                 // category is never returned even when its SourceID is equal.
-                return ConverterParam.Folders.Where(lbl => lbl.SourceID == SourceID && lbl.CategoryType == ConverterParam.CategoryType).FirstOrDefault();
+                return ConverterParam.Folders.Where(folder => folder.SourceID == SourceID && folder.CategoryType == ConverterParam.CategoryType).FirstOrDefault();
             }
             return null;
         }
@@ -129,7 +129,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             {
                 // Plain string equality, so matching is case sensitive. When several groups share
                 // a source ID, the first one wins.
-                return GroupCollection.Where(lbl => lbl.SourceGroupID == SourceGroupEmail).FirstOrDefault();
+                return GroupCollection.Where(group => group.SourceGroupID == SourceGroupEmail).FirstOrDefault();
             }
             return null;
         }
@@ -145,7 +145,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             {
                 // Case sensitive exact match on the source email. When entries repeat, the first
                 // one in the list wins.
-                return this.UserCollection.Where(lbl => lbl.SourceEmailID == SourceUserEmail).FirstOrDefault();
+                return this.UserCollection.Where(user => user.SourceEmailID == SourceUserEmail).FirstOrDefault();
             }
             return null;
         }

@@ -381,7 +381,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // destination id also becomes the event's ParentItemID.
                 if (SourceCalendar.Organizer?.Email != null)
                 {
-                    ParentEmailID = converterParam.Folders.Where(lbl => lbl.SourceID == SourceCalendar.Organizer.Email).FirstOrDefault()?.DestinationID;
+                    ParentEmailID = converterParam.Folders.Where(folder => folder.SourceID == SourceCalendar.Organizer.Email).FirstOrDefault()?.DestinationID;
                 }
                 string OrganizerEmail = GetMappingResourceEmail(SourceCalendar.Organizer?.Email);
                 // Organizer email preference: the mapped user address first, then the mapped
@@ -411,7 +411,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                         }
                         else if (attendee.Email != null && attendee.Email.Contains("group.calendar.google.com"))
                         {
-                            string calenderEmailID = converterParam.Folders.Where(lbl => lbl.SourceID == attendee.Email).FirstOrDefault()?.DestinationID;
+                            string calenderEmailID = converterParam.Folders.Where(folder => folder.SourceID == attendee.Email).FirstOrDefault()?.DestinationID;
                             if (!string.IsNullOrEmpty(calenderEmailID))
                             {
                                 attendee.Email = calenderEmailID;
@@ -452,7 +452,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 for (int i = 0; i < Contact.GroupMembership.Count; i++)
                 {
                     Google.GData.Contacts.GroupMembership groupMembership = Contact.GroupMembership[i];
-                    string DestinationGroupID = converterParam.Folders.Where(lbl => lbl.SourceID == groupMembership.HRef).FirstOrDefault()?.DestinationID;
+                    string DestinationGroupID = converterParam.Folders.Where(folder => folder.SourceID == groupMembership.HRef).FirstOrDefault()?.DestinationID;
                     groupMembership.HRef = DestinationGroupID;
                 }
                 MappedContactItem = new ContactItem(converterParam.DestinationEmailID, Contact)

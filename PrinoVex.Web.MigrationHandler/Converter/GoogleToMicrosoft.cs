@@ -541,7 +541,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         {
             if (converterParam.Folders != null)
             {
-                return converterParam.Folders.Where(lbl => lbl.SourcePath == Path).FirstOrDefault();
+                return converterParam.Folders.Where(folder => folder.SourcePath == Path).FirstOrDefault();
             }
             return null;
         }
