@@ -4,8 +4,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 
-using SystemFile = System.IO.File;
-using DestPath = System.IO.Path;
 using PrinoVex.Web.DataProvider.Model;
 
 #pragma warning disable CS1570 // XML comment has badly formed XML
@@ -22,7 +20,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 		/// <summary>
 		/// Regex for Invalid FileNames Charater
 		/// </summary>
-		private static readonly Regex InvalidFileNameChars = new Regex("[" + Regex.Escape(new string(DestPath.GetInvalidFileNameChars())) + "]", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.CultureInvariant);
+		private static readonly Regex InvalidFileNameChars = new Regex("[" + Regex.Escape(new string(Path.GetInvalidFileNameChars())) + "]", RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.CultureInvariant);
 		
 		/// <summary>
 		/// Convert Folder Item
