@@ -20,11 +20,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         User GetUser(string SourceUserEmail);
         Group GetGroup(string SourceGroupEmail);
         string GetMappingResourceEmail(string SourceEmail);
-		UserItem Convert(UserItem EmailItem, ConverterParam ConverterParam);
+		UserItem Convert(UserItem UserItem, ConverterParam ConverterParam);
 		EmailItem Convert(EmailItem EmailItem, ConverterParam ConverterParam);
 		FolderItem Convert(FolderItem FolderItem, ConverterParam ConverterParam);
 		DocumentItem Convert(DocumentItem DocumentItem, ConverterParam ConverterParam);
-		CalendarItem Convert(CalendarItem DocumentItem,ConverterParam ConverterParam);
+		CalendarItem Convert(CalendarItem CalendarItem,ConverterParam ConverterParam);
 		ContactItem Convert(ContactItem ContactItem, ConverterParam ConverterParam);
 		/// <summary>
 		/// Produces a document item from an e-mail so the message can be stored as an EML file.
