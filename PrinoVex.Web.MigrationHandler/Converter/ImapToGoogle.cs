@@ -28,8 +28,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             try
             {
                 // Only the first folder whose SourceID equals the message's ParentItemID is used;
-                // with no match, or a null or empty DestinationID, labels is null or empty.
-                var labels = converterParam.Folders.Where(f => f.SourceID == SourceEmailItem.ParentItemID).FirstOrDefault()?.DestinationID;
+                // with no match, or a null or empty DestinationID, labelId is null or empty.
+                var labelId = converterParam.Folders.Where(f => f.SourceID == SourceEmailItem.ParentItemID).FirstOrDefault()?.DestinationID;
                 var message = new Message
                               {
                                   LabelIds = new List<string>(),
@@ -38,9 +38,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
                 // A message whose folder has no mapped label is skipped: the caller receives null
                 // instead of an item to upload.
-                if (!string.IsNullOrEmpty(labels))
+                if (!string.IsNullOrEmpty(labelId))
                 {
-                    message.LabelIds.Add(labels);
+                    message.LabelIds.Add(labelId);
                 }
                 else
                 {
@@ -65,7 +65,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
         public override FolderItem Convert(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
-            DataProvider.Model.User.Folder oF = null;
+            DataProvider.Model.User.Folder parentFolder = null;
             FolderItem outValue = null;
             Label lbl = null;
             try
@@ -95,8 +95,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 outValue.IsRootFolder = SourceFolderItem.IsRootFolder;
                 outValue.FolderType = SourceFolderItem.FolderType;
                 outValue.Path = SourceFolderItem.Path;
-                // oF is never assigned, so ParentItemID is always null.
-                outValue.ParentItemID = oF?.DestinationID;
+                // parentFolder is never assigned, so ParentItemID is always null.
+                outValue.ParentItemID = parentFolder?.DestinationID;
 
                 outValue.ItemDateTime = SourceFolderItem.ItemDateTime;
                 outValue.ItemID = SourceFolderItem.ItemID;
