@@ -430,7 +430,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 #endregion
 
                 Folder parentFolder = null;
-                var parentID = ContactItem.ItemName;
+                var contactFileName = ContactItem.ItemName;
                 if (cGoogleContact.GroupMembership != null && cGoogleContact.GroupMembership.Count > 0)
                 { ContactItem.ParentItemID = cGoogleContact.GroupMembership[cGoogleContact.GroupMembership.Count - 1].HRef; }
                 else
@@ -445,16 +445,16 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     ContactItem.ParentItemID = parentGroupID;
 #pragma warning restore CS0618 // Type or member is obsolete
                 }
-                // parentID starts as the source item name and is passed by ref. Whatever the
+                // contactFileName starts as the source item name and is passed by ref. Whatever the
                 // lookup leaves in it becomes the converted item's name.
-                parentFolder = GetContactParentFolder(ContactItem, converterParam, ref parentID);
+                parentFolder = GetContactParentFolder(ContactItem, converterParam, ref contactFileName);
 
                 ContactItem tempConvertedContact = new ContactItem(converterParam.DestinationEmailID, card)
                 {
                     IsPartialData = ContactItem.IsPartialData,
                     ItemDateTime = ContactItem.ItemDateTime,
                     ItemID = ContactItem.ItemID,
-                    ItemName = parentID,
+                    ItemName = contactFileName,
                     ParentItemID = parentFolder == null ? "ROOT" : parentFolder.DestinationID,
                     Path = ContactItem.Path,
                     Photobytes = ContactItem.Photobytes
