@@ -926,7 +926,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Fills a yearly pattern. The default is AbsoluteYearly. BYDAY or BYSETPOS switch it to
         /// RelativeYearly, and an end-date range switches it back to AbsoluteYearly at the end.
         /// </summary>
-        private void Recuurance_YEARLY(string recPattern, Microsoft.Graph.Event DestinationEvent, DateTime DateTime, out List<Error> RecurrenceError)
+        private void Recuurance_YEARLY(string recPattern, Microsoft.Graph.Event DestinationEvent, DateTime EventStartDateTime, out List<Error> RecurrenceError)
         {
             RecurrenceError = new List<Error>();
             try
@@ -1015,11 +1015,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // example, a start on 2020-03-15 gives DayOfMonth 15 and Month 3.
                 if (!DestinationEvent.Recurrence.Pattern.DayOfMonth.HasValue)
                 {
-                    DestinationEvent.Recurrence.Pattern.DayOfMonth = DateTime.Day;
+                    DestinationEvent.Recurrence.Pattern.DayOfMonth = EventStartDateTime.Day;
                 }
                 if (!DestinationEvent.Recurrence.Pattern.Month.HasValue)
                 {
-                    DestinationEvent.Recurrence.Pattern.Month = DateTime.Month;
+                    DestinationEvent.Recurrence.Pattern.Month = EventStartDateTime.Month;
                 }
                 if (DestinationEvent.Recurrence.Range.Type == Microsoft.Graph.RecurrenceRangeType.EndDate)
                 {
@@ -1074,7 +1074,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Fills a monthly pattern. It is RelativeMonthly when BYDAY or BYSETPOS is present, and
         /// AbsoluteMonthly otherwise.
         /// </summary>
-        private void Recuurance_MONTHLY(string recPattern, Microsoft.Graph.Event DestinationEvent, DateTime DateTime, out List<Error> RecurrenceError)
+        private void Recuurance_MONTHLY(string recPattern, Microsoft.Graph.Event DestinationEvent, DateTime EventStartDateTime, out List<Error> RecurrenceError)
         {
             RecurrenceError = new List<Error>();
             try
@@ -1179,7 +1179,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // when the rule gives none.
                 if (!DestinationEvent.Recurrence.Pattern.DayOfMonth.HasValue)
                 {
-                    DestinationEvent.Recurrence.Pattern.DayOfMonth = DateTime.Day;
+                    DestinationEvent.Recurrence.Pattern.DayOfMonth = EventStartDateTime.Day;
                 }
             }
             catch (Exception ex)
