@@ -1301,9 +1301,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Maps an RRULE ordinal to a Graph WeekIndex. Only 1 to 4 and -1 are supported. Any other
         /// value leaves Index unset.
         /// </summary>
-        private void getWeekIndex(string p_day, Microsoft.Graph.Event DestinationEvent)
+        private void getWeekIndex(string p_index, Microsoft.Graph.Event DestinationEvent)
         {
-            switch (p_day)
+            switch (p_index)
             {
                 case "1":
                     {
