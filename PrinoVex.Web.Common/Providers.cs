@@ -61,13 +61,6 @@ namespace PrinoVex.Web.Common
     }
 
     /// <summary>
-    /// Exchange helpers; none is needed by the code here.
-    /// </summary>
-    public static class EWSHelper
-    {
-    }
-
-    /// <summary>
     /// Defaults for a provider: a listing gives no items (a category the service does not have),
     /// and a read or write that no job reaches is not supported.
     /// </summary>

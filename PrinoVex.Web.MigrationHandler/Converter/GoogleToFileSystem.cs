@@ -11,7 +11,6 @@ using System.Linq;
 using System.Text;
 using GData = Google.GData;
 using ICalendar = PrinoVex.Web.FileSystem.Documents.ICalendar;
-using static PrinoVex.Web.Common.EWSHelper;
 
 namespace PrinoVex.Web.MigrationHandler.Converter
 {
