@@ -8,7 +8,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 {
     public class ExchangeToO365 : BaseConverter
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override PrinoVex.Web.Common.EmailItem Convert(PrinoVex.Web.Common.EmailItem SourceEmailItem, ConverterParam ConverterParam)
         {
             PrinoVex.Web.Common.EmailItem outlook = null;
@@ -66,7 +65,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             return outlook;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override PrinoVex.Web.Common.FolderItem Convert(PrinoVex.Web.Common.FolderItem SourceFolderItem, ConverterParam ConverterParam)
         {
             PrinoVex.Web.Common.FolderItem outlook = null;
@@ -117,7 +115,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             return outlook;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override PrinoVex.Web.Common.CalendarItem Convert(PrinoVex.Web.Common.CalendarItem SourceCalendarItem, ConverterParam converterParam)
         {
             PrinoVex.Web.Common.CalendarItem calendarItem = null;
@@ -367,7 +364,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             return calendarItem;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override PrinoVex.Web.Common.ContactItem Convert(PrinoVex.Web.Common.ContactItem SourceContactItem, ConverterParam converterParam)
         {
             PrinoVex.Web.DataProvider.Model.User.Folder folder = null;
@@ -518,7 +514,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
             return contactItem;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetRecurrence(Appointment SourceEvent, Event DestinationEvent, ref List<PrinoVex.Web.Common.Error> RecuuranceError)
         {
             try
@@ -628,7 +623,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 RecuuranceError.Add(new PrinoVex.Web.Common.Error(PrinoVex.Web.Common.ErrorCode.GenericException, new PrinoVex.Web.Common.ProviderException("Error in Recuurance ", new PrinoVex.Web.Common.Error(PrinoVex.Web.Common.ErrorCode.GenericException, ere))));
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetWeekIndex(Microsoft.Exchange.WebServices.Data.DayOfTheWeekIndex dayOfTheWeekIndex, Microsoft.Graph.Event DestinationEvent)
         {
             // The source index is matched by its name. An unknown name leaves Index unset.
@@ -653,7 +647,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     break;
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetMonthlyDaysOfTheWeek(Microsoft.Exchange.WebServices.Data.DayOfTheWeek dayOfTheWeek, Microsoft.Graph.Event destinationEvent)
         {
             var dtw = new List<Microsoft.Graph.DayOfWeek>();
@@ -707,7 +700,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             // list.
             destinationEvent.Recurrence.Pattern.DaysOfWeek = dtw;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetFirstDayOfWeek(System.DayOfWeek firstDayOfWeek, Microsoft.Graph.Event DestinationEvent)
         {
             // The first day of the week is matched by name. A value outside the seven days leaves
@@ -739,7 +731,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     break;
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetDaysOfTheWeek(Microsoft.Exchange.WebServices.Data.DayOfTheWeekCollection daysOfTheWeek, Microsoft.Graph.Event DestinationEvent)
         {
             var dtw = new List<Microsoft.Graph.DayOfWeek>();

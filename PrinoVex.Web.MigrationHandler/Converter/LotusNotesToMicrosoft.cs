@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace PrinoVex.Web.MigrationHandler.Converter
@@ -14,7 +13,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
     public class LotusNotesToMicrosoft : ProviderToLotusNotes
     {
         #region Folder
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override FolderItem Convert(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             FolderItem ConvertedFolderItem = null;
@@ -118,7 +116,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         #endregion Folder
 
         #region Contacts
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override ContactItem Convert(ContactItem ContactItem, ConverterParam ConverterParam)
         {
             // The contact is built in three passes that all write to one StringBuilder. Source
@@ -141,7 +138,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return ConvertedContactItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetOtherContactProerties(Domino.NotesDocument sourceContact, Microsoft.Graph.Contact destinationContact, ref StringBuilder propertySetInBody)
         {
             // Each item value is read as an object array and only its first element is used. A
@@ -193,7 +189,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetContactAddresses(Domino.NotesDocument sourceContact, Microsoft.Graph.Contact destinationContact, ref StringBuilder propertySetInBody)
         {
             // "InternetAddress" is used only when "MailAddress" is null. Angle brackets are
@@ -293,7 +288,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 propertySetInBody.AppendLine(" OfficeFAXPhoneNumber = " + ((object[])sourceContact.GetItemValue("OfficeFAXPhoneNumber"))[0]);
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetPersonalDetails(Domino.NotesDocument SourceContact, Microsoft.Graph.Contact DestinationContact, ref StringBuilder PropertySetInBody)
         {
             DestinationContact.NickName = ((object[])SourceContact.GetItemValue("AltFullName"))[0] as string;
@@ -367,7 +361,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
 
         #region EMAIL ITEM
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override EmailItem Convert(EmailItem EmailItem, ConverterParam ConverterParam)
         {
             // The ExchangeService is created only to construct the message object. No server call
@@ -440,7 +433,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return ConvertedEmailItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void EmailAttachment(EmailMessage EmailMessage, EmailItem EmailItem)
         {
             foreach (DocumentItem DocumentItem in EmailItem.Attachments)
@@ -451,7 +443,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         }
 
         // Mapping email properties
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetEmailProperties(EmailItem emailItem, EmailMessage destinationEmail)
         {
             Domino.NotesDocument notesEmail = (Domino.NotesDocument)emailItem.Item;
@@ -462,7 +453,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         }
 
         // Mapping email recipients
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetEmailRecipients(EmailMessage destinationEmail, Domino.NotesDocument notesDocument)
         {
             // The fallbacks use ??, so a later field is read only when the earlier one is null. An
@@ -488,7 +478,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
         // Mapping email date
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetEmailDate(EmailMessage destinationEmail, Domino.NotesDocument notesDocument)
         {
             // If DeliveredDate is available we'll use it. If not, we'll use PostedDate.
@@ -511,7 +500,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         #endregion EMAIL ITEM
 
         #region Event Item
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override CalendarItem Convert(CalendarItem CalendarItem, ConverterParam ConverterParam)
         {
             Event DestinationEvent = new Event();
@@ -534,7 +522,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <summary>
         /// Identify Source Standard Folder and Return Destination Standard Folder Name
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetStandardFolderName(string FolderName)
         {
             string FolderDisplayName = null;
@@ -582,7 +569,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return FolderDisplayName;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceAndDatetime(Microsoft.Graph.Event destinationEvent, CalendarItem calendarItem, Domino.NotesDocument calendarDocument)
         {
             #region Varriables
@@ -684,7 +670,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceDaily(Microsoft.Graph.Event destinationEvent, Domino.NotesDocument calendarDocument, List<DateTime> RepeatDatetimes)
         {
             string forUnit = string.Empty;
@@ -728,7 +713,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceWeekly(Microsoft.Graph.Event destinationEvent, Domino.NotesDocument calendarDocument, List<DateTime> RepeatDatetimes)
         {
             string forUnit = string.Empty;
@@ -756,7 +740,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceMonthly(Microsoft.Graph.Event destinationEvent, Domino.NotesDocument calendarDocument, RecurrencePatternType patternType, List<DateTime> RepeatDatetimes)
         {
             calendarDocument.GetItemValue("RepeatAdjust");
@@ -769,12 +752,10 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceYearly(Microsoft.Graph.Event destinationEvent, Domino.NotesDocument calendarDocument, RecurrencePatternType patternType, List<DateTime> RepeatDatetimes)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Attachment(CalendarItem DestinationCalendarItem, CalendarItem calendarItem)
         {
             // Each calendar attachment is wrapped in a new Graph file attachment with the same
@@ -794,7 +775,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BasicProperties(Microsoft.Graph.Event DestinationEvent, CalendarItem CalendarItem, Domino.NotesDocument CalendarDocument)
         {
             string orgFreeBusyValue = string.Empty;
@@ -861,7 +841,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             Alarm(DestinationEvent, CalendarItem, CalendarDocument);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Alarm(Microsoft.Graph.Event destinationEvent, CalendarItem calendarItem, Domino.NotesDocument calendarDocument)
         {
             string alarm = string.Empty;
@@ -895,7 +874,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             destinationEvent.ReminderMinutesBeforeStart = Math.Abs(alarmOffset);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddAttendees(Microsoft.Graph.Event DestinationEvent, CalendarItem calendarItem, Domino.NotesDocument calendarDocument)
         {
             List<Microsoft.Graph.Attendee> destinationAttendeeslist = new List<Microsoft.Graph.Attendee>();
@@ -970,7 +948,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             DestinationEvent.Attendees = destinationAttendeeslist;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddAttendee(ref List<Microsoft.Graph.Attendee> DestinationAttendeeslist, string attendee, AttendeeType attendeeType)
         {
             Microsoft.Graph.Attendee AttendeeEntry = new Microsoft.Graph.Attendee();
@@ -985,7 +962,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             DestinationAttendeeslist.Add(AttendeeEntry);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetMappingResourceEmail(string Source)
         {
             string mappingResourceEmail = null;

@@ -19,7 +19,6 @@ using Contact = Google.Contacts.Contact;
 using EmailAddress = Microsoft.Graph.EmailAddress;
 using PrinoVex.Web.DataProvider.Model.User;
 using Folder = PrinoVex.Web.DataProvider.Model.User.Folder;
-using System.Runtime.CompilerServices;
 using Event = Microsoft.Graph.Event;
 using System.Text;
 using System.Net.Mime;
@@ -44,7 +43,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
         List<string> GsuitFolderCollection;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public MicrosoftToGoogle()
         {
             // Ten background colours keyed by the source calendar colour index. Key 9 doubles as
@@ -82,7 +80,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="SourceFolderItem">Folder item to convert</param>
         /// <param name="converterParam">External parameters required for conversion</param>
         /// <returns>Convert folder item in destination format</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override FolderItem Convert(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             // Folder types not listed here return null.
@@ -110,7 +107,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return DestinationFolderItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FolderItem OperateContactFolder(FolderItem sourceFolderItem, ConverterParam converterParam)
         {
             // Contact folders become contact groups titled with the source display name. All
@@ -140,7 +136,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return destinationFolderItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FolderItem OperateCalendarFolder(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             FolderItem DestinationFolderItem = null;
@@ -211,7 +206,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// folders and joining their names with '/'. Well-known top-level folders become system
         /// labels, and everything else becomes a user label.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FolderItem OperateEmailFolder(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
 
@@ -372,7 +366,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="SourceFolderItem">Source folder</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination folder</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FolderItem OperateDriveFolder(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             FolderItem DestinationFolderItem = null;
@@ -451,7 +444,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// copied, because ownership moves with the account itself. Read becomes "reader", and any
         /// other role becomes "writer".
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetPermissionToDocument(ref GoogleDrive.File DestinationFile, List<Permission> PermissionList, string SourceEmailId)
         {
             string destinationEmailAddress = null;
@@ -522,7 +514,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="SourceEmailItem">Email item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination document item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DocumentItem ConvertEMLMime(EmailItem SourceEmailItem, ConverterParam converterParam)
         {
             byte[] emailContent = null;
@@ -571,7 +562,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="SourceEmailItem">Email item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination email item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override EmailItem Convert(EmailItem SourceEmailItem, ConverterParam converterParam)
         {
             EmailItem DestinationEmailItem = null;
@@ -655,7 +645,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// other attachment type returns null, and the caller then builds the file from a null
         /// drive item. An error is thrown as a ConvertException.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private File GetDocumentItemForAttachment(DocumentItem sourceDocumentItem)
         {
             File destinationGoogleFile = null;
@@ -696,7 +685,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="sourceDocumentItem">Docuemnt/Item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination document/item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DocumentItem Convert(DocumentItem sourceDocumentItem, ConverterParam converterParam)
         {
             DocumentItem destinationDocumentItem = null;
@@ -795,7 +783,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="ContactItem">Contact item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination contact item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override ContactItem Convert(ContactItem ContactItem, ConverterParam converterParam)
         {
             ContactItem DestinationContactItem = null;
@@ -997,7 +984,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="soucrecalendatItem">Calendar item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination calendar item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override CalendarItem Convert(CalendarItem soucrecalendatItem, ConverterParam converterParam)
         {
             CalendarItem DestinationCalendarItem = null;
@@ -1256,7 +1242,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Returns one RRULE line for Google's Recurrence list. A pattern type not listed below
         /// returns null, and that null is still added to the list by the caller.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetRecurrence(Event sourceItem)
         {
             String recurrence = null;
@@ -1288,7 +1273,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return recurrence;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateYearlyRecurrence(Event sourceItem)
         {
             StringBuilder Rrule_value = new StringBuilder("RRULE:FREQ=YEARLY;");
@@ -1342,7 +1326,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return Rrule_value.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateMonthlyRecurrence(Event sourceItem)
         {
             StringBuilder Rrule_value = new StringBuilder("RRULE:FREQ=MONTHLY;");
@@ -1390,7 +1373,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return Rrule_value.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateWeaklyRecurrence(Event sourceItem)
         {
 
@@ -1424,7 +1406,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return Rrule_value.ToString().TrimEnd(new char[] { ',' });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateDailyRecurrence(Event sourceEvent)
         {
             // The daily rule always starts with "INTERVAL=" followed by the pattern interval. An
@@ -1463,7 +1444,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Maps a week index to a BYSETPOS clause with its own trailing ';'. Last maps to -1. Any
         /// other value returns null, and StringBuilder.Append ignores null, so nothing is added.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetBySetPositionValue(WeekIndex weekIndex)
         {
             String Position = null;
@@ -1500,7 +1480,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Produces "BYDAY=" plus two-letter day codes joined by commas, for example Monday and
         /// Friday give "BYDAY=MO,FR". With an empty list the result is "BYDAY=".
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetBYDAYValue(List<Microsoft.Graph.DayOfWeek> DaysOfWeeks)
         {
             StringBuilder eventRepeat = new StringBuilder(1024);
@@ -1548,7 +1527,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// ending 2 March 2021 with the event ending at 9:05:00 gives "UNTIL=20210302T090500Z". The
         /// time is marked 'Z', but it is not converted here.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetUNTILDateRange(Date rangeEndDate, DateTime eventEndDateTime)
         {
             StringBuilder eventRepeat = new StringBuilder(1024);
