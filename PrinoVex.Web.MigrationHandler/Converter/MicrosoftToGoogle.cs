@@ -9,7 +9,6 @@ using Google.Apis.Calendar.v3.Data;
 using PrinoVex.Web.Common;
 using Error = PrinoVex.Web.Common.Error;
 using Attachment = Microsoft.Graph.Attachment;
-using MessageBody = Google.Apis.Calendar.v3.Data.EventDateTime;
 using GoogleCalendarEvent = Google.Apis.Calendar.v3.Data.Event;
 using Google.Apis.Gmail.v1.Data;
 using System.Globalization;
@@ -1153,7 +1152,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // Start is replaced here, so the all-day check earlier ran while Start was still
                 // null and had no effect. The all-day handling that takes effect is the date-only
                 // Start and End further down.
-                calendarEvent.Start = new MessageBody
+                calendarEvent.Start = new EventDateTime
                 {
                     DateTimeRaw = StartEventUTCDateTime.ToString(),
                     DateTime = StartEventUTCDateTime,
@@ -1166,7 +1165,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     // both fall back to the start zone when the end zone is empty.
                     TimeZoneInfo destinationEventTimeZone = TimeZoneInfo.FindSystemTimeZoneById(string.IsNullOrEmpty(SourceItem.OriginalEndTimeZone) ? SourceItem.OriginalStartTimeZone : SourceItem.OriginalEndTimeZone);
                     DateTime EndEventUTCDateTime = TimeZoneInfo.ConvertTimeToUtc(sourceEndEventDateTime, destinationEventTimeZone);
-                    calendarEvent.End = new MessageBody()
+                    calendarEvent.End = new EventDateTime()
                     {
                         DateTimeRaw = EndEventUTCDateTime.ToString(),
                         DateTime = EndEventUTCDateTime,
@@ -1181,8 +1180,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 {
                     if (calendarEvent.Start != null)
                     {
-                        calendarEvent.End = new MessageBody { Date = (SourceItem.End != null ? DateTime.Parse(SourceItem.End.DateTime) : sourceStartEventDateTime.AddDays(1)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
-                        calendarEvent.Start = new MessageBody { Date = sourceStartEventDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
+                        calendarEvent.End = new EventDateTime { Date = (SourceItem.End != null ? DateTime.Parse(SourceItem.End.DateTime) : sourceStartEventDateTime.AddDays(1)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
+                        calendarEvent.Start = new EventDateTime { Date = sourceStartEventDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
                     }
                 }
                
