@@ -32,15 +32,15 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // This extended property is set only for messages that are not drafts. Drafts are
                 // left without it.
                 if (!esource.IsDraft)
-                    email.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E07, MapiPropertyType.Integer), "1");
+                    email.SetExtendedProperty(new ExtendedPropertyDefinition((int)Common.MapiPropertyFlag.PR_MESSAGE_FLAGS, MapiPropertyType.Integer), "1");
                 // The flag is always reset to not flagged, whatever flag state the source message
                 // had.
                 email.Flag = new Flag();
                 email.Flag.FlagStatus = ItemFlagStatus.NotFlagged;
                 // The received and sent times are written as UTC extended properties so the
                 // destination keeps the source's timestamps.
-                email.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E06, MapiPropertyType.SystemTime), esource.DateTimeReceived.ToUniversalTime());
-                email.SetExtendedProperty(new ExtendedPropertyDefinition(0x0039, MapiPropertyType.SystemTime), esource.DateTimeSent.ToUniversalTime());
+                email.SetExtendedProperty(new ExtendedPropertyDefinition((int)Common.MapiPropertyFlag.PR_MESSAGE_DELIVERY_TIME, MapiPropertyType.SystemTime), esource.DateTimeReceived.ToUniversalTime());
+                email.SetExtendedProperty(new ExtendedPropertyDefinition((int)Common.MapiPropertyFlag.PR_CLIENT_SUBMIT_TIME, MapiPropertyType.SystemTime), esource.DateTimeSent.ToUniversalTime());
 
                 var DestinationFolder = GetFolder(SourceEmailItem.ParentItemID, ConverterParam);
 

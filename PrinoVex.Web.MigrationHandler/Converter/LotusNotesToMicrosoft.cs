@@ -379,7 +379,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             GetEmailRecipients(DestinationEmail, (Domino.NotesDocument)EmailItem.Item);
             // The message flags property is set to 1 before the MIME content is assigned.
-            DestinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E07, MapiPropertyType.Integer), "1");//PidTagMessageFlags
+            DestinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_FLAGS, MapiPropertyType.Integer), "1");//PidTagMessageFlags
 
             // The raw source text, when there is one, is encoded as UTF-8 and becomes the message's
             // MIME content. Subject, body and headers are carried in it.
@@ -488,11 +488,11 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             {
                 // Dates are stored as UTC in a sortable invariant format. For example, 14:30 local
                 // time at UTC+2 becomes "…T12:30:00Z".
-                destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E06, MapiPropertyType.SystemTime), strTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
+                destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_DELIVERY_TIME, MapiPropertyType.SystemTime), strTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             }
 
             var postedDate = ReadDates(notesDocument, "PostedDate");
-            destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x0039, MapiPropertyType.SystemTime), postedDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
+            destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_CLIENT_SUBMIT_TIME, MapiPropertyType.SystemTime), postedDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             // The created and last-modified times of the source document are carried over as UTC.
             destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x3007, MapiPropertyType.SystemTime), ((DateTime)notesDocument.Created).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x3008, MapiPropertyType.SystemTime), ((DateTime)notesDocument.LastModified).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));

@@ -38,12 +38,12 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
                     // This extended property is set only for non-draft messages, so drafts are
                     // imported without it and keep their draft state.
-                    Em.SetExtendedProperty(new ExtendedPropertyDefinition(3591, MapiPropertyType.Integer), "1");
+                    Em.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_FLAGS, MapiPropertyType.Integer), "1");
                 }
                 // Both timestamps are converted to UTC before being set, so the stored received
                 // and sent times do not shift with the local time zone of the process.
-                Em.SetExtendedProperty(new ExtendedPropertyDefinition(3590, MapiPropertyType.SystemTime), source.DateTimeReceived.ToUniversalTime());
-                Em.SetExtendedProperty(new ExtendedPropertyDefinition(0x39, MapiPropertyType.SystemTime), source.DateTimeSent.ToUniversalTime());
+                Em.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_DELIVERY_TIME, MapiPropertyType.SystemTime), source.DateTimeReceived.ToUniversalTime());
+                Em.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_CLIENT_SUBMIT_TIME, MapiPropertyType.SystemTime), source.DateTimeSent.ToUniversalTime());
 
                 Folder destFolder = GetFolder(SourceEmailItem.ParentItemID, ConverterParam);
 
