@@ -187,7 +187,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 if (sourceEvent.Body != null)
                 {
                     DestinationEvent.Body = new ItemBody();
-                    DestinationEvent.Body.Content = (string)sourceEvent.Body;
+                    DestinationEvent.Body.Content = sourceEvent.Body;
                     // The body type is matched by its enum name. Any other type leaves ContentType
                     // unset while the content is still copied.
                     switch (sourceEvent.Body.BodyType.ToString())
@@ -374,7 +374,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 Microsoft.Exchange.WebServices.Data.Contact contact = (Microsoft.Exchange.WebServices.Data.Contact)SourceContactItem.Item;
 
                 Microsoft.Graph.Contact graphContact = new Microsoft.Graph.Contact();
-                graphContact.PersonalNotes = (string)contact.Body;
+                graphContact.PersonalNotes = contact.Body;
                 graphContact.Title = contact.Subject;
                 // A null given name is replaced with a single space, so the contact always has a
                 // non-null given name.

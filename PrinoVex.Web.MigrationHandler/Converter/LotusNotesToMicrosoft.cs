@@ -196,9 +196,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             string emailAddress = ((object[])sourceContact.GetItemValue("MailAddress"))[0] as string;
             emailAddress = emailAddress ?? ((object[])sourceContact.GetItemValue("InternetAddress"))[0] as string;
             //Assign email types to destination contact
-            var emailAddress1 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(emailAddress?.TrimStart('<').TrimEnd('>')) } as Microsoft.Graph.EmailAddress;
-            var emailAddress2 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone1"))[0] as string) } as Microsoft.Graph.EmailAddress;
-            var emailAddress3 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone2"))[0] as string) } as Microsoft.Graph.EmailAddress;
+            var emailAddress1 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(emailAddress?.TrimStart('<').TrimEnd('>')) };
+            var emailAddress2 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone1"))[0] as string) };
+            var emailAddress3 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone2"))[0] as string) };
             List<Microsoft.Graph.EmailAddress> lstEmailTypes = new List<Microsoft.Graph.EmailAddress>();
             // Addresses that map to null or empty are left out, so EmailAddresses can end up as an
             // empty list.

@@ -381,7 +381,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     catch (Exception ex)
                     {
                         ErrorPermission.Add(i);
-                        Error.Add(new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, (Exception)new ProviderException("Error writing Permissions", new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, ex))));
+                        Error.Add(new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, new ProviderException("Error writing Permissions", new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, ex))));
                     }
                 }
                 foreach (Permission item in ErrorPermission)
@@ -396,7 +396,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             {
                 // An outer failure returns whatever is left in ListPermissions, including any
                 // entries already modified, with one error added.
-                Error.Add(new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, (Exception)new ProviderException("Error writing Permissions", new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, ex))));
+                Error.Add(new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, new ProviderException("Error writing Permissions", new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, ex))));
             }
             return ListPermissions;
         }
