@@ -24,9 +24,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 esource = (EmailMessage)SourceEmailItem.Item;
                 // A fresh message is built from the source MIME content instead of copying the
                 // source object. Other fields have to be set one by one on it.
-                EmailMessage e = new EmailMessage(new ExchangeService()) { MimeContent = esource.MimeContent, IsRead = esource.IsRead };
+                email = new EmailMessage(new ExchangeService()) { MimeContent = esource.MimeContent, IsRead = esource.IsRead };
 
-                email = e;
                 if (esource.Categories != null)
                     email.Categories = esource.Categories;
                 // This extended property is set only for messages that are not drafts. Drafts are
@@ -650,8 +649,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         void SetMonthlyDaysOfTheWeek(Microsoft.Exchange.WebServices.Data.DayOfTheWeek dayOfTheWeek, Microsoft.Graph.Event destinationEvent)
         {
             var dtw = new List<Microsoft.Graph.DayOfWeek>();
-            string str2 = dayOfTheWeek.ToString();
-            switch (str2)
+            switch (dayOfTheWeek.ToString())
             {
                 // A weekday value expands to the five days Monday through Friday. Their order in
                 // the list does not matter for the pattern.
@@ -736,8 +734,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             var dtw = new List<Microsoft.Graph.DayOfWeek>();
             foreach (Microsoft.Exchange.WebServices.Data.DayOfTheWeek day in daysOfTheWeek)
             {
-                string str2 = day.ToString();
-                switch (str2)
+                switch (day.ToString())
                 {
                     case "Monday":
                         dtw.Add(Microsoft.Graph.DayOfWeek.Monday);

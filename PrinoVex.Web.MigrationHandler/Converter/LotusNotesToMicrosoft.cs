@@ -618,7 +618,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // entry is then used as the final occurrence.
                 if (lastRepeatDate != null && lastRepeatDate.Last() != null && lastRepeatDate.Length > 1)
                 {
-                    var date = DateTime.TryParse(lastRepeatDate.Last().ToString(), out DateTime dt);
+                    DateTime.TryParse(lastRepeatDate.Last().ToString(), out DateTime dt);
                     destinationEvent.Recurrence.Range.EndDate = new Microsoft.Graph.Date(dt.Year, dt.Month, dt.Day);
                 }
             }

@@ -25,8 +25,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 source = (EmailMessage)SourceEmailItem.Item;
                 // The message is rebuilt from the source MIME content, and IsRead is copied
                 // separately because the MIME content does not set read state.
-                EmailMessage destEmailMessage = new EmailMessage(new ExchangeService()) { MimeContent = source.MimeContent, IsRead = source.IsRead };
-                Em = destEmailMessage;
+                Em = new EmailMessage(new ExchangeService()) { MimeContent = source.MimeContent, IsRead = source.IsRead };
 
                 if (source.Categories != null) { Em.Categories = source.Categories; }
                 if (source.Flag != null) { Em.Flag = source.Flag; }
@@ -47,7 +46,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
                 Folder destFolder = GetFolder(SourceEmailItem.ParentItemID, ConverterParam);
 
-                EmailItem destinationItem = new EmailItem(ConverterParam.DestinationEmailID, Em)
+                DestinationEmailItem = new EmailItem(ConverterParam.DestinationEmailID, Em)
                 {
                     ItemID = SourceEmailItem.ItemID,
                     ParentItemID = destFolder == null ? "ROOT" : destFolder.DestinationID,
@@ -55,8 +54,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     SizeEstimate = SourceEmailItem.SizeEstimate,
                     ItemDateTime = SourceEmailItem.ItemDateTime
                 };
-
-                DestinationEmailItem = destinationItem;
 
             }
             catch (Exception ex)
@@ -87,7 +84,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     driveItem.Permissions = this.MapPermissions(destItem.Permissions, out Error);
                 }
 
-                DocumentItem destinationItem = new DocumentItem(ConverterParam.DestinationEmailID, driveItem)
+                destinationDocItem = new DocumentItem(ConverterParam.DestinationEmailID, driveItem)
                 {
                     ChunkDownloadURL = SourceDocumentItem.ChunkDownloadURL,
                     SizeEstimate = SourceDocumentItem.SizeEstimate,
@@ -97,7 +94,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     ItemName = sDriveTargetName != null ? sDriveTargetName.ToString() : null
                 };
 
-                destinationDocItem = destinationItem;
                 // Permission mapping errors are attached as warnings, so the document still
                 // migrates, just without the dropped permissions.
                 PrinoVex.Web.Common.Helper.AddWarningErrortoItem(destinationDocItem, Error);
@@ -236,7 +232,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     {
                         Name = dName
                     };
-                    DriveItem destDriver = destFolder;
                     List<Error> Error = null;
                     if (SourceFolderItem.Item != null)
                     {
@@ -245,10 +240,10 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                         // after the Drive check.
                         if (ConverterParam.MigrationSettings.Document.MigratePermissions && !(SourceFolderItem.Item is Drive) && (SourceFolderItem.Item as DriveItem).Permissions != null)
                         {
-                            destDriver.Permissions = this.MapPermissions((SourceFolderItem.Item as DriveItem).Permissions, out Error);
+                            destFolder.Permissions = this.MapPermissions((SourceFolderItem.Item as DriveItem).Permissions, out Error);
                         }
                     }
-                    destinationFolderItem = new FolderItem(ConverterParam.DestinationEmailID, destDriver)
+                    destinationFolderItem = new FolderItem(ConverterParam.DestinationEmailID, destFolder)
                     {
                         ItemName = dName,
                         ItemDateTime = SourceFolderItem.ItemDateTime,
