@@ -429,17 +429,17 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 }
                 graphContact.EmailAddresses = EmailAddresses;
 
-                string str1 = null;
-                string str2 = null;
-                string str3 = null;
+                string im1 = null;
+                string im2 = null;
+                string im3 = null;
 
                 // A missing IM slot leaves its string null, and the null is still placed in the
                 // list. The list therefore always has three entries, some of which may be null.
-                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress1, out str1);
-                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress2, out str2);
-                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress3, out str3);
+                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress1, out im1);
+                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress2, out im2);
+                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress3, out im3);
 
-                graphContact.ImAddresses = new List<string>() { str1, str2, str3 };
+                graphContact.ImAddresses = new List<string>() { im1, im2, im3 };
 
                 // Each physical address is created only when its key is present. Fields read
                 // through ?. become null when the entry itself is null.

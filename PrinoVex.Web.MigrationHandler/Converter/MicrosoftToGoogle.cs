@@ -145,23 +145,23 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 string fGColor = null;
                 if (SourceFolderItem.Item is CalendarGroup)
                 {
-                    CalendarGroup sourceCalendarList = (CalendarGroup)SourceFolderItem.Item;
-                    summary = sourceCalendarList.Name;
-                    string id = sourceCalendarList.Id;
+                    CalendarGroup sourceCalendarGroup = (CalendarGroup)SourceFolderItem.Item;
+                    summary = sourceCalendarGroup.Name;
+                    string id = sourceCalendarGroup.Id;
                 }
                 if (SourceFolderItem.Item is Microsoft.Graph.Calendar)
                 {
-                    Microsoft.Graph.Calendar sourceCalendarList = (Microsoft.Graph.Calendar)SourceFolderItem.Item;
-                    summary = sourceCalendarList.Name;
-                    string id = sourceCalendarList.Id;
+                    Microsoft.Graph.Calendar sourceCalendar = (Microsoft.Graph.Calendar)SourceFolderItem.Item;
+                    summary = sourceCalendar.Name;
+                    string id = sourceCalendar.Id;
                     // The source colour index is looked up in CalendarColorMapping. When it is
                     // found, entry 9 is always used as the foreground. Indexes outside 0 to 9
                     // leave both colours null, so the destination default applies.
-                    if (sourceCalendarList.Color.HasValue)
+                    if (sourceCalendar.Color.HasValue)
                     {
-                        if (CalendarColorMapping.Keys.Contains((int)sourceCalendarList.Color.Value))
+                        if (CalendarColorMapping.Keys.Contains((int)sourceCalendar.Color.Value))
                         {
-                            color = CalendarColorMapping[(int)sourceCalendarList.Color.Value];
+                            color = CalendarColorMapping[(int)sourceCalendar.Color.Value];
                             fGColor = CalendarColorMapping[9];
                         }
                     }
@@ -871,7 +871,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // "6", addressed by the feed URL with '@' escaped as "%40".
                 if (!string.IsNullOrEmpty(SourceItem.ParentFolderId))
                 {
-                    string http = converterParam.Folders.Where(lbl => lbl.SourceID == SourceItem.ParentFolderId).FirstOrDefault()?.DestinationID;
+                    string http = converterParam.Folders.Where(f => f.SourceID == SourceItem.ParentFolderId).FirstOrDefault()?.DestinationID;
                     if (string.IsNullOrEmpty(http))
                     {
                         http = "https://www.google.com/m8/feeds/groups/" + converterParam.DestinationEmailID.Replace("@", "%40") + "/base/6";

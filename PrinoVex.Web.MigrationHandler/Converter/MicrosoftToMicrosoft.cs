@@ -286,9 +286,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 {
                     if (SourceFolderItem.Item is Calendar)
                     {
-                        Calendar cGroup = (Microsoft.Graph.Calendar)SourceFolderItem.Item;
-                        cGroup.AdditionalData = null;
-                        destinationFolderItem = new FolderItem(ConverterParam.DestinationEmailID, cGroup)
+                        Calendar calendar = (Microsoft.Graph.Calendar)SourceFolderItem.Item;
+                        calendar.AdditionalData = null;
+                        destinationFolderItem = new FolderItem(ConverterParam.DestinationEmailID, calendar)
                         {
                             FolderType = FolderType.SubCalendarFolder
                         };
