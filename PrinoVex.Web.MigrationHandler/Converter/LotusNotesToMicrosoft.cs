@@ -481,14 +481,14 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         private void GetEmailDate(EmailMessage destinationEmail, Domino.NotesDocument notesDocument)
         {
             // If DeliveredDate is available we'll use it. If not, we'll use PostedDate.
-            var strTime = ReadDates(notesDocument, "DeliveredDate");
+            var deliveredDate = ReadDates(notesDocument, "DeliveredDate");
             // The DeliveredDate property is written only when a date was found. PostedDate is
             // written unconditionally below.
-            if (strTime != DateTime.MinValue)
+            if (deliveredDate != DateTime.MinValue)
             {
                 // Dates are stored as UTC in a sortable invariant format. For example, 14:30 local
                 // time at UTC+2 becomes "…T12:30:00Z".
-                destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_DELIVERY_TIME, MapiPropertyType.SystemTime), strTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
+                destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_DELIVERY_TIME, MapiPropertyType.SystemTime), deliveredDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             }
 
             var postedDate = ReadDates(notesDocument, "PostedDate");
@@ -574,7 +574,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             #region Varriables
             string strRepeatUnit = string.Empty;
             string patternType = string.Empty;
-            string RepeatUnits = string.Empty;
+            string RepeatHow = string.Empty;
             #endregion Varriables
 
             destinationEvent.CreatedDateTime = (DateTime)calendarDocument.Created;
@@ -602,23 +602,23 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             destinationEvent.Recurrence = new PatternedRecurrence() { Pattern = new RecurrencePattern() };
             destinationEvent.Recurrence.Range = new RecurrenceRange();
             strRepeatUnit = ReadAttribute(calendarDocument, "RepeatUnit");
-            RepeatUnits = ReadAttribute(calendarDocument, "RepeatHow");
+            RepeatHow = ReadAttribute(calendarDocument, "RepeatHow");
             // "F" (for a number of repeats) maps to a numbered range and "U" (until a date) to a
             // range with an end date. Every other value, including an empty one, produces a range
             // with no end.
-            if (RepeatUnits == "F")
+            if (RepeatHow == "F")
             {
                 destinationEvent.Recurrence.Range.Type = RecurrenceRangeType.Numbered;
             }
-            else if (RepeatUnits == "U")
+            else if (RepeatHow == "U")
             {
                 destinationEvent.Recurrence.Range.Type = RecurrenceRangeType.EndDate;
-                var lastRepeatDate = ((object[])calendarDocument.GetItemValue("RepeatDates"));
+                var repeatDates = ((object[])calendarDocument.GetItemValue("RepeatDates"));
                 // An end date is taken only when "RepeatDates" holds more than one entry. Its last
                 // entry is then used as the final occurrence.
-                if (lastRepeatDate != null && lastRepeatDate.Last() != null && lastRepeatDate.Length > 1)
+                if (repeatDates != null && repeatDates.Last() != null && repeatDates.Length > 1)
                 {
-                    DateTime.TryParse(lastRepeatDate.Last().ToString(), out DateTime dt);
+                    DateTime.TryParse(repeatDates.Last().ToString(), out DateTime dt);
                     destinationEvent.Recurrence.Range.EndDate = new Microsoft.Graph.Date(dt.Year, dt.Month, dt.Day);
                 }
             }
@@ -777,7 +777,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
         private void BasicProperties(Microsoft.Graph.Event DestinationEvent, CalendarItem CalendarItem, Domino.NotesDocument CalendarDocument)
         {
-            string orgFreeBusyValue = string.Empty;
+            string publicAccessValue = string.Empty;
             DestinationEvent.Subject = CalendarItem.ItemName;
             DestinationEvent.Body = new ItemBody() { Content = ReadAttribute(CalendarDocument, "Body") };
             DestinationEvent.Location = new Location { DisplayName = ReadAttribute(CalendarDocument, "Location") };
@@ -786,13 +786,13 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             {
                 DestinationEvent.Sensitivity = Microsoft.Graph.Sensitivity.Private;
             }
-            orgFreeBusyValue = ReadAttribute(CalendarDocument, "$PublicAccess");
+            publicAccessValue = ReadAttribute(CalendarDocument, "$PublicAccess");
             // Only a "$BusyPriority" of exactly "1" shows the time as busy. Every other value,
             // including a missing one, shows it as free.
             DestinationEvent.ShowAs = ReadAttribute(CalendarDocument, "$BusyPriority") == "1" ? FreeBusyStatus.Busy : FreeBusyStatus.Free;
             // "$PublicAccess" values "1", "2" and "3" map to Personal, Private and Confidential.
             // Any other value keeps the Private of a confidential entry, else gives Normal.
-            switch (orgFreeBusyValue)
+            switch (publicAccessValue)
             {
                 case "1":
                     DestinationEvent.Sensitivity = Microsoft.Graph.Sensitivity.Personal;

@@ -38,12 +38,12 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <returns></returns>
         protected DateTime ReadDates(NotesDocument NoteDocument, string key)
         {
-            DateTime datedate = DateTime.MinValue;
+            DateTime date = DateTime.MinValue;
             // DBNull or an empty value gives DateTime.MinValue, which callers must treat as no
             // date.
             if (!((object[])NoteDocument.GetItemValue(key))[0].Equals(System.DBNull.Value) && !string.IsNullOrEmpty(((object[])NoteDocument.GetItemValue(key))[0].ToString()))
-                datedate = (DateTime)((object[])NoteDocument.GetItemValue(key))[0];
-            return datedate;
+                date = (DateTime)((object[])NoteDocument.GetItemValue(key))[0];
+            return date;
         }
 
 		public string GetMappingResourceSMTP(string Source)
