@@ -8,7 +8,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 {
     public class ExchangeToO365 : BaseConverter
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override PrinoVex.Web.Common.EmailItem Convert(PrinoVex.Web.Common.EmailItem SourceEmailItem, ConverterParam ConverterParam)
         {
             PrinoVex.Web.Common.EmailItem outlook = null;
@@ -25,23 +24,22 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 esource = (EmailMessage)SourceEmailItem.Item;
                 // A fresh message is built from the source MIME content instead of copying the
                 // source object. Other fields have to be set one by one on it.
-                EmailMessage e = new EmailMessage(new ExchangeService()) { MimeContent = esource.MimeContent, IsRead = esource.IsRead };
+                email = new EmailMessage(new ExchangeService()) { MimeContent = esource.MimeContent, IsRead = esource.IsRead };
 
-                email = e;
                 if (esource.Categories != null)
                     email.Categories = esource.Categories;
                 // This extended property is set only for messages that are not drafts. Drafts are
                 // left without it.
                 if (!esource.IsDraft)
-                    email.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E07, MapiPropertyType.Integer), "1");
+                    email.SetExtendedProperty(new ExtendedPropertyDefinition((int)Common.MapiPropertyFlag.PR_MESSAGE_FLAGS, MapiPropertyType.Integer), "1");
                 // The flag is always reset to not flagged, whatever flag state the source message
                 // had.
                 email.Flag = new Flag();
                 email.Flag.FlagStatus = ItemFlagStatus.NotFlagged;
                 // The received and sent times are written as UTC extended properties so the
                 // destination keeps the source's timestamps.
-                email.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E06, MapiPropertyType.SystemTime), esource.DateTimeReceived.ToUniversalTime());
-                email.SetExtendedProperty(new ExtendedPropertyDefinition(0x0039, MapiPropertyType.SystemTime), esource.DateTimeSent.ToUniversalTime());
+                email.SetExtendedProperty(new ExtendedPropertyDefinition((int)Common.MapiPropertyFlag.PR_MESSAGE_DELIVERY_TIME, MapiPropertyType.SystemTime), esource.DateTimeReceived.ToUniversalTime());
+                email.SetExtendedProperty(new ExtendedPropertyDefinition((int)Common.MapiPropertyFlag.PR_CLIENT_SUBMIT_TIME, MapiPropertyType.SystemTime), esource.DateTimeSent.ToUniversalTime());
 
                 var DestinationFolder = GetFolder(SourceEmailItem.ParentItemID, ConverterParam);
 
@@ -66,7 +64,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             return outlook;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override PrinoVex.Web.Common.FolderItem Convert(PrinoVex.Web.Common.FolderItem SourceFolderItem, ConverterParam ConverterParam)
         {
             PrinoVex.Web.Common.FolderItem outlook = null;
@@ -117,7 +114,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             return outlook;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override PrinoVex.Web.Common.CalendarItem Convert(PrinoVex.Web.Common.CalendarItem SourceCalendarItem, ConverterParam converterParam)
         {
             PrinoVex.Web.Common.CalendarItem calendarItem = null;
@@ -190,7 +186,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 if (sourceEvent.Body != null)
                 {
                     DestinationEvent.Body = new ItemBody();
-                    DestinationEvent.Body.Content = (string)sourceEvent.Body;
+                    DestinationEvent.Body.Content = sourceEvent.Body;
                     // The body type is matched by its enum name. Any other type leaves ContentType
                     // unset while the content is still copied.
                     switch (sourceEvent.Body.BodyType.ToString())
@@ -367,7 +363,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             return calendarItem;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override PrinoVex.Web.Common.ContactItem Convert(PrinoVex.Web.Common.ContactItem SourceContactItem, ConverterParam converterParam)
         {
             PrinoVex.Web.DataProvider.Model.User.Folder folder = null;
@@ -378,7 +373,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 Microsoft.Exchange.WebServices.Data.Contact contact = (Microsoft.Exchange.WebServices.Data.Contact)SourceContactItem.Item;
 
                 Microsoft.Graph.Contact graphContact = new Microsoft.Graph.Contact();
-                graphContact.PersonalNotes = (string)contact.Body;
+                graphContact.PersonalNotes = contact.Body;
                 graphContact.Title = contact.Subject;
                 // A null given name is replaced with a single space, so the contact always has a
                 // non-null given name.
@@ -434,17 +429,17 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 }
                 graphContact.EmailAddresses = EmailAddresses;
 
-                string str1 = null;
-                string str2 = null;
-                string str3 = null;
+                string im1 = null;
+                string im2 = null;
+                string im3 = null;
 
                 // A missing IM slot leaves its string null, and the null is still placed in the
                 // list. The list therefore always has three entries, some of which may be null.
-                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress1, out str1);
-                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress2, out str2);
-                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress3, out str3);
+                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress1, out im1);
+                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress2, out im2);
+                contact.ImAddresses.TryGetValue(ImAddressKey.ImAddress3, out im3);
 
-                graphContact.ImAddresses = new List<string>() { str1, str2, str3 };
+                graphContact.ImAddresses = new List<string>() { im1, im2, im3 };
 
                 // Each physical address is created only when its key is present. Fields read
                 // through ?. become null when the entry itself is null.
@@ -518,7 +513,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
             return contactItem;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetRecurrence(Appointment SourceEvent, Event DestinationEvent, ref List<PrinoVex.Web.Common.Error> RecuuranceError)
         {
             try
@@ -628,7 +622,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 RecuuranceError.Add(new PrinoVex.Web.Common.Error(PrinoVex.Web.Common.ErrorCode.GenericException, new PrinoVex.Web.Common.ProviderException("Error in Recuurance ", new PrinoVex.Web.Common.Error(PrinoVex.Web.Common.ErrorCode.GenericException, ere))));
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetWeekIndex(Microsoft.Exchange.WebServices.Data.DayOfTheWeekIndex dayOfTheWeekIndex, Microsoft.Graph.Event DestinationEvent)
         {
             // The source index is matched by its name. An unknown name leaves Index unset.
@@ -653,12 +646,10 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     break;
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetMonthlyDaysOfTheWeek(Microsoft.Exchange.WebServices.Data.DayOfTheWeek dayOfTheWeek, Microsoft.Graph.Event destinationEvent)
         {
             var dtw = new List<Microsoft.Graph.DayOfWeek>();
-            string str2 = dayOfTheWeek.ToString();
-            switch (str2)
+            switch (dayOfTheWeek.ToString())
             {
                 // A weekday value expands to the five days Monday through Friday. Their order in
                 // the list does not matter for the pattern.
@@ -707,7 +698,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             // list.
             destinationEvent.Recurrence.Pattern.DaysOfWeek = dtw;
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetFirstDayOfWeek(System.DayOfWeek firstDayOfWeek, Microsoft.Graph.Event DestinationEvent)
         {
             // The first day of the week is matched by name. A value outside the seven days leaves
@@ -739,14 +729,12 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     break;
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void SetDaysOfTheWeek(Microsoft.Exchange.WebServices.Data.DayOfTheWeekCollection daysOfTheWeek, Microsoft.Graph.Event DestinationEvent)
         {
             var dtw = new List<Microsoft.Graph.DayOfWeek>();
             foreach (Microsoft.Exchange.WebServices.Data.DayOfTheWeek day in daysOfTheWeek)
             {
-                string str2 = day.ToString();
-                switch (str2)
+                switch (day.ToString())
                 {
                     case "Monday":
                         dtw.Add(Microsoft.Graph.DayOfWeek.Monday);

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace PrinoVex.Web.MigrationHandler.Converter
@@ -14,7 +13,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
     public class LotusNotesToMicrosoft : ProviderToLotusNotes
     {
         #region Folder
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override FolderItem Convert(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             FolderItem ConvertedFolderItem = null;
@@ -118,7 +116,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         #endregion Folder
 
         #region Contacts
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override ContactItem Convert(ContactItem ContactItem, ConverterParam ConverterParam)
         {
             // The contact is built in three passes that all write to one StringBuilder. Source
@@ -141,7 +138,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return ConvertedContactItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetOtherContactProerties(Domino.NotesDocument sourceContact, Microsoft.Graph.Contact destinationContact, ref StringBuilder propertySetInBody)
         {
             // Each item value is read as an object array and only its first element is used. A
@@ -193,7 +189,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetContactAddresses(Domino.NotesDocument sourceContact, Microsoft.Graph.Contact destinationContact, ref StringBuilder propertySetInBody)
         {
             // "InternetAddress" is used only when "MailAddress" is null. Angle brackets are
@@ -201,9 +196,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             string emailAddress = ((object[])sourceContact.GetItemValue("MailAddress"))[0] as string;
             emailAddress = emailAddress ?? ((object[])sourceContact.GetItemValue("InternetAddress"))[0] as string;
             //Assign email types to destination contact
-            var emailAddress1 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(emailAddress?.TrimStart('<').TrimEnd('>')) } as Microsoft.Graph.EmailAddress;
-            var emailAddress2 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone1"))[0] as string) } as Microsoft.Graph.EmailAddress;
-            var emailAddress3 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone2"))[0] as string) } as Microsoft.Graph.EmailAddress;
+            var emailAddress1 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(emailAddress?.TrimStart('<').TrimEnd('>')) };
+            var emailAddress2 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone1"))[0] as string) };
+            var emailAddress3 = new Microsoft.Graph.EmailAddress() { Address = GetMappingResourceSMTP(((object[])sourceContact.GetItemValue("miscPhone2"))[0] as string) };
             List<Microsoft.Graph.EmailAddress> lstEmailTypes = new List<Microsoft.Graph.EmailAddress>();
             // Addresses that map to null or empty are left out, so EmailAddresses can end up as an
             // empty list.
@@ -293,7 +288,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 propertySetInBody.AppendLine(" OfficeFAXPhoneNumber = " + ((object[])sourceContact.GetItemValue("OfficeFAXPhoneNumber"))[0]);
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetPersonalDetails(Domino.NotesDocument SourceContact, Microsoft.Graph.Contact DestinationContact, ref StringBuilder PropertySetInBody)
         {
             DestinationContact.NickName = ((object[])SourceContact.GetItemValue("AltFullName"))[0] as string;
@@ -367,7 +361,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
 
         #region EMAIL ITEM
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override EmailItem Convert(EmailItem EmailItem, ConverterParam ConverterParam)
         {
             // The ExchangeService is created only to construct the message object. No server call
@@ -386,7 +379,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
             GetEmailRecipients(DestinationEmail, (Domino.NotesDocument)EmailItem.Item);
             // The message flags property is set to 1 before the MIME content is assigned.
-            DestinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E07, MapiPropertyType.Integer), "1");//PidTagMessageFlags
+            DestinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_FLAGS, MapiPropertyType.Integer), "1");//PidTagMessageFlags
 
             // The raw source text, when there is one, is encoded as UTF-8 and becomes the message's
             // MIME content. Subject, body and headers are carried in it.
@@ -440,7 +433,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return ConvertedEmailItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void EmailAttachment(EmailMessage EmailMessage, EmailItem EmailItem)
         {
             foreach (DocumentItem DocumentItem in EmailItem.Attachments)
@@ -451,7 +443,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         }
 
         // Mapping email properties
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetEmailProperties(EmailItem emailItem, EmailMessage destinationEmail)
         {
             Domino.NotesDocument notesEmail = (Domino.NotesDocument)emailItem.Item;
@@ -462,7 +453,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         }
 
         // Mapping email recipients
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetEmailRecipients(EmailMessage destinationEmail, Domino.NotesDocument notesDocument)
         {
             // The fallbacks use ??, so a later field is read only when the earlier one is null. An
@@ -488,22 +478,21 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
         // Mapping email date
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetEmailDate(EmailMessage destinationEmail, Domino.NotesDocument notesDocument)
         {
             // If DeliveredDate is available we'll use it. If not, we'll use PostedDate.
-            var strTime = ReadDates(notesDocument, "DeliveredDate");
+            var deliveredDate = ReadDates(notesDocument, "DeliveredDate");
             // The DeliveredDate property is written only when a date was found. PostedDate is
             // written unconditionally below.
-            if (strTime != DateTime.MinValue)
+            if (deliveredDate != DateTime.MinValue)
             {
                 // Dates are stored as UTC in a sortable invariant format. For example, 14:30 local
                 // time at UTC+2 becomes "…T12:30:00Z".
-                destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x0E06, MapiPropertyType.SystemTime), strTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
+                destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_DELIVERY_TIME, MapiPropertyType.SystemTime), deliveredDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             }
 
             var postedDate = ReadDates(notesDocument, "PostedDate");
-            destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x0039, MapiPropertyType.SystemTime), postedDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
+            destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_CLIENT_SUBMIT_TIME, MapiPropertyType.SystemTime), postedDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             // The created and last-modified times of the source document are carried over as UTC.
             destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x3007, MapiPropertyType.SystemTime), ((DateTime)notesDocument.Created).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             destinationEmail.SetExtendedProperty(new ExtendedPropertyDefinition(0x3008, MapiPropertyType.SystemTime), ((DateTime)notesDocument.LastModified).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
@@ -511,7 +500,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         #endregion EMAIL ITEM
 
         #region Event Item
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override CalendarItem Convert(CalendarItem CalendarItem, ConverterParam ConverterParam)
         {
             Event DestinationEvent = new Event();
@@ -534,7 +522,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <summary>
         /// Identify Source Standard Folder and Return Destination Standard Folder Name
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetStandardFolderName(string FolderName)
         {
             string FolderDisplayName = null;
@@ -582,13 +569,12 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return FolderDisplayName;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceAndDatetime(Microsoft.Graph.Event destinationEvent, CalendarItem calendarItem, Domino.NotesDocument calendarDocument)
         {
             #region Varriables
             string strRepeatUnit = string.Empty;
             string patternType = string.Empty;
-            string RepeatUnits = string.Empty;
+            string RepeatHow = string.Empty;
             #endregion Varriables
 
             destinationEvent.CreatedDateTime = (DateTime)calendarDocument.Created;
@@ -616,23 +602,23 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             destinationEvent.Recurrence = new PatternedRecurrence() { Pattern = new RecurrencePattern() };
             destinationEvent.Recurrence.Range = new RecurrenceRange();
             strRepeatUnit = ReadAttribute(calendarDocument, "RepeatUnit");
-            RepeatUnits = ReadAttribute(calendarDocument, "RepeatHow");
+            RepeatHow = ReadAttribute(calendarDocument, "RepeatHow");
             // "F" (for a number of repeats) maps to a numbered range and "U" (until a date) to a
             // range with an end date. Every other value, including an empty one, produces a range
             // with no end.
-            if (RepeatUnits == "F")
+            if (RepeatHow == "F")
             {
                 destinationEvent.Recurrence.Range.Type = RecurrenceRangeType.Numbered;
             }
-            else if (RepeatUnits == "U")
+            else if (RepeatHow == "U")
             {
                 destinationEvent.Recurrence.Range.Type = RecurrenceRangeType.EndDate;
-                var lastRepeatDate = ((object[])calendarDocument.GetItemValue("RepeatDates"));
+                var repeatDates = ((object[])calendarDocument.GetItemValue("RepeatDates"));
                 // An end date is taken only when "RepeatDates" holds more than one entry. Its last
                 // entry is then used as the final occurrence.
-                if (lastRepeatDate != null && lastRepeatDate.Last() != null && lastRepeatDate.Length > 1)
+                if (repeatDates != null && repeatDates.Last() != null && repeatDates.Length > 1)
                 {
-                    var date = DateTime.TryParse(lastRepeatDate.Last().ToString(), out DateTime dt);
+                    DateTime.TryParse(repeatDates.Last().ToString(), out DateTime dt);
                     destinationEvent.Recurrence.Range.EndDate = new Microsoft.Graph.Date(dt.Year, dt.Month, dt.Day);
                 }
             }
@@ -684,7 +670,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceDaily(Microsoft.Graph.Event destinationEvent, Domino.NotesDocument calendarDocument, List<DateTime> RepeatDatetimes)
         {
             string forUnit = string.Empty;
@@ -728,7 +713,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceWeekly(Microsoft.Graph.Event destinationEvent, Domino.NotesDocument calendarDocument, List<DateTime> RepeatDatetimes)
         {
             string forUnit = string.Empty;
@@ -756,7 +740,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceMonthly(Microsoft.Graph.Event destinationEvent, Domino.NotesDocument calendarDocument, RecurrencePatternType patternType, List<DateTime> RepeatDatetimes)
         {
             calendarDocument.GetItemValue("RepeatAdjust");
@@ -769,12 +752,10 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RecurranceYearly(Microsoft.Graph.Event destinationEvent, Domino.NotesDocument calendarDocument, RecurrencePatternType patternType, List<DateTime> RepeatDatetimes)
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Attachment(CalendarItem DestinationCalendarItem, CalendarItem calendarItem)
         {
             // Each calendar attachment is wrapped in a new Graph file attachment with the same
@@ -794,10 +775,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void BasicProperties(Microsoft.Graph.Event DestinationEvent, CalendarItem CalendarItem, Domino.NotesDocument CalendarDocument)
         {
-            string orgFreeBusyValue = string.Empty;
+            string publicAccessValue = string.Empty;
             DestinationEvent.Subject = CalendarItem.ItemName;
             DestinationEvent.Body = new ItemBody() { Content = ReadAttribute(CalendarDocument, "Body") };
             DestinationEvent.Location = new Location { DisplayName = ReadAttribute(CalendarDocument, "Location") };
@@ -806,13 +786,13 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             {
                 DestinationEvent.Sensitivity = Microsoft.Graph.Sensitivity.Private;
             }
-            orgFreeBusyValue = ReadAttribute(CalendarDocument, "$PublicAccess");
+            publicAccessValue = ReadAttribute(CalendarDocument, "$PublicAccess");
             // Only a "$BusyPriority" of exactly "1" shows the time as busy. Every other value,
             // including a missing one, shows it as free.
             DestinationEvent.ShowAs = ReadAttribute(CalendarDocument, "$BusyPriority") == "1" ? FreeBusyStatus.Busy : FreeBusyStatus.Free;
             // "$PublicAccess" values "1", "2" and "3" map to Personal, Private and Confidential.
             // Any other value keeps the Private of a confidential entry, else gives Normal.
-            switch (orgFreeBusyValue)
+            switch (publicAccessValue)
             {
                 case "1":
                     DestinationEvent.Sensitivity = Microsoft.Graph.Sensitivity.Personal;
@@ -861,7 +841,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             Alarm(DestinationEvent, CalendarItem, CalendarDocument);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Alarm(Microsoft.Graph.Event destinationEvent, CalendarItem calendarItem, Domino.NotesDocument calendarDocument)
         {
             string alarm = string.Empty;
@@ -895,7 +874,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             destinationEvent.ReminderMinutesBeforeStart = Math.Abs(alarmOffset);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddAttendees(Microsoft.Graph.Event DestinationEvent, CalendarItem calendarItem, Domino.NotesDocument calendarDocument)
         {
             List<Microsoft.Graph.Attendee> destinationAttendeeslist = new List<Microsoft.Graph.Attendee>();
@@ -970,7 +948,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             DestinationEvent.Attendees = destinationAttendeeslist;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddAttendee(ref List<Microsoft.Graph.Attendee> DestinationAttendeeslist, string attendee, AttendeeType attendeeType)
         {
             Microsoft.Graph.Attendee AttendeeEntry = new Microsoft.Graph.Attendee();
@@ -985,7 +962,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             DestinationAttendeeslist.Add(AttendeeEntry);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetMappingResourceEmail(string Source)
         {
             string mappingResourceEmail = null;

@@ -9,7 +9,6 @@ using Google.Apis.Calendar.v3.Data;
 using PrinoVex.Web.Common;
 using Error = PrinoVex.Web.Common.Error;
 using Attachment = Microsoft.Graph.Attachment;
-using MessageBody = Google.Apis.Calendar.v3.Data.EventDateTime;
 using GoogleCalendarEvent = Google.Apis.Calendar.v3.Data.Event;
 using Google.Apis.Gmail.v1.Data;
 using System.Globalization;
@@ -19,7 +18,6 @@ using Contact = Google.Contacts.Contact;
 using EmailAddress = Microsoft.Graph.EmailAddress;
 using PrinoVex.Web.DataProvider.Model.User;
 using Folder = PrinoVex.Web.DataProvider.Model.User.Folder;
-using System.Runtime.CompilerServices;
 using Event = Microsoft.Graph.Event;
 using System.Text;
 using System.Net.Mime;
@@ -44,7 +42,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
         List<string> GsuitFolderCollection;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public MicrosoftToGoogle()
         {
             // Ten background colours keyed by the source calendar colour index. Key 9 doubles as
@@ -82,7 +79,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="SourceFolderItem">Folder item to convert</param>
         /// <param name="converterParam">External parameters required for conversion</param>
         /// <returns>Convert folder item in destination format</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override FolderItem Convert(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             // Folder types not listed here return null.
@@ -110,7 +106,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return DestinationFolderItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FolderItem OperateContactFolder(FolderItem sourceFolderItem, ConverterParam converterParam)
         {
             // Contact folders become contact groups titled with the source display name. All
@@ -140,7 +135,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return destinationFolderItem;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FolderItem OperateCalendarFolder(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             FolderItem DestinationFolderItem = null;
@@ -151,23 +145,23 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 string fGColor = null;
                 if (SourceFolderItem.Item is CalendarGroup)
                 {
-                    CalendarGroup sourceCalendarList = (CalendarGroup)SourceFolderItem.Item;
-                    summary = sourceCalendarList.Name;
-                    string id = sourceCalendarList.Id;
+                    CalendarGroup sourceCalendarGroup = (CalendarGroup)SourceFolderItem.Item;
+                    summary = sourceCalendarGroup.Name;
+                    string id = sourceCalendarGroup.Id;
                 }
                 if (SourceFolderItem.Item is Microsoft.Graph.Calendar)
                 {
-                    Microsoft.Graph.Calendar sourceCalendarList = (Microsoft.Graph.Calendar)SourceFolderItem.Item;
-                    summary = sourceCalendarList.Name;
-                    string id = sourceCalendarList.Id;
+                    Microsoft.Graph.Calendar sourceCalendar = (Microsoft.Graph.Calendar)SourceFolderItem.Item;
+                    summary = sourceCalendar.Name;
+                    string id = sourceCalendar.Id;
                     // The source colour index is looked up in CalendarColorMapping. When it is
                     // found, entry 9 is always used as the foreground. Indexes outside 0 to 9
                     // leave both colours null, so the destination default applies.
-                    if (sourceCalendarList.Color.HasValue)
+                    if (sourceCalendar.Color.HasValue)
                     {
-                        if (CalendarColorMapping.Keys.Contains((int)sourceCalendarList.Color.Value))
+                        if (CalendarColorMapping.Keys.Contains((int)sourceCalendar.Color.Value))
                         {
-                            color = CalendarColorMapping[(int)sourceCalendarList.Color.Value];
+                            color = CalendarColorMapping[(int)sourceCalendar.Color.Value];
                             fGColor = CalendarColorMapping[9];
                         }
                     }
@@ -211,7 +205,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// folders and joining their names with '/'. Well-known top-level folders become system
         /// labels, and everything else becomes a user label.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FolderItem OperateEmailFolder(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
 
@@ -372,7 +365,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="SourceFolderItem">Source folder</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination folder</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private FolderItem OperateDriveFolder(FolderItem SourceFolderItem, ConverterParam converterParam)
         {
             FolderItem DestinationFolderItem = null;
@@ -451,7 +443,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// copied, because ownership moves with the account itself. Read becomes "reader", and any
         /// other role becomes "writer".
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetPermissionToDocument(ref GoogleDrive.File DestinationFile, List<Permission> PermissionList, string SourceEmailId)
         {
             string destinationEmailAddress = null;
@@ -522,7 +513,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="SourceEmailItem">Email item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination document item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DocumentItem ConvertEMLMime(EmailItem SourceEmailItem, ConverterParam converterParam)
         {
             byte[] emailContent = null;
@@ -571,7 +561,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="SourceEmailItem">Email item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination email item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override EmailItem Convert(EmailItem SourceEmailItem, ConverterParam converterParam)
         {
             EmailItem DestinationEmailItem = null;
@@ -655,7 +644,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// other attachment type returns null, and the caller then builds the file from a null
         /// drive item. An error is thrown as a ConvertException.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private File GetDocumentItemForAttachment(DocumentItem sourceDocumentItem)
         {
             File destinationGoogleFile = null;
@@ -696,7 +684,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="sourceDocumentItem">Docuemnt/Item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination document/item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override DocumentItem Convert(DocumentItem sourceDocumentItem, ConverterParam converterParam)
         {
             DocumentItem destinationDocumentItem = null;
@@ -795,7 +782,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="ContactItem">Contact item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination contact item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override ContactItem Convert(ContactItem ContactItem, ConverterParam converterParam)
         {
             ContactItem DestinationContactItem = null;
@@ -885,7 +871,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // "6", addressed by the feed URL with '@' escaped as "%40".
                 if (!string.IsNullOrEmpty(SourceItem.ParentFolderId))
                 {
-                    string http = converterParam.Folders.Where(lbl => lbl.SourceID == SourceItem.ParentFolderId).FirstOrDefault()?.DestinationID;
+                    string http = converterParam.Folders.Where(f => f.SourceID == SourceItem.ParentFolderId).FirstOrDefault()?.DestinationID;
                     if (string.IsNullOrEmpty(http))
                     {
                         http = "https://www.google.com/m8/feeds/groups/" + converterParam.DestinationEmailID.Replace("@", "%40") + "/base/6";
@@ -997,7 +983,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// <param name="soucrecalendatItem">Calendar item</param>
         /// <param name="converterParam">External parameters</param>
         /// <returns>Destination calendar item</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override CalendarItem Convert(CalendarItem soucrecalendatItem, ConverterParam converterParam)
         {
             CalendarItem DestinationCalendarItem = null;
@@ -1167,7 +1152,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 // Start is replaced here, so the all-day check earlier ran while Start was still
                 // null and had no effect. The all-day handling that takes effect is the date-only
                 // Start and End further down.
-                calendarEvent.Start = new MessageBody
+                calendarEvent.Start = new EventDateTime
                 {
                     DateTimeRaw = StartEventUTCDateTime.ToString(),
                     DateTime = StartEventUTCDateTime,
@@ -1180,7 +1165,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     // both fall back to the start zone when the end zone is empty.
                     TimeZoneInfo destinationEventTimeZone = TimeZoneInfo.FindSystemTimeZoneById(string.IsNullOrEmpty(SourceItem.OriginalEndTimeZone) ? SourceItem.OriginalStartTimeZone : SourceItem.OriginalEndTimeZone);
                     DateTime EndEventUTCDateTime = TimeZoneInfo.ConvertTimeToUtc(sourceEndEventDateTime, destinationEventTimeZone);
-                    calendarEvent.End = new MessageBody()
+                    calendarEvent.End = new EventDateTime()
                     {
                         DateTimeRaw = EndEventUTCDateTime.ToString(),
                         DateTime = EndEventUTCDateTime,
@@ -1195,8 +1180,8 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 {
                     if (calendarEvent.Start != null)
                     {
-                        calendarEvent.End = new MessageBody { Date = (SourceItem.End != null ? DateTime.Parse(SourceItem.End.DateTime) : sourceStartEventDateTime.AddDays(1)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
-                        calendarEvent.Start = new MessageBody { Date = sourceStartEventDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
+                        calendarEvent.End = new EventDateTime { Date = (SourceItem.End != null ? DateTime.Parse(SourceItem.End.DateTime) : sourceStartEventDateTime.AddDays(1)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
+                        calendarEvent.Start = new EventDateTime { Date = sourceStartEventDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) };
                     }
                 }
                
@@ -1256,7 +1241,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Returns one RRULE line for Google's Recurrence list. A pattern type not listed below
         /// returns null, and that null is still added to the list by the caller.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetRecurrence(Event sourceItem)
         {
             String recurrence = null;
@@ -1288,7 +1272,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return recurrence;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateYearlyRecurrence(Event sourceItem)
         {
             StringBuilder Rrule_value = new StringBuilder("RRULE:FREQ=YEARLY;");
@@ -1342,7 +1325,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return Rrule_value.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateMonthlyRecurrence(Event sourceItem)
         {
             StringBuilder Rrule_value = new StringBuilder("RRULE:FREQ=MONTHLY;");
@@ -1390,7 +1372,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return Rrule_value.ToString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateWeaklyRecurrence(Event sourceItem)
         {
 
@@ -1424,7 +1405,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             return Rrule_value.ToString().TrimEnd(new char[] { ',' });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreateDailyRecurrence(Event sourceEvent)
         {
             // The daily rule always starts with "INTERVAL=" followed by the pattern interval. An
@@ -1463,7 +1443,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Maps a week index to a BYSETPOS clause with its own trailing ';'. Last maps to -1. Any
         /// other value returns null, and StringBuilder.Append ignores null, so nothing is added.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetBySetPositionValue(WeekIndex weekIndex)
         {
             String Position = null;
@@ -1500,7 +1479,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// Produces "BYDAY=" plus two-letter day codes joined by commas, for example Monday and
         /// Friday give "BYDAY=MO,FR". With an empty list the result is "BYDAY=".
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetBYDAYValue(List<Microsoft.Graph.DayOfWeek> DaysOfWeeks)
         {
             StringBuilder eventRepeat = new StringBuilder(1024);
@@ -1548,7 +1526,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
         /// ending 2 March 2021 with the event ending at 9:05:00 gives "UNTIL=20210302T090500Z". The
         /// time is marked 'Z', but it is not converted here.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetUNTILDateRange(Date rangeEndDate, DateTime eventEndDateTime)
         {
             StringBuilder eventRepeat = new StringBuilder(1024);

@@ -25,8 +25,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 source = (EmailMessage)SourceEmailItem.Item;
                 // The message is rebuilt from the source MIME content, and IsRead is copied
                 // separately because the MIME content does not set read state.
-                EmailMessage destEmailMessage = new EmailMessage(new ExchangeService()) { MimeContent = source.MimeContent, IsRead = source.IsRead };
-                Em = destEmailMessage;
+                Em = new EmailMessage(new ExchangeService()) { MimeContent = source.MimeContent, IsRead = source.IsRead };
 
                 if (source.Categories != null) { Em.Categories = source.Categories; }
                 if (source.Flag != null) { Em.Flag = source.Flag; }
@@ -38,16 +37,16 @@ namespace PrinoVex.Web.MigrationHandler.Converter
 
                     // This extended property is set only for non-draft messages, so drafts are
                     // imported without it and keep their draft state.
-                    Em.SetExtendedProperty(new ExtendedPropertyDefinition(3591, MapiPropertyType.Integer), "1");
+                    Em.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_FLAGS, MapiPropertyType.Integer), "1");
                 }
                 // Both timestamps are converted to UTC before being set, so the stored received
                 // and sent times do not shift with the local time zone of the process.
-                Em.SetExtendedProperty(new ExtendedPropertyDefinition(3590, MapiPropertyType.SystemTime), source.DateTimeReceived.ToUniversalTime());
-                Em.SetExtendedProperty(new ExtendedPropertyDefinition(0x39, MapiPropertyType.SystemTime), source.DateTimeSent.ToUniversalTime());
+                Em.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_MESSAGE_DELIVERY_TIME, MapiPropertyType.SystemTime), source.DateTimeReceived.ToUniversalTime());
+                Em.SetExtendedProperty(new ExtendedPropertyDefinition((int)MapiPropertyFlag.PR_CLIENT_SUBMIT_TIME, MapiPropertyType.SystemTime), source.DateTimeSent.ToUniversalTime());
 
                 Folder destFolder = GetFolder(SourceEmailItem.ParentItemID, ConverterParam);
 
-                EmailItem destinationItem = new EmailItem(ConverterParam.DestinationEmailID, Em)
+                DestinationEmailItem = new EmailItem(ConverterParam.DestinationEmailID, Em)
                 {
                     ItemID = SourceEmailItem.ItemID,
                     ParentItemID = destFolder == null ? "ROOT" : destFolder.DestinationID,
@@ -55,8 +54,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     SizeEstimate = SourceEmailItem.SizeEstimate,
                     ItemDateTime = SourceEmailItem.ItemDateTime
                 };
-
-                DestinationEmailItem = destinationItem;
 
             }
             catch (Exception ex)
@@ -87,7 +84,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     driveItem.Permissions = this.MapPermissions(destItem.Permissions, out Error);
                 }
 
-                DocumentItem destinationItem = new DocumentItem(ConverterParam.DestinationEmailID, driveItem)
+                destinationDocItem = new DocumentItem(ConverterParam.DestinationEmailID, driveItem)
                 {
                     ChunkDownloadURL = SourceDocumentItem.ChunkDownloadURL,
                     SizeEstimate = SourceDocumentItem.SizeEstimate,
@@ -97,7 +94,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     ItemName = sDriveTargetName != null ? sDriveTargetName.ToString() : null
                 };
 
-                destinationDocItem = destinationItem;
                 // Permission mapping errors are attached as warnings, so the document still
                 // migrates, just without the dropped permissions.
                 PrinoVex.Web.Common.Helper.AddWarningErrortoItem(destinationDocItem, Error);
@@ -236,7 +232,6 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     {
                         Name = dName
                     };
-                    DriveItem destDriver = destFolder;
                     List<Error> Error = null;
                     if (SourceFolderItem.Item != null)
                     {
@@ -245,10 +240,10 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                         // after the Drive check.
                         if (ConverterParam.MigrationSettings.Document.MigratePermissions && !(SourceFolderItem.Item is Drive) && (SourceFolderItem.Item as DriveItem).Permissions != null)
                         {
-                            destDriver.Permissions = this.MapPermissions((SourceFolderItem.Item as DriveItem).Permissions, out Error);
+                            destFolder.Permissions = this.MapPermissions((SourceFolderItem.Item as DriveItem).Permissions, out Error);
                         }
                     }
-                    destinationFolderItem = new FolderItem(ConverterParam.DestinationEmailID, destDriver)
+                    destinationFolderItem = new FolderItem(ConverterParam.DestinationEmailID, destFolder)
                     {
                         ItemName = dName,
                         ItemDateTime = SourceFolderItem.ItemDateTime,
@@ -291,9 +286,9 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 {
                     if (SourceFolderItem.Item is Calendar)
                     {
-                        Calendar cGroup = (Microsoft.Graph.Calendar)SourceFolderItem.Item;
-                        cGroup.AdditionalData = null;
-                        destinationFolderItem = new FolderItem(ConverterParam.DestinationEmailID, cGroup)
+                        Calendar calendar = (Microsoft.Graph.Calendar)SourceFolderItem.Item;
+                        calendar.AdditionalData = null;
+                        destinationFolderItem = new FolderItem(ConverterParam.DestinationEmailID, calendar)
                         {
                             FolderType = FolderType.SubCalendarFolder
                         };
@@ -381,7 +376,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     catch (Exception ex)
                     {
                         ErrorPermission.Add(i);
-                        Error.Add(new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, (Exception)new ProviderException("Error writing Permissions", new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, ex))));
+                        Error.Add(new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, new ProviderException("Error writing Permissions", new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, ex))));
                     }
                 }
                 foreach (Permission item in ErrorPermission)
@@ -396,7 +391,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
             {
                 // An outer failure returns whatever is left in ListPermissions, including any
                 // entries already modified, with one error added.
-                Error.Add(new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, (Exception)new ProviderException("Error writing Permissions", new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, ex))));
+                Error.Add(new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, new ProviderException("Error writing Permissions", new Error(PrinoVex.Web.Common.ErrorCode.UnknownError, ex))));
             }
             return ListPermissions;
         }
