@@ -213,7 +213,7 @@ namespace PrinoVex.Web.Common
         /// A Windows time zone ID as its IANA (Olson) name; an ID that is not known is returned
         /// as it is.
         /// </summary>
-        public static string SystemTimeZoneToOslonTimeZoneName(string WindowsTimeZoneID)
+        public static string SystemTimeZoneToOlsonTimeZoneName(string WindowsTimeZoneID)
         {
             if (WindowsTimeZoneID != null && TimeZoneInfo.TryConvertWindowsIdToIanaId(WindowsTimeZoneID, out string IanaID))
             {

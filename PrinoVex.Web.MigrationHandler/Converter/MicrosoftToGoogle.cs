@@ -1156,7 +1156,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                 {
                     DateTimeRaw = StartEventUTCDateTime.ToString(),
                     DateTime = StartEventUTCDateTime,
-                    TimeZone = Helper.SystemTimeZoneToOslonTimeZoneName(SourceItem.OriginalStartTimeZone)
+                    TimeZone = Helper.SystemTimeZoneToOlsonTimeZoneName(SourceItem.OriginalStartTimeZone)
                 };
                 if (SourceItem.End != null)
                 {
@@ -1169,7 +1169,7 @@ namespace PrinoVex.Web.MigrationHandler.Converter
                     {
                         DateTimeRaw = EndEventUTCDateTime.ToString(),
                         DateTime = EndEventUTCDateTime,
-                        TimeZone = Helper.SystemTimeZoneToOslonTimeZoneName(string.IsNullOrEmpty(SourceItem.OriginalEndTimeZone) ? SourceItem.OriginalStartTimeZone : SourceItem.OriginalEndTimeZone)
+                        TimeZone = Helper.SystemTimeZoneToOlsonTimeZoneName(string.IsNullOrEmpty(SourceItem.OriginalEndTimeZone) ? SourceItem.OriginalStartTimeZone : SourceItem.OriginalEndTimeZone)
                     };
                 }
 
