@@ -167,7 +167,7 @@ namespace PrinoVex.Web.MigrationHandler
         this.ProfileJobID = HandlerStartParams.ProfileJobID;
         // Only a job of this profile with a status below Completed can be started. A finished job
         // is reported as not found instead of being rerun.
-        this.ProfileJob = this.Repository.MasterMigrationRepo.ProfileJobRepo.Search(job => (long) job.ProfileID == this.Profile.ID && (long) job.ID == HandlerStartParams.ProfileJobID && job.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).FirstOrDefault<PrinoVex.Web.DataProvider.Model.Migration.ProfileJob>();
+        this.ProfileJob = this.Repository.MasterMigrationRepo.ProfileJobRepo.Search(job => job.ProfileID == this.Profile.ID && job.ID == HandlerStartParams.ProfileJobID && job.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).FirstOrDefault<PrinoVex.Web.DataProvider.Model.Migration.ProfileJob>();
         if (this.ProfileJob == null)
           throw new Exception("Given Profile Job not found");
         // The converter receives a snapshot of every user and group, not just the selected ones.
@@ -200,7 +200,7 @@ namespace PrinoVex.Web.MigrationHandler
           bool allUserJobsCompleted = true;
           // The job counts as Completed only if every user job under it is Completed. The first
           // user job that is not Completed ends the scan and marks the job CompletedWithError.
-          foreach (PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob in this.Repository.MasterMigrationRepo.UserJobRepo.Search(UserJob => (long) UserJob.ProfileJobID == (long) this.ProfileJob.ID).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>())
+          foreach (PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob in this.Repository.MasterMigrationRepo.UserJobRepo.Search(UserJob => UserJob.ProfileJobID == this.ProfileJob.ID).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>())
           {
             if (allUserJobsCompleted && userJob.OverallStatus != PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed)
             {
@@ -290,7 +290,7 @@ namespace PrinoVex.Web.MigrationHandler
           }, false);
           // The search reuses an unfinished user job of this profile job if there is one, so a
           // rerun resumes that job instead of creating a second one.
-          PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob = this.Repository.MasterMigrationRepo.UserJobRepo.Search(job => (long) job.UserID == User.ID && (long) job.ProfileJobID == (long) this.ProfileJob.ID && job.OverallStatus < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).FirstOrDefault<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
+          PrinoVex.Web.DataProvider.Model.Migration.UserJob userJob = this.Repository.MasterMigrationRepo.UserJobRepo.Search(job => job.UserID == User.ID && job.ProfileJobID == this.ProfileJob.ID && job.OverallStatus < PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).FirstOrDefault<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
           // In retry mode, a user whose summary shows zero failures in all four categories is
           // skipped. A missing summary, or a missing category, does not count as zero, so such a
           // user is still processed.
@@ -305,7 +305,7 @@ namespace PrinoVex.Web.MigrationHandler
           {
             // Any finished user job for this user, from any profile job, makes the new job
             // Subsequent. With none, it is Initial.
-            List<PrinoVex.Web.DataProvider.Model.Migration.UserJob> finishedUserJobs = this.Repository.MasterMigrationRepo.UserJobRepo.Search(job => (long) job.UserID == User.ID && job.OverallStatus >= PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
+            List<PrinoVex.Web.DataProvider.Model.Migration.UserJob> finishedUserJobs = this.Repository.MasterMigrationRepo.UserJobRepo.Search(job => job.UserID == User.ID && job.OverallStatus >= PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed).ToList<PrinoVex.Web.DataProvider.Model.Migration.UserJob>();
             if (finishedUserJobs.Count != 0)
               migrationType = PrinoVex.Web.DataProvider.Model.MigrationType.Subsequent;
             else
@@ -375,7 +375,7 @@ namespace PrinoVex.Web.MigrationHandler
         UserContextObj.User.OverallStatus = PrinoVex.Web.DataProvider.Model.MigrationStatus.Processing;
         UserContextObj.UpdateUser();
         UserContextObj.UserJob.OverallStatus = PrinoVex.Web.DataProvider.Model.MigrationStatus.Processing;
-        UserContextObj.UserJob.ProcessStartedOn = new DateTime?(DateTime.Now);
+        UserContextObj.UserJob.ProcessStartedOn = DateTime.Now;
         UserContextObj.UpdateUserJob();
         this.RaiseProgressEvent(new ProgressEventData()
         {
@@ -448,7 +448,7 @@ namespace PrinoVex.Web.MigrationHandler
         // the user's items. The two can therefore differ.
         UserContextObj.UpdateUserJobSummary();
         UserContextObj.UserJob.OverallStatus = UserContextObj.IsAllUserJobItemCompleted() ? PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed : PrinoVex.Web.DataProvider.Model.MigrationStatus.CompletedWithError;
-        UserContextObj.UserJob.ProcessCompletedOn = new DateTime?(DateTime.Now);
+        UserContextObj.UserJob.ProcessCompletedOn = DateTime.Now;
         UserContextObj.UpdateUserJob();
         UserContextObj.User.OverallStatus = UserContextObj.IsAllItemCompleted() ? PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed : PrinoVex.Web.DataProvider.Model.MigrationStatus.CompletedWithError;
         UserContextObj.UpdateUser();
@@ -574,7 +574,7 @@ namespace PrinoVex.Web.MigrationHandler
         // original start time, while RunCount counts every attempt.
         if (CategoryJob.Status < PrinoVex.Web.DataProvider.Model.MigrationStatus.Processing)
         {
-          CategoryJob.ProcessStartedOn = new DateTime?(DateTime.Now);
+          CategoryJob.ProcessStartedOn = DateTime.Now;
           CategoryJob.Status = PrinoVex.Web.DataProvider.Model.MigrationStatus.Processing;
         }
         ++CategoryJob.RunCount;
@@ -618,14 +618,14 @@ namespace PrinoVex.Web.MigrationHandler
       {
         Context.ProducerConsumer = new Web.Common.ProducerConsumer<BatchExecutionContext>(Context.UserContext.User.SourceEmailID + " : " + Context.CategoryJob.CategoryType.ToString() + " Category Job Failed Items ", ModuleMigrationOptions.ConcurrentJobs, new Web.Common.ProducerConsumer<BatchExecutionContext>.ConsumerFunction(this.ProcessCategoryJobMainEx));
         Context.ProducerConsumer.StartConsumer();
-        Context.CategoryJob.ProcessStartedOn = new DateTime?(DateTime.Now);
+        Context.CategoryJob.ProcessStartedOn = DateTime.Now;
         Context.CategoryJob.Status = PrinoVex.Web.DataProvider.Model.MigrationStatus.Processing;
         ++Context.CategoryJob.RunCount;
         Context.UserContext.UpdateCategoryJob(Context.CategoryJob);
         this.ProcessCategoryRetryInBatchs(Context);
         Context.ProducerConsumer.AddingCompleted();
         Context.ProducerConsumer.WaitToFinish();
-        Context.CategoryJob.ProcessCompletedOn = new DateTime?(DateTime.Now);
+        Context.CategoryJob.ProcessCompletedOn = DateTime.Now;
         Web.Common.Error Error = null;
         // Only the first queued error is stored. Any error at all marks the job Failed, and the
         // rest of the errors are dropped.
@@ -652,13 +652,13 @@ namespace PrinoVex.Web.MigrationHandler
     {
       try
       {
-        Context.CategoryJob.ProcessStartedOn = new DateTime?(DateTime.Now);
+        Context.CategoryJob.ProcessStartedOn = DateTime.Now;
         Context.CategoryJob.Status = PrinoVex.Web.DataProvider.Model.MigrationStatus.Processing;
         ++Context.CategoryJob.RunCount;
         Context.UserContext.UpdateCategoryJob(Context.CategoryJob);
         // A null error from the subclass means the folders succeeded.
         Web.Common.Error errorObj = this.ProcessCategoryFolders(Context);
-        Context.CategoryJob.ProcessCompletedOn = new DateTime?(DateTime.Now);
+        Context.CategoryJob.ProcessCompletedOn = DateTime.Now;
         Context.CategoryJob.Error = errorObj;
         Context.CategoryJob.Status = errorObj == null ? PrinoVex.Web.DataProvider.Model.MigrationStatus.Completed : PrinoVex.Web.DataProvider.Model.MigrationStatus.Failed;
         Context.UserContext.UpdateCategoryJob(Context.CategoryJob);
@@ -766,7 +766,7 @@ namespace PrinoVex.Web.MigrationHandler
         // Batch errors give CompletedWithError here, whereas the failed-items pass uses Failed.
         Context.CategoryJob.Status = PrinoVex.Web.DataProvider.Model.MigrationStatus.CompletedWithError;
       }
-      Context.CategoryJob.ProcessCompletedOn = new DateTime?(DateTime.Now);
+      Context.CategoryJob.ProcessCompletedOn = DateTime.Now;
       Context.UserContext.UpdateCategoryJob(Context.CategoryJob);
       Context.UserContext.UpdateUserJobSummary();
     }
