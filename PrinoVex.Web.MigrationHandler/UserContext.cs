@@ -628,7 +628,7 @@ namespace PrinoVex.Web.MigrationHandler
             {
                 if (Error != null || ItemContextObj.SourceItem == null)
                 {
-                    MarkProcessedItemSuccess(ItemContextObj, MigrationStatus.MigrationFailed);
+                    MarkProcessedItemStatus(ItemContextObj, MigrationStatus.MigrationFailed);
                 }
             }
             else
@@ -637,12 +637,12 @@ namespace PrinoVex.Web.MigrationHandler
                 // job counters and byte total.
                 if (Error == null && ItemContextObj.DestinationItem != null)
                 {
-                    MarkProcessedItemSuccess(ItemContextObj, MigrationStatus.MigrationComplete);
+                    MarkProcessedItemStatus(ItemContextObj, MigrationStatus.MigrationComplete);
                     UpdateCategoryJobProcessCount(ItemContextObj.CategoryJob, ItemContextObj.SourceItem.ItemDateTime, ItemContextObj.SourceItem.SizeEstimate);
                 }
                 else
                 {
-                    MarkProcessedItemSuccess(ItemContextObj, MigrationStatus.MigrationFailed);
+                    MarkProcessedItemStatus(ItemContextObj, MigrationStatus.MigrationFailed);
                 }
             }
         }
@@ -663,7 +663,7 @@ namespace PrinoVex.Web.MigrationHandler
             return RetryItemList;
         }
 
-        private void MarkProcessedItemSuccess(ItemContext ItemContextObj, MigrationStatus MigrationStatus)
+        private void MarkProcessedItemStatus(ItemContext ItemContextObj, MigrationStatus MigrationStatus)
         {
             try
             {
@@ -683,7 +683,7 @@ namespace PrinoVex.Web.MigrationHandler
                 }
                 catch(Exception Ex)
                 {
-                    LogError(new LogInformation() { FunctionName = "UserContext -> MarkProcessedItemSuccess", Message = "Error Processing MarkProcessedItemSuccess - Mk1" }, Ex, null);
+                    LogError(new LogInformation() { FunctionName = "UserContext -> MarkProcessedItemStatus", Message = "Error Processing MarkProcessedItemStatus - Mk1" }, Ex, null);
                 }
                 // The record is only buffered. It reaches the database on the next
                 // UpdateUserJobSummary flush.
@@ -694,7 +694,7 @@ namespace PrinoVex.Web.MigrationHandler
             }
             catch(Exception Ex)
             {
-                LogError(new LogInformation() { FunctionName = "UserContext -> MarkProcessedItemSuccess", Message = "Error Processing MarkProcessedItemSuccess - Mk2" }, Ex, null);
+                LogError(new LogInformation() { FunctionName = "UserContext -> MarkProcessedItemStatus", Message = "Error Processing MarkProcessedItemStatus - Mk2" }, Ex, null);
             }
         }
 
